@@ -1,0 +1,48 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class GUIItemPreset : MonoBehaviour
+{
+    public GameObject Purchased;
+    public GameObject NotPurchased;
+    public Text Price;
+    public RawImage GUIImage;
+    public Text Name;
+    public string Description;
+    public Item ItemPrefab;
+
+    /// <summary>
+    /// Purchase state is whether a PlayerPrefs key named after this GameObject exists, so renaming
+    /// the object changes which key is read.
+    /// </summary>
+    public void UpdateStatus()
+    {
+        Debug.Log("update status");
+        if (PlayerPrefs.HasKey(gameObject.name))
+        {
+            Purchased.SetActive(true);
+            NotPurchased.SetActive(false);
+        }
+        else
+        {
+            Purchased.SetActive(false);
+            NotPurchased.SetActive(true);
+        }
+    }
+    public void Select()
+    {
+        Purchaser purchaser = (Purchaser)FindObjectOfType(typeof(Purchaser));
+        purchaser.BuyItem(ItemPrefab);
+    }
+    /// <summary>
+    /// Writes into the menu's shared description text.
+    /// </summary>
+    public void Hover()
+    {
+        MenuManager menu = (MenuManager)FindObjectOfType(typeof(MenuManager));
+        if (menu)
+        {
+            menu._GUICharacterPresetLoader.Description.text = Description;
+        }
+    }
+}

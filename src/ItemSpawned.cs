@@ -1,0 +1,9 @@
+using UnityEngine;
+
+[System.Serializable]
+public class ItemSpawned
+{   
+    public string name;
+    public Vector3 position;
+    
+}
