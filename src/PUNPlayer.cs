@@ -556,7 +556,7 @@ public class PUNPlayer : Photon.PunBehaviour
                 {
                     if (GameManager.current.LocalPlayerInventory.usingItem)
                     {
-                        if (GameManager.current.LocalPlayerInventory.usingItem.Type == Item.Types.Gun)
+                        if (GameManager.current.LocalPlayerInventory.usingItem.Type == Item.Types.Weapon)
                         {
                             // Automatic weapons fire for as long as the button is held, limited to
                             // one shot per ShootInterval. Semi-automatic weapons fire only on a
@@ -630,7 +630,7 @@ public class PUNPlayer : Photon.PunBehaviour
             {
                 if (GameManager.current.LocalPlayerInventory.usingItem)
                 {
-                    if (GameManager.current.LocalPlayerInventory.usingItem.Type == Item.Types.Gun)
+                    if (GameManager.current.LocalPlayerInventory.usingItem.Type == Item.Types.Weapon)
                     {
                         if (AutomaticWeapon)
                         {
