@@ -113,7 +113,7 @@ public static class PhotonNetwork
     }
 
     /// <summary>Creates Resources' prefab for everyone, owned by this client, and calls OnPhotonInstantiate.</summary>
-    public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data = null)
+    public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group)
     {
         if (!inRoom) { Debug.LogError("PhotonNetwork.Instantiate(" + prefabName + ") failed: the client is not in a room."); return null; }
         return Spawn(prefabName, position, rotation, N.local.ID);

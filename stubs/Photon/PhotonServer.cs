@@ -22,8 +22,9 @@ public static class PhotonServer
         internal Room room;
         internal RoomInfo[] list = new RoomInfo[0];
         internal bool listPending, reachable = true;
-        internal float latency = 0.1f, nextSerialize;
-        internal readonly List<(int frame, float time, Action act)> queue = new List<(int, float, Action)>();
+        internal int latency = 3;
+        internal float nextSerialize;
+        internal readonly List<(int frame, Action act)> queue = new List<(int, Action)>();
         internal readonly List<(GameObject go, int owner)> networked = new List<(GameObject, int)>();
         internal readonly Dictionary<int, int> lastView = new Dictionary<int, int>();
         internal readonly List<(PhotonView view, string method, PhotonTargets target, object[] args)> sent = new List<(PhotonView, string, PhotonTargets, object[])>();
@@ -45,18 +46,11 @@ public static class PhotonServer
 
     /// <summary>When false, connecting fails and a connected client is dropped on the next frame.</summary>
     public static bool Reachable { get => N.reachable; set => N.reachable = value; }
-    /// <summary>Seconds (real time) an answer takes, besides arriving at the earliest on the next frame.</summary>
-    public static float Latency { get => N.latency; set => N.latency = value; }
+    /// <summary>Frames an answer takes to reach the client (at least 1).</summary>
+    public static int Latency { get => N.latency; set => N.latency = Math.Max(1, value); }
     public static IReadOnlyList<Room> Rooms => N.rooms;
     /// <summary>RPCs this client sent to the other players (the latest 1000).</summary>
     public static IReadOnlyList<(PhotonView view, string method, PhotonTargets target, object[] args)> Sent => N.sent;
-
-    /// <summary>Forgets every room and disconnects the client.</summary>
-    public static void Reset()
-    {
-        if (state != null && state.pump) Object.DestroyImmediate(state.pump);
-        state = null;
-    }
 
     /// <summary>Another player opens a room; every given property shows in the lobby. The players join it in order.</summary>
     public static Room OpenRoom(string name, int maxPlayers, Hashtable properties, params string[] nickNames)
@@ -84,13 +78,13 @@ public static class PhotonServer
     public static void Leave(PhotonPlayer player)
     {
         var r = N.rooms.FirstOrDefault(x => x.players.Contains(player)) ?? throw new InvalidOperationException(player + " is in no room.");
-        RemovePlayer(r, player);
         if (N.room == r)
             Later(() =>
             {
                 foreach (var n in N.networked.Where(n => n.owner == player.ID).ToList()) { N.networked.Remove(n); Object.Destroy(n.go); }
                 Callback("OnPhotonPlayerDisconnected", player);
             });
+        RemovePlayer(r, player);
     }
 
     /// <summary>Another player in the client's room instantiates a prefab of Resources: its copy appears here now.</summary>
@@ -105,7 +99,7 @@ public static class PhotonServer
 
     // ---- The server's and client's work ----
 
-    internal static void Later(Action act) => N.queue.Add((Time.frameCount, Time.unscaledTime, act));
+    internal static void Later(Action act) => N.queue.Add((Time.frameCount + N.latency, act));
 
     internal static Room FindRoom(string name) => N.rooms.FirstOrDefault(r => r.Name == name);
     internal static bool Full(Room r) => r.MaxPlayers > 0 && r.players.Count >= r.MaxPlayers;
@@ -127,7 +121,6 @@ public static class PhotonServer
         N.room = r;
         N.state = ClientState.Joined;
         N.networked.Clear();
-        LobbyChanged();
     }
 
     /// <summary>The client leaves its room; the networked objects it sees are removed.</summary>
@@ -286,7 +279,7 @@ public static class PhotonServer
                 n.state = ClientState.Disconnected;
                 Callback("OnDisconnectedFromPhoton");
             }
-            while (n.queue.Count > 0 && n.queue[0].frame < Time.frameCount && n.queue[0].time + n.latency <= Time.unscaledTime)
+            while (n.queue.Count > 0 && n.queue[0].frame <= Time.frameCount)
             {
                 var act = n.queue[0].act;
                 n.queue.RemoveAt(0);
