@@ -16,6 +16,8 @@ namespace UnityEngine.Advertisements
         /// <summary>Test hook: the result the next shown ad reports (used once, then Finished again).</summary>
         public static ShowResult NextResult = ShowResult.Finished;
 
+        internal static void Reset() { NextResult = ShowResult.Finished; }
+
         public static bool IsReady() { return true; }
         public static bool IsReady(string placementId) { return true; }
 

@@ -8,6 +8,7 @@ public class RCC_Settings
 {
     static RCC_Settings instance;
     public static RCC_Settings Instance { get { return instance ?? (instance = new RCC_Settings()); } }
+    internal static void Reset() { instance = null; }
 
     /// <summary>When on, a controlled car left tipped over and slow for 3 s is set upright.</summary>
     public bool autoReset;

@@ -29,6 +29,8 @@ namespace UnityStandardAssets.CrossPlatformInput
             return pressedAt.TryGetValue(name, out frame) && Time.frameCount == frame + 1;
         }
 
+        internal static void Reset() { axes.Clear(); pressedAt.Clear(); }
+
         public static float GetAxisRaw(string name)
         {
             float value;

@@ -98,6 +98,8 @@ namespace UnityEngine.Purchasing
 
         /// <summary>The next InitiatePurchase of productId is paid and reaches ProcessPurchase.</summary>
         public static void PayNext(string productId) { paying.Add(productId); }
+
+        internal static void Reset() { paying.Clear(); }
     }
 
     class Store : IStoreController, IExtensionProvider, IAppleExtensions
