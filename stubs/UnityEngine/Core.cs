@@ -23,6 +23,9 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class RequireComponent : Attribute { public RequireComponent(Type type) { } }
 
+    /// <summary>A host entry of the engine's old master server list; the lobby rows only hold one.</summary>
+    public sealed class HostData { }
+
     public class UnityException : Exception { public UnityException(string message) : base(message) { } }
 
     /// <summary>Base of everything the engine owns; a destroyed object equals null.</summary>
