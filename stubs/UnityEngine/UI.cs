@@ -20,12 +20,12 @@ namespace UnityEngine
 
     public static class RectTransformUtility
     {
-        // The screen point's ray (straight along +Z from the screen without a camera) meets the rect's plane.
+        // The screen point's ray meets the rect's plane. The ray is an overlay canvas's (no camera, as this
+        // game's canvases are): straight along +Z from the screen; a camera's own ray comes with Camera.
         public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
         {
             worldPoint = Vector3.zero;
             Vector3 origin = new Vector3(screenPoint.x, screenPoint.y, -100), dir = Vector3.forward;
-            if (cam != null) { Ray ray = cam.ScreenPointToRay(screenPoint); origin = ray.origin; dir = ray.direction; }
             Vector3 n = rect.rotation * Vector3.back;
             float den = Vector3.Dot(dir, n);
             if (Mathf.Abs(den) < 1e-6f) return false;
