@@ -1254,6 +1254,9 @@ public class GameManager : Photon.PunBehaviour
 	/// </summary>
 	void OnLevelFinishedLoading(Scene scene, LoadSceneMode mode)
 	{
+		if(PlayerData.CharacterData == null)
+			PlayerData.CharacterData = new CharacterCreated { CharacterPrefab = PlayerPrefab.GetComponent<Item>(), CharacterName = PlayerPrefab.name };
+
 		if(!GameData.Networked)
 		{
 			var localPlayer = Instantiate(PlayerData.CharacterData.CharacterPrefab);

@@ -126,6 +126,8 @@ public class PUNHealth : Photon.PunBehaviour {
 			// turn off animator cause there's no ragodoll for non player gameObjects only
 			animator.enabled = false;
 		}
+
+		SendMessage("OnDie", playerKillerID, SendMessageOptions.DontRequireReceiver);
 	}
 
 	void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info) {
