@@ -205,6 +205,7 @@ public static class LevelScene
         var player = p.AddComponent<PUNPlayer>();
         view.ObservedComponents.Add(player);
         player.Speed = speed;
+        player.AmmoInCartridge = 12;
         player.ShootAudioSource = p.AddComponent<AudioSource>();
         player.ReloadAudioSource = p.AddComponent<AudioSource>();
         player.model = Go("Model", p.transform);
@@ -395,13 +396,13 @@ public static class LevelScene
 
         gm.DesactivateOnPause = new[] { bar, gm.ShootBt, gm.GrenadeBt, gm.PauseButton };
 
-        // The spawner: spawn points that the camera must not see, and its pool of zombies.
+        // The spawner: spawn points (two behind the wall, one in view, one out of reach) and its pool of zombies.
         var spawnerGo = Go("Enemy spawner");
         spawnerGo.AddComponent<PhotonView>();
         var spawner = spawnerGo.AddComponent<PUNEnemySpawner>();
         spawner.MaxEnemies = 3;
         spawner.EnemyPrefabs = new[] { zombiePrefab };
-        spawner.SpawnPoints = new[] { new Vector3(10, 0, -12), new Vector3(-10, 0, -12), new Vector3(0, 0, 15), new Vector3(0, 0, 60) }
+        spawner.SpawnPoints = new[] { new Vector3(8, 0, 35), new Vector3(-8, 0, 35), new Vector3(0, 0, 15), new Vector3(0, 0, 80) }
             .Select((p, i) =>
             {
                 var point = Go("Spawn point " + (i + 1), spawnerGo.transform, p);

@@ -312,7 +312,8 @@ namespace UnityEngine
         internal string Path() => parentT == null ? name : parentT.Path() + "/" + name;
 
         public Vector3 localPosition { get => localPos; set => localPos = value; }
-        public Quaternion localRotation { get => localRot; set => localRot = value; }
+        // As the engine does, a zero quaternion set as a rotation is taken as no rotation.
+        public Quaternion localRotation { get => localRot; set => localRot = Quaternion.Dot(value, value) < 1e-12f ? Quaternion.identity : value; }
         public Vector3 localScale { get => scale; set => scale = value; }
         public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRot = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentT == null ? scale : Vector3.Scale(parentT.lossyScale, scale);
