@@ -16,18 +16,14 @@ public static class LevelScene
     static Dictionary<string, Item> items;
     static GameObject zombiePrefab;
 
-    /// <summary>The character prefabs (an Item of type Character on each root), also in Resources by name.</summary>
+    /// <summary>The character prefabs ("Player" + character type, an Item of type Character on the root), in Resources by name.</summary>
     public static Item[] Characters { get { Prefabs(); return characters; } }
 
     /// <summary>An item prefab by name: Pistol, Rifle, Grenade, Ammo, Medkit.</summary>
     public static Item Prefab(string name) { Prefabs(); return items[name]; }
 
-    /// <summary>The level under the scene names the menu loads: its level buttons' maps and MenuManager's scene.</summary>
-    public static void Register()
-    {
-        SceneManager.AddScene("Road", () => Build(1));
-        SceneManager.AddScene("City", () => Build(2));
-    }
+    /// <summary>Makes the prefabs the level and the menu's characters use (again after EngineHost.Reset).</summary>
+    public static void AddPrefabs() => Prefabs();
 
     static int Layer(string name) => LayerMask.NameToLayer(name);
 
@@ -84,11 +80,8 @@ public static class LevelScene
         Resources.Add("Grenadeoffline", GrenadeItem("Grenadeoffline", false).gameObject);
         zombiePrefab = Zombie("Zombie", false, null, true);
         Resources.Add("Zombie", zombiePrefab);
-        characters = new[]
-        {
-            Character("Businessman", Item.CharacterTypes.Businessman, 10, "Quick to learn, quicker to run."),
-            Character("Hazard", Item.CharacterTypes.Hazard, 9, "Suited for the worst of it."),
-        };
+        characters = new[] { "Businessman", "OldMan", "Hazard", "SpecialForces", "GasMask" }
+            .Select(n => Character("Player" + n, System.Enum.Parse<Item.CharacterTypes>(n))).ToArray();
         foreach (var c in characters) Resources.Add(c.name, c.gameObject);
     }
 
@@ -158,7 +151,7 @@ public static class LevelScene
         health.SmallBloods = Pool("Small blood", z.transform, 3, 1f);
         var destination = z.AddComponent<SetDestination>();
         var zombie = z.AddComponent<PUNZombie>();
-        zombie.Damage = 20;
+        zombie.Damage = 10;
         zombie.ShootAudioSource = zombie.ReloadAudioSource = z.AddComponent<AudioSource>();
         zombie.InventoryTransform = Go("Inventory", z.transform, new Vector3(0, 1, -0.3f)).transform;
         zombie.GrenadeBase = Go("Hand", z.transform, new Vector3(0.3f, 1.5f, 0.3f)).transform;
@@ -179,7 +172,7 @@ public static class LevelScene
         return z;
     }
 
-    static Item Character(string name, Item.CharacterTypes type, float speed, string description)
+    static Item Character(string name, Item.CharacterTypes type, float speed = 10)
     {
         var p = Asset(name);
         p.tag = "Player";
@@ -189,7 +182,6 @@ public static class LevelScene
         item.CharacterType = type;
         item.ItemName = name;
         item.Speed = speed;
-        item.CharacterDescription = description;
         item.CharacterIcon = new Texture { name = name };
         item.Icon = new Sprite { name = name };
         p.AddComponent<Rigidbody>();
@@ -402,7 +394,7 @@ public static class LevelScene
         var spawner = spawnerGo.AddComponent<PUNEnemySpawner>();
         spawner.MaxEnemies = 3;
         spawner.EnemyPrefabs = new[] { zombiePrefab };
-        spawner.SpawnPoints = new[] { new Vector3(8, 0, 35), new Vector3(-8, 0, 35), new Vector3(0, 0, 15), new Vector3(0, 0, 80) }
+        spawner.SpawnPoints = new[] { new Vector3(2, 0, 35), new Vector3(-1, 0, 35), new Vector3(0, 0, 15), new Vector3(0, 0, 80) }
             .Select((p, i) =>
             {
                 var point = Go("Spawn point " + (i + 1), spawnerGo.transform, p);
@@ -427,4 +419,11 @@ public static class LevelScene
             return z;
         }).ToArray();
     }
+}
+
+/// <summary>The start's scene list (example/Program.cs) takes the level's prefabs and scenes from here.</summary>
+public static partial class Scenes
+{
+    static partial void AddPrefabs() => LevelScene.AddPrefabs();
+    static partial void BuildLevel(string name) => LevelScene.Build(name == "Road" ? 2 : 1);
 }
