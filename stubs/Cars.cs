@@ -1,7 +1,8 @@
 // Stands in for the car controller asset (RCC_*): a small working replacement. A player's
 // RCC_EnterExitPlayer.EnterCar puts him into the free car he stands next to (he rides hidden inside
-// it, the car can be controlled); the car then drives from the Vertical/Horizontal axes and reports
-// its speed in km/h; RCC_EnterExitCar.ExitCar sets him down beside it.
+// it, the car can be controlled); the car then drives from the Vertical/Horizontal axes (through its
+// Rigidbody's velocity when it has a moving one) and reports its speed in km/h;
+// RCC_EnterExitCar.ExitCar sets him down beside it.
 using UnityEngine;
 
 public class RCC_Settings
@@ -33,6 +34,10 @@ public class RCC_CarControllerV3 : MonoBehaviour
     void FixedUpdate()
     {
         float dt = Time.deltaTime;
+        // A car with a moving Rigidbody drives through its velocity, so what it hits slows it.
+        Rigidbody body = GetComponent<Rigidbody>();
+        bool physical = body && !body.isKinematic;
+        if (physical) forward = Vector3.Dot(body.velocity, transform.forward);
         float throttle = canControl ? Input.GetAxis("Vertical") : 0f;
         float steer = canControl ? Input.GetAxis("Horizontal") : 0f;
         forward = throttle != 0f
@@ -40,7 +45,13 @@ public class RCC_CarControllerV3 : MonoBehaviour
             : Mathf.MoveTowards(forward, 0f, Drag * dt);
         // Steering turns faster with speed, and backwards when reversing.
         transform.Rotate(0f, steer * TurnRate * dt * Mathf.Clamp(forward / 5f, -1f, 1f), 0f);
-        transform.position += transform.forward * forward * dt;
+        if (physical)
+        {
+            Vector3 v = transform.forward * forward;
+            v.y = body.velocity.y;
+            body.velocity = v;
+        }
+        else transform.position += transform.forward * forward * dt;
         speed = Mathf.Abs(forward) * 3.6f;
 
         float z = transform.eulerAngles.z;
