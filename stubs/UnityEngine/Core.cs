@@ -108,6 +108,7 @@ namespace UnityEngine
         string tagName = "Untagged";
 
         public int layer { get; set; }
+        public bool isStatic { get; set; }
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
         {
@@ -365,6 +366,7 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
         public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
+        public Transform FindChild(string n) => Find(n);
         public Transform Find(string n)
         {
             Transform t = this;
