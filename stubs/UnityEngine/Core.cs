@@ -591,6 +591,8 @@ namespace UnityEngine
             foreach (var go in all.ToList()) foreach (var c in go.components) c.destroyed = true;
             all.Clear(); destroyQueue.Clear(); building = 0; QuitRequested = false;
             Time.Reset(); Input.Reset(); Resources.Reset(); SceneManager.Reset(); Debug.Logged.Clear();
+            UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.Reset(); Advertisements.Advertisement.Reset();
+            Purchasing.StoreStandIn.Reset(); RCC_Settings.Reset();
             Application.platform = RuntimePlatform.WindowsPlayer;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         }
