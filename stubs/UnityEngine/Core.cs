@@ -108,6 +108,7 @@ namespace UnityEngine
         string tagName = "Untagged";
 
         public int layer { get; set; }
+        public bool isStatic { get; set; }
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
         {
@@ -366,6 +367,7 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
         public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
+        public Transform FindChild(string n) => Find(n);
         public Transform Find(string n)
         {
             Transform t = this;
@@ -590,6 +592,8 @@ namespace UnityEngine
             foreach (var go in all.ToList()) foreach (var c in go.components) c.destroyed = true;
             all.Clear(); destroyQueue.Clear(); building = 0; QuitRequested = false;
             Time.Reset(); Input.Reset(); Resources.Reset(); SceneManager.Reset(); Debug.Logged.Clear();
+            UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.Reset(); Advertisements.Advertisement.Reset();
+            Purchasing.StoreStandIn.Reset(); RCC_Settings.Reset();
             Application.platform = RuntimePlatform.WindowsPlayer;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         }
