@@ -115,12 +115,12 @@ public class OwnClassesTests
         EngineHost.Run(1f);
         Assert.Equal(SetDestination.States.goDestination, walker.fsm.State);
         Assert.InRange(walker.transform.position.x, 4f, 6f);
-        EngineHost.Run(1.5f);
-        Assert.Equal(SetDestination.States.ArrivedEvent, walker.fsm.State);
-        float x = walker.transform.position.x;
-        Assert.InRange(x, 10f - walker.arrivedDistance - 0.2f, 10f);
         EngineHost.Run(1f);
-        Assert.Equal(x, walker.transform.position.x);
+        // It stops on arrival, 1.5 units short of the goal, and stays there.
+        Assert.Equal(SetDestination.States.ArrivedEvent, walker.fsm.State);
+        Assert.InRange(walker.transform.position.x, 8.4f, 8.6f);
+        EngineHost.Run(1f);
+        Assert.InRange(walker.transform.position.x, 8.4f, 8.6f);
         // Sent on again after the target moved, it follows.
         goal.transform.position = new Vector3(20, 0, 0);
         walker.fsm.ChangeState(SetDestination.States.goDestination);
