@@ -111,7 +111,6 @@ namespace UnityEngine
             if (x < 0 || y < 0 || x >= width || y >= height) return;
             pixels[y * width + x] = new Color(Byte(color.r), Byte(color.g), Byte(color.b), format == TextureFormat.RGB24 ? 1f : Byte(color.a));
         }
-        public void Apply() { }
         /// <summary>The PNG stores the top row first; the texture's row 0 is its bottom.</summary>
         public byte[] EncodeToPNG()
         {
