@@ -128,4 +128,167 @@ public class OwnClassesTests
         Assert.Equal(SetDestination.States.ArrivedEvent, walker.fsm.State);
         Assert.InRange(walker.transform.position.x, 18f, 20f);
     }
+
+    static PUNHealth Actor(string name, Vector3 position, string layer = "Default")
+    {
+        GameObject go = new GameObject(name);
+        go.transform.position = position;
+        go.layer = LayerMask.NameToLayer(layer);
+        go.AddComponent<CapsuleCollider>();
+        go.AddComponent<Rigidbody>().isKinematic = true;
+        go.AddComponent<Animator>();
+        PUNHealth health = go.AddComponent<PUNHealth>();
+        health.Bloods = health.SmallBloods = new GameObject[0];
+        return health;
+    }
+
+    static ZombieWarTrailer Trailer(PUNHealth actor, ZombieWarTrailer.Takes take, ZombieWarTrailer.Actors role, params PUNHealth[] targets)
+    {
+        GameObject go = actor.gameObject;
+        if (role != ZombieWarTrailer.Actors.Sniper)
+        {
+            go.AddComponent<NavMeshAgent>();
+            go.AddComponent<SetDestination>().AgentSpeed = 4f;
+        }
+        ZombieWarTrailer trailer = go.AddComponent<ZombieWarTrailer>();
+        trailer.Take = take;
+        trailer.Actor = role;
+        trailer.AttackInterval = 0.5f;
+        trailer.Targets = System.Array.ConvertAll(targets, t => t.gameObject);
+        trailer.TargetMask = 1 << LayerMask.NameToLayer("Zombie");
+        trailer.ShootBase = new GameObject("ShootBase").transform;
+        trailer.ShootBase.SetParent(go.transform, false);
+        trailer.ShootBase.localPosition = new Vector3(0, 0.5f, 0.6f);
+        trailer.MuzzleFlashes = new GameObject[3];
+        for (int i = 0; i < 3; i++)
+        {
+            trailer.MuzzleFlashes[i] = new GameObject("Flash");
+            trailer.MuzzleFlashes[i].SetActive(false);
+        }
+        return trailer;
+    }
+
+    [Fact]
+    public void K5_TrailerActorsFindPursueAndHitTheirTargets()
+    {
+        PUNHealth survivor = null, zombie = null, far = null, near = null, survivor2 = null, eater = null, dead = null;
+        UnityEngine.UI.Slider bar = null;
+        EngineHost.Build(() =>
+        {
+            bar = new GameObject("health bar").AddComponent<UnityEngine.UI.Slider>();
+            survivor = Actor("Survivor", Vector3.zero);
+            zombie = Actor("Zombie", new Vector3(0, 0, 12), "Zombie");
+            far = Actor("FarZombie", new Vector3(40, 0, 40), "Zombie");
+            near = Actor("NearZombie", new Vector3(30, 0, 0), "Zombie");
+            Trailer(survivor, ZombieWarTrailer.Takes.Take1, ZombieWarTrailer.Actors.SurvivorBeenAttacked, far, zombie);
+            Trailer(zombie, ZombieWarTrailer.Takes.Take1, ZombieWarTrailer.Actors.Zombie, survivor).Damage = 5f;
+            zombie.GetComponent<Animator>().AddClip("Attack1", 0.4f, "Attack1", (0.2f, "SendDamageToPlayer"));
+            Trailer(Actor("Sniper", new Vector3(20, 0, 0)), ZombieWarTrailer.Takes.Take1, ZombieWarTrailer.Actors.Sniper, far, near);
+            eater = Actor("Eater", new Vector3(-20, 0, 0));
+            Trailer(eater, ZombieWarTrailer.Takes.Take1, ZombieWarTrailer.Actors.ZombieEating);
+            dead = Actor("Dead", new Vector3(-30, 0, 0));
+            dead.GetComponent<Animator>().AddClip("Dead", 1f, "Dead");
+            Trailer(dead, ZombieWarTrailer.Takes.Take1, ZombieWarTrailer.Actors.DeadAgent);
+            survivor2 = Actor("Survivor2", new Vector3(-40, 0, 0));
+            new GameObject("bar 2").AddComponent<UnityEngine.UI.Slider>();
+            Trailer(survivor2, ZombieWarTrailer.Takes.Take2, ZombieWarTrailer.Actors.SurvivorBeenAttacked, zombie).HealthBarName = "bar 2";
+        });
+
+        EngineHost.Run(0.5f);
+        Assert.True(eater.GetComponent<Animator>().GetBool("Eat"));
+        Assert.True(dead.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Dead"));
+        // Survivor and zombie run at each other; the Take2 survivor stays put.
+        Assert.True(survivor.GetComponent<Animator>().GetBool("Run"));
+        Assert.True(survivor.transform.position.z > 1f && zombie.transform.position.z < 11f);
+        Assert.Equal(new Vector3(-40, 0, 0), survivor2.transform.position);
+        Assert.Equal(zombie.gameObject, survivor2.GetComponent<ZombieWarTrailer>().target);
+
+        EngineHost.Run(4f);
+        // The closer targets were chosen, reached, faced and hit: shots by the survivor and the
+        // sniper, the zombie's bite through its attack clip's event.
+        Assert.InRange(Vector3.Distance(survivor.transform.position, zombie.transform.position), 0f, 1.6f);
+        Assert.True(zombie.currentHealth < 100f);
+        Assert.True(near.currentHealth < 100f);
+        Assert.Equal(100f, far.currentHealth);
+        Assert.True(survivor.currentHealth < 100f);
+        // The survivor's 3D bar shows its health.
+        Assert.InRange(bar.value, survivor.currentHealth / 100f - 0.001f, 0.99f);
+    }
+
+    static Item ItemPrefab(string name)
+    {
+        GameObject go = new GameObject(name);
+        Item item = go.AddComponent<Item>();
+        item.ItemName = name;
+        item.Type = Item.Types.OnlyCraftable;
+        go.AddComponent<Pickup>();
+        new GameObject("Sparkle").AddComponent<ParticleSystem>().transform.SetParent(go.transform, false);
+        EngineHost.MakeAsset(go);
+        return item;
+    }
+
+    [Fact]
+    public void G10_CraftTakesTheNeedsAndGivesTheResultElseAsksForTheRest()
+    {
+        GameManager gm = null;
+        PlayerInventory inventory = null;
+        GUICraft entry = null;
+        GUIItemDataNeed needRow = null;
+        GameObject panel = null;
+        Item wood = null, plank = null;
+        EngineHost.Build(() =>
+        {
+            wood = ItemPrefab("Wood");
+            plank = ItemPrefab("Plank");
+            // The level's GameManager and player stay asleep: only the crafting path runs.
+            GameObject level = new GameObject("GameManager");
+            level.SetActive(false);
+            gm = level.AddComponent<GameManager>();
+            GameManager.current = gm;
+            inventory = level.AddComponent<PlayerInventory>();
+            gm.LocalPlayerInventory = inventory;
+            panel = new GameObject("GetRemainingItems");
+            panel.SetActive(false);
+            gm.Panels = new[] { panel };
+            gm.ItemCraftManager = new GameObject("Crafter").AddComponent<ItemCrafterManager>();
+            for (int i = 0; i < 3; i++)
+            {
+                GameObject slot = new GameObject("Slot");
+                slot.AddComponent<GUIItemCollector>();
+                GameObject icon = new GameObject("Icon");
+                icon.transform.SetParent(slot.transform, false);
+                gm.InventoryItemsImages.Add(icon.AddComponent<UnityEngine.UI.Image>());
+                GameObject amount = new GameObject("Amount");
+                amount.transform.SetParent(slot.transform, false);
+                amount.AddComponent<UnityEngine.UI.Text>().text = "0";
+            }
+            GUICraftListLoader loader = new GameObject("CraftList").AddComponent<GUICraftListLoader>();
+            needRow = new GameObject("Need").AddComponent<GUIItemDataNeed>();
+            needRow.Num = new GameObject("Num").AddComponent<UnityEngine.UI.Text>();
+            loader.Needs = new[] { needRow };
+            entry = new GameObject("Entry").AddComponent<GUICraft>();
+            entry.CrafterLoader = loader;
+            entry.Crafter = new ItemCrafter { ItemResult = plank, CraftTime = 1f, ItemNeeds = new[] { new ItemNeed { ItemNeeded = wood, Amount = 2 } } };
+        });
+
+        inventory.AddItemByItemData(wood, 1);
+        entry.Craft();
+        EngineHost.Frame();
+        // One wood of two: the recipe is kept for the ads reward, the panel opens, nothing is taken.
+        Assert.Same(entry.Crafter, gm.itemCrafter);
+        Assert.True(panel.activeSelf);
+        Assert.Equal("X 2", needRow.Num.text);
+        Assert.True(inventory.CheckItem(wood, 1));
+
+        panel.SetActive(false);
+        inventory.AddItemByItemData(wood, 1);
+        entry.Craft();
+        EngineHost.Frame();
+        Assert.False(panel.activeSelf);
+        Assert.False(inventory.CheckItem(wood, 1));
+        EngineHost.Run(0.5f);
+        Assert.False(inventory.CheckItem(plank, 1));
+        EngineHost.Run(0.6f);
+        Assert.True(inventory.CheckItem(plank, 1));
+    }
 }
