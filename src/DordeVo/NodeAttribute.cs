@@ -3,19 +3,14 @@ using System;
 namespace DordeVo
 {
     /// <summary>
-    /// Marks a node class for the graph editor: its menu path, and whether other nodes can lead
-    /// into it. Running a graph does not read it.
+    /// Marks a node class for the graph editor with its menu path and the editor's flag for it.
+    /// Running a graph reads neither.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class)]
     public class NodeAttribute : Attribute
     {
-        public readonly string path;
-        public readonly bool hasInput;
-
-        public NodeAttribute(string path, bool hasInput)
+        public NodeAttribute(string path, bool editorFlag)
         {
-            this.path = path;
-            this.hasInput = hasInput;
         }
     }
 }
