@@ -527,7 +527,8 @@ namespace UnityEngine
 
         static object Copy(object v, Dictionary<object, object> map)
         {
-            if (v == null || v is string || v.GetType().IsPrimitive || v.GetType().IsEnum || v is Delegate) return v;
+            if (v is Delegate d) return CopyListener(d, map);
+            if (v == null || v is string || v.GetType().IsPrimitive || v.GetType().IsEnum) return v;
             if (map.TryGetValue(v, out var mapped)) return mapped;
             if (v is Object) return v;
             var type = v.GetType();
@@ -560,6 +561,24 @@ namespace UnityEngine
                 return n;
             }
             return v;
+        }
+
+        // A listener on an object inside the copy calls the copy, as the engine re-points persistent calls
+        // (their target and object argument); a closure is copied with its captured objects re-pointed.
+        static Delegate CopyListener(Delegate d, Dictionary<object, object> map)
+        {
+            object target = d.Target;
+            if (target == null || d.GetInvocationList().Length > 1) return d;
+            if (!map.TryGetValue(target, out var mapped))
+            {
+                var type = target.GetType();
+                if (!type.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute))) return d;
+                var fields = type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (!fields.Any(f => f.GetValue(target) is object o && map.ContainsKey(o))) return d;
+                mapped = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+                foreach (var f in fields) f.SetValue(mapped, f.GetValue(target) is object o && map.TryGetValue(o, out var m) ? m : f.GetValue(target));
+            }
+            return Delegate.CreateDelegate(d.GetType(), mapped, d.Method);
         }
     }
 
