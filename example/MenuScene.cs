@@ -51,10 +51,10 @@ public static class MenuScene
         return rt.gameObject;
     }
 
-    /// <summary>A character prefab: the level's own (Resources, by name) when given, else a bare one.</summary>
+    /// <summary>A character prefab ("Player" + name): the level's own (Resources) when given, else a bare one.</summary>
     static Item Character(string name, Item.CharacterTypes type, string description, float speed)
     {
-        var go = Resources.Load<GameObject>(name) ?? EngineHost.MakeAsset(new GameObject(name));
+        var go = Resources.Load<GameObject>("Player" + name) ?? EngineHost.MakeAsset(new GameObject("Player" + name));
         var item = go.GetComponent<Item>() ?? go.AddComponent<Item>();
         item.Type = Item.Types.Character; item.CharacterType = type; item.ItemName = name;
         item.CharacterDescription = description; item.Speed = speed; item.CharacterIcon = new Texture();
@@ -110,6 +110,7 @@ public static class MenuScene
             var go = Go(name, pages[page].transform);
             var item = go.AddComponent<Item>(); item.Type = type; item.ItemName = name; item.Icon = new Sprite();
             var s = go.AddComponent<ItemShop>(); s.Price = price;
+            go.AddComponent<Button>().onClick.AddListener(() => menu.ClickBuyItem(item)); // tapping an owned item shows its message
             Label(go.transform, "Name", name);
             s.PriceTxt = Label(go.transform, "Price");
             s.NotPurchased = Btn(go.transform, "Buy", () => menu.ClickBuyItem(item)).gameObject;
@@ -128,12 +129,12 @@ public static class MenuScene
         }
         var pistol = Weapon("Pistol", Item.WeaponTypes.Pistol, false, 0.4f, 20, 10, 0);
         var rifle = Weapon("Rifle", Item.WeaponTypes.Rifle, true, 0.1f, 15, 30, 2000);
-        var grenade = ShopItem(0, "Grenade", Item.Types.Grenade, 1500);
+        var grenade = ShopItem(0, "Grenade", Item.Types.Grenade, 800);
         grenade.TimeToExplote = 3; grenade.MaxDamage = 100;
         grenade.gameObject.AddComponent<Grenade>().enabled = false;
         grenade.gameObject.AddComponent<Rigidbody>().isKinematic = true;
         grenade.gameObject.AddComponent<SphereCollider>();
-        var ammo = ShopItem(1, "Ammo", Item.Types.Ammo, 500); ammo.AmmoAmount = 100;
+        var ammo = ShopItem(1, "Ammo", Item.Types.Ammo, 200); ammo.AmmoAmount = 100;
         var businessman = ShopItem(1, "Businessman", Item.Types.Character, 0);
         businessman.CharacterDescription = "Talks his way out"; businessman.Speed = 10;
         var hazard = ShopItem(1, "Hazard", Item.Types.Character, 3000);
@@ -239,7 +240,6 @@ public static class MenuScene
         GameObject Panel(string name) { var go = Go(name, chars, false); go.AddComponent<Animator>(); return go; }
         UnityAction Open(string name) => () => mm.OpenPanelByName(name);
         var welcome = Panel("Welcome").transform;
-        Btn(welcome, "New", Open("SelectCharacter"), mm.LoadDefaultCharacters);
         Btn(welcome, "MyCharacters", mm.LoadCharacters, Open("LoadCharacter"));
         Btn(welcome, "Online", mm.ConnectMultiplayer);
         Btn(welcome, "Store", Open("Shop"), mm.LoadItemsIAP);

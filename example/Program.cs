@@ -79,9 +79,9 @@ public static partial class Scenes
 }
 
 /// <summary>What the screen shows: visible texts and the buttons a click reaches; and finding them by name.</summary>
-static class View
+public static class View
 {
-    static bool Visible(GameObject go)
+    public static bool Visible(GameObject go)
     {
         if (!go.activeInHierarchy) return false;
         for (var t = go.transform; t != null; t = t.parent)
@@ -111,13 +111,17 @@ static class View
             return i < 0;
         }
         var found = EngineHost.Objects.SelectMany(g => g.GetComponents<T>()).Where(c => Match(c.transform)).ToList();
-        return found.FirstOrDefault(c => c is Button b ? Clickable(b) : Visible(c.gameObject)) ?? found.FirstOrDefault();
+        found.RemoveAll(c => found.Any(o => o != c && c.transform.parent != null && c.transform.parent.IsChildOf(o.transform))); // the outermost
+        // the last in the hierarchy is drawn on top and takes the click
+        return found.LastOrDefault(c => c is Button b ? Clickable(b) : Visible(c.gameObject)) ?? found.FirstOrDefault();
     }
+
+    static string Path(Transform t) => t.parent == null ? "" : t.parent.parent == null ? t.name : Path(t.parent) + "/" + t.name;
 
     public static void Print(List<string> log)
     {
         foreach (var t in EngineHost.Objects.SelectMany(g => g.GetComponents<Text>()))
-            if (t.enabled && t.text != "" && Visible(t.gameObject)) Console.WriteLine("  " + t.transform.parent?.name + "/" + t.name + ": " + t.text.Replace("\n", " | "));
+            if (t.enabled && t.text != "" && Visible(t.gameObject)) Console.WriteLine("  " + Path(t.transform) + ": " + t.text.Replace("\n", " | "));
         var buttons = EngineHost.Objects.SelectMany(g => g.GetComponents<Button>()).Where(Clickable).Select(b => b.name);
         Console.WriteLine("  [" + string.Join("] [", buttons) + "]");
         foreach (var l in log) Console.WriteLine("  log: " + l);

@@ -12,13 +12,13 @@ public class GUIItemPreset : MonoBehaviour
     public Item ItemPrefab;
 
     /// <summary>
-    /// Purchase state is whether a PlayerPrefs key named after this GameObject exists, so renaming
-    /// the object changes which key is read.
+    /// Purchase state is whether a PlayerPrefs key named after the item's GameObject exists, the key
+    /// ProcessPurchase saves.
     /// </summary>
     public void UpdateStatus()
     {
         Debug.Log("update status");
-        if (PlayerPrefs.HasKey(gameObject.name))
+        if (PlayerPrefs.HasKey(ItemPrefab.gameObject.name))
         {
             Purchased.SetActive(true);
             NotPurchased.SetActive(false);

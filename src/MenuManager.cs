@@ -500,6 +500,7 @@ public class MenuManager : Photon.PunBehaviour {
 					gip.Name.text = ItemsIAP [i].ItemName;
 					gip.Description = ItemsIAP [i].CharacterDescription;
 					gip.ItemPrefab = ItemsIAP [i];
+					ItemsIAPPurchased.Add (gip); gip.UpdateStatus ();
 				}
 
 				RectTransform rt = cc.GetComponent<RectTransform> ();
@@ -526,10 +527,10 @@ public class MenuManager : Photon.PunBehaviour {
 	void DrawLoadedCharacters(){
 		for (int i = 0; i < CharactersCreated.ToArray().Length; i++) {
 			bool flagExisting = false;
-			// A badge is matched by its visible name, so two created characters with equal names
-			// get only one badge.
+			// A live badge is matched by its visible name, so two created characters with equal
+			// names get only one badge; a deleted character's badge no longer counts.
 			foreach (CharacterBadge cb in characteBadges) {
-				if (cb.GUIName.text == CharactersCreated[i].CharacterName) {
+				if (cb && cb.GUIName.text == CharactersCreated[i].CharacterName) {
 					flagExisting = true;
 					break;
 				}
@@ -572,12 +573,11 @@ public class MenuManager : Photon.PunBehaviour {
 
         foreach (CharacterCreated cc in CharactersCreated)
         {
-            // The match compares prefab and name, but Remove is given the argument, which only
-            // succeeds if it is the same object already in the list. The loop breaks straight
-            // after, so the list is not changed while it is being enumerated.
+            // Every entry with the same prefab and name goes, the duplicates that repeated
+            // LoadCharacters calls append included. The loop breaks straight after the change.
             if (cc.CharacterPrefab == character.CharacterPrefab && cc.CharacterName == character.CharacterName)
             {
-				CharactersCreated.Remove (character);
+				CharactersCreated.RemoveAll (c => c.CharacterPrefab == character.CharacterPrefab && c.CharacterName == character.CharacterName);
                 // Deleting the preset-name key removes the only saved record, so the character
                 // does not return on the next LoadCharacters.
                 PlayerPrefs.DeleteKey(character.CharacterPrefab.gameObject.name);
