@@ -78,7 +78,7 @@ public static partial class Scenes
     static partial void BuildLevel(string name);
 }
 
-/// <summary>What the screen shows: visible texts and the buttons a click reaches; and finding them by name.</summary>
+/// <summary>What the screen shows: visible texts, bar values and the buttons a click reaches; and finding them by name.</summary>
 public static class View
 {
     public static bool Visible(GameObject go)
@@ -122,6 +122,9 @@ public static class View
     {
         foreach (var t in EngineHost.Objects.SelectMany(g => g.GetComponents<Text>()))
             if (t.enabled && t.text != "" && Visible(t.gameObject)) Console.WriteLine("  " + Path(t.transform) + ": " + t.text.Replace("\n", " | "));
+        foreach (var go in EngineHost.Objects.Where(Visible))
+            foreach (var v in go.GetComponents<Scrollbar>().Select(x => x.value).Concat(go.GetComponents<Slider>().Select(x => x.value)))
+                Console.WriteLine("  " + Path(go.transform) + " = " + v.ToString("0.##", CultureInfo.InvariantCulture));
         var buttons = EngineHost.Objects.SelectMany(g => g.GetComponents<Button>()).Where(Clickable).Select(b => b.name);
         Console.WriteLine("  [" + string.Join("] [", buttons) + "]");
         foreach (var l in log) Console.WriteLine("  log: " + l);
