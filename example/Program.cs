@@ -111,12 +111,14 @@ public static class View
             return i < 0;
         }
         var found = EngineHost.Objects.SelectMany(g => g.GetComponents<T>()).Where(c => Match(c.transform)).ToList();
-        found.RemoveAll(c => found.Any(o => o != c && c.transform.parent != null && c.transform.parent.IsChildOf(o.transform))); // the outermost
+        var all = found.ToList();
+        found.RemoveAll(c => all.Any(o => c.transform.parent != null && c.transform.parent.IsChildOf(o.transform))); // the outermost
         // the last in the hierarchy is drawn on top and takes the click
         return found.LastOrDefault(c => c is Button b ? Clickable(b) : Visible(c.gameObject)) ?? found.FirstOrDefault();
     }
 
-    static string Path(Transform t) => t.parent == null ? "" : t.parent.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+    // the path below the root (the canvas)
+    static string Path(Transform t) => t.parent == null || t.parent.parent == null ? t.name : Path(t.parent) + "/" + t.name;
 
     public static void Print(List<string> log)
     {
