@@ -164,6 +164,9 @@ public static class LevelScene
         if (shooter)
         {
             zombie.CanShoot = zombie.CanThrowGrenade = true;
+            var held = (GameObject)Object.Instantiate(Resources.Load("Grenadeoffline"), zombie.InventoryTransform);
+            held.name = "Grenade";
+            zombie.StartGrenades.Add(held.GetComponent<Grenade>());
             zombie.Damage = 5;
             zombie.ProbabilityToThrowGrenade = 300;
             zombie.DistanceToAttack = 10;
@@ -269,6 +272,11 @@ public static class LevelScene
         (ground.size, ground.center) = (new Vector3(400, 1, 400), new Vector3(0, -0.5f, 0));
         var wall = Go("Wall", null, new Vector3(0, 0, 30)).AddComponent<BoxCollider>();
         (wall.size, wall.center) = (new Vector3(40, 4, 1), new Vector3(0, 2, 0));
+        var fire = Go("Fire", null, new Vector3(-6, 0, 0));
+        fire.AddComponent<ParticleSystem>();
+        var burn = fire.AddComponent<BoxCollider>();
+        (burn.isTrigger, burn.size, burn.center) = (true, new Vector3(2, 2, 2), new Vector3(0, 1, 0));
+        fire.AddComponent<ApplyDamageOnTrigger>().Damage = 25;
         var camera = Go("Main Camera", null, new Vector3(0, 4.6f, -9.7f));
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
@@ -386,7 +394,7 @@ public static class LevelScene
         gm.NickNameInputField = Go("Nickname", gm.MenuGroup.transform).AddComponent<InputField>();
         gm.PlayButton = Btn(gm.MenuGroup.transform, "Play", gm.NickNameEntered).gameObject;
 
-        gm.DesactivateOnPause = new[] { bar, gm.ShootBt, gm.GrenadeBt, gm.PauseButton };
+        gm.DesactivateOnPause = new[] { gm.ShootBt, gm.GrenadeBt, gm.PauseButton };
 
         // The spawner: spawn points (two behind the wall, one in view, one out of reach) and its pool of zombies.
         var spawnerGo = Go("Enemy spawner");
