@@ -661,6 +661,7 @@ public class GameManager : Photon.PunBehaviour
 		// Score and time are cleared only after the texts are filled, so the panel shows the final
 		// values.
 		PlayerData.Score = 0;
+		Score = 0;
 		PlayerData.TimeInGame = 0;
 
 		isEnding = true;

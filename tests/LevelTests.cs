@@ -95,6 +95,17 @@ public class LevelTests : IDisposable
         Tap("Level2");
         Assert.Equal("Level 2", Text("StartLevelPopUp/Message"));
         Assert.True(Shown("StartLevelPopUp/Yes"));
+        Tap("StartLevelPopUp/No");
+        Tap("Level3");
+        Tap("LevelPurchasePopUp/Yes");
+        Assert.Equal("NOT ENOUGH MONEY", Text("MessagePopUp/Message"));
+        Tap("MessagePopUp/OK");
+        Menu.money = 6000;
+        Tap("Level3");
+        Tap("LevelPurchasePopUp/Yes");
+        Assert.Equal((1000, "true"), (PlayerPrefs.GetInt("Money"), PlayerPrefs.GetString("Level3")));
+        Tap("Level3");
+        Assert.True(Shown("StartLevelPopUp/Yes"));
     }
 
     [Fact]
@@ -372,5 +383,21 @@ public class LevelTests : IDisposable
         EngineHost.Frame();
         Assert.StartsWith("LOADING 30", Gm.LoadingAmountText.text);
         Assert.Equal(0.3f, Gm.LoadingSlider.value, 3);
+    }
+
+    [Fact]
+    public void Rules_GameOverThenHomePaysTheRunsScoreOnce()
+    {
+        Play("Ann");
+        Equip(0);
+        Zombie(8);
+        for (int i = 0; i < 4; i++) Fire();
+        Health.TakeDamage(100, Vector3.zero, Vector3.zero, false, 0);
+        EngineHost.Run(1);
+        Assert.Equal(1040, Menu.money);
+        Click("Game over/Home");
+        EngineHost.Run(0.5f);
+        Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+        Assert.Equal(1040, PlayerPrefs.GetInt("Money"));
     }
 }
