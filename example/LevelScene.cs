@@ -7,7 +7,6 @@ using System.Linq;
 using DordeVo;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static class LevelScene
@@ -18,9 +17,6 @@ public static class LevelScene
 
     /// <summary>The character prefabs ("Player" + character type, an Item of type Character on the root), in Resources by name.</summary>
     public static Item[] Characters { get { Prefabs(); return characters; } }
-
-    /// <summary>An item prefab by name: Pistol, Rifle, Grenade, Ammo, Medkit.</summary>
-    public static Item Prefab(string name) { Prefabs(); return items[name]; }
 
     /// <summary>Makes the prefabs the level and the menu's characters use (again after EngineHost.Reset).</summary>
     public static void AddPrefabs() => Prefabs();
@@ -99,8 +95,8 @@ public static class LevelScene
         {
             go.AddComponent<SphereCollider>().isTrigger = true;
             go.AddComponent<Pickup>();
+            items[name] = item;
         }
-        if (name != "Grenadeoffline") items[name] = item;
         return item;
     }
 
@@ -175,7 +171,7 @@ public static class LevelScene
         return z;
     }
 
-    static Item Character(string name, Item.CharacterTypes type, float speed = 10)
+    static Item Character(string name, Item.CharacterTypes type)
     {
         var p = Asset(name);
         p.tag = "Player";
@@ -184,7 +180,6 @@ public static class LevelScene
         item.Type = Item.Types.Character;
         item.CharacterType = type;
         item.ItemName = name;
-        item.Speed = speed;
         item.CharacterIcon = new Texture { name = name };
         item.Icon = new Sprite { name = name };
         p.AddComponent<Rigidbody>();
@@ -199,7 +194,6 @@ public static class LevelScene
         p.AddComponent<RCC_EnterExitPlayer>();
         var player = p.AddComponent<PUNPlayer>();
         view.ObservedComponents.Add(player);
-        player.Speed = speed;
         player.AmmoInCartridge = 12;
         player.ShootAudioSource = p.AddComponent<AudioSource>();
         player.ReloadAudioSource = p.AddComponent<AudioSource>();
