@@ -7,7 +7,6 @@ using System.Linq;
 using DordeVo;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static class LevelScene
@@ -18,9 +17,6 @@ public static class LevelScene
 
     /// <summary>The character prefabs ("Player" + character type, an Item of type Character on the root), in Resources by name.</summary>
     public static Item[] Characters { get { Prefabs(); return characters; } }
-
-    /// <summary>An item prefab by name: Pistol, Rifle, Grenade, Ammo, Medkit.</summary>
-    public static Item Prefab(string name) { Prefabs(); return items[name]; }
 
     /// <summary>Makes the prefabs the level and the menu's characters use (again after EngineHost.Reset).</summary>
     public static void AddPrefabs() => Prefabs();
@@ -99,8 +95,8 @@ public static class LevelScene
         {
             go.AddComponent<SphereCollider>().isTrigger = true;
             go.AddComponent<Pickup>();
+            items[name] = item;
         }
-        if (name != "Grenadeoffline") items[name] = item;
         return item;
     }
 
@@ -164,6 +160,9 @@ public static class LevelScene
         if (shooter)
         {
             zombie.CanShoot = zombie.CanThrowGrenade = true;
+            var held = (GameObject)Object.Instantiate(Resources.Load("Grenadeoffline"), zombie.InventoryTransform);
+            held.name = "Grenade";
+            zombie.StartGrenades.Add(held.GetComponent<Grenade>());
             zombie.Damage = 5;
             zombie.ProbabilityToThrowGrenade = 300;
             zombie.DistanceToAttack = 10;
@@ -172,7 +171,7 @@ public static class LevelScene
         return z;
     }
 
-    static Item Character(string name, Item.CharacterTypes type, float speed = 10)
+    static Item Character(string name, Item.CharacterTypes type)
     {
         var p = Asset(name);
         p.tag = "Player";
@@ -181,7 +180,6 @@ public static class LevelScene
         item.Type = Item.Types.Character;
         item.CharacterType = type;
         item.ItemName = name;
-        item.Speed = speed;
         item.CharacterIcon = new Texture { name = name };
         item.Icon = new Sprite { name = name };
         p.AddComponent<Rigidbody>();
@@ -196,7 +194,6 @@ public static class LevelScene
         p.AddComponent<RCC_EnterExitPlayer>();
         var player = p.AddComponent<PUNPlayer>();
         view.ObservedComponents.Add(player);
-        player.Speed = speed;
         player.AmmoInCartridge = 12;
         player.ShootAudioSource = p.AddComponent<AudioSource>();
         player.ReloadAudioSource = p.AddComponent<AudioSource>();
@@ -269,6 +266,11 @@ public static class LevelScene
         (ground.size, ground.center) = (new Vector3(400, 1, 400), new Vector3(0, -0.5f, 0));
         var wall = Go("Wall", null, new Vector3(0, 0, 30)).AddComponent<BoxCollider>();
         (wall.size, wall.center) = (new Vector3(40, 4, 1), new Vector3(0, 2, 0));
+        var fire = Go("Fire", null, new Vector3(-6, 0, 0));
+        fire.AddComponent<ParticleSystem>();
+        var burn = fire.AddComponent<BoxCollider>();
+        (burn.isTrigger, burn.size, burn.center) = (true, new Vector3(2, 2, 2), new Vector3(0, 1, 0));
+        fire.AddComponent<ApplyDamageOnTrigger>().Damage = 25;
         var camera = Go("Main Camera", null, new Vector3(0, 4.6f, -9.7f));
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
@@ -386,7 +388,7 @@ public static class LevelScene
         gm.NickNameInputField = Go("Nickname", gm.MenuGroup.transform).AddComponent<InputField>();
         gm.PlayButton = Btn(gm.MenuGroup.transform, "Play", gm.NickNameEntered).gameObject;
 
-        gm.DesactivateOnPause = new[] { bar, gm.ShootBt, gm.GrenadeBt, gm.PauseButton };
+        gm.DesactivateOnPause = new[] { gm.ShootBt, gm.GrenadeBt, gm.PauseButton };
 
         // The spawner: spawn points (two behind the wall, one in view, one out of reach) and its pool of zombies.
         var spawnerGo = Go("Enemy spawner");
