@@ -79,6 +79,7 @@ public static class LevelScene
         characters = new[] { "Businessman", "OldMan", "Hazard", "SpecialForces", "GasMask" }
             .Select(n => Character("Player" + n, System.Enum.Parse<Item.CharacterTypes>(n))).ToArray();
         foreach (var c in characters) Resources.Add(c.name, c.gameObject);
+        LevelItems.Prefabs(items, characters);
     }
 
     /// <summary>An item as it lies in the world: a pickup that glows, on the Default layer.</summary>
@@ -420,6 +421,7 @@ public static class LevelScene
             z.GetComponent<PUNZombie>().Pickups = pickups;
             return z;
         }).ToArray();
+        LevelItems.Build(gm, ui, items);
     }
 }
 

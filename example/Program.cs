@@ -37,6 +37,11 @@ while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
                 if (b == null || !b.Press()) Console.WriteLine("no button to click: " + rest);
                 break;
             case "hover": View.Find<Transform>(rest)?.gameObject.SendMessage("Hover", SendMessageOptions.DontRequireReceiver); break;
+            case "drag":
+                var ends = rest.Split(" onto ");
+                if (ends.Length != 2 || View.Find<Transform>(ends[0]) is not Transform from || View.Find<Transform>(ends[1]) is not Transform to) { Console.WriteLine("nothing to drag: " + rest); break; }
+                View.Drag(from.gameObject, to.gameObject);
+                break;
             case "type":
                 var f = View.Find<InputField>(a1);
                 if (f == null) { Console.WriteLine("no field: " + a1); break; }
@@ -52,7 +57,7 @@ while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
                 if (sb != null) sb.value = F(w[2]); else if (sl != null) sl.value = F(w[2]); else Console.WriteLine("no scrollbar: " + a1);
                 break;
             case "wait": EngineHost.Run(F(a1)); break;
-            default: Console.WriteLine("commands: click|hover <name or path>, type <field> <text>, key <KeyCode> down|up, button <name> down|up, axis <name> <value>, mouse <0|1> down|up, scroll <name> <value>, wait <seconds>, quit"); continue;
+            default: Console.WriteLine("commands: click|hover <name or path>, drag <name or path> onto <name or path>, type <field> <text>, key <KeyCode> down|up, button <name> down|up, axis <name> <value>, mouse <0|1> down|up, scroll <name> <value>, wait <seconds>, quit"); continue;
         }
     }
     catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) { Console.WriteLine("bad command: " + line); continue; }
@@ -118,6 +123,16 @@ public static class View
     }
 
     // the path below the root (the canvas)
+    /// <summary>A pointer dragged from one object and released over another: the handlers the event system would call.</summary>
+    public static void Drag(GameObject from, GameObject to)
+    {
+        var data = new UnityEngine.EventSystems.PointerEventData { pointerDrag = from, pointerEnter = to, position = new Vector2(100, 40) };
+        foreach (var h in from.GetComponents<UnityEngine.EventSystems.IBeginDragHandler>()) h.OnBeginDrag(data);
+        foreach (var h in from.GetComponents<UnityEngine.EventSystems.IDragHandler>()) h.OnDrag(data);
+        foreach (var h in to.GetComponents<UnityEngine.EventSystems.IDropHandler>()) h.OnDrop(data);
+        foreach (var h in from.GetComponents<UnityEngine.EventSystems.IEndDragHandler>()) h.OnEndDrag(data);
+    }
+
     static string Path(Transform t) => t.parent == null || t.parent.parent == null ? t.name : Path(t.parent) + "/" + t.name;
 
     public static void Print(List<string> log)

@@ -119,6 +119,7 @@ public class ButtonWithNotification : PunBehaviour
                     {
                         useAndDropGo.transform.FindChild("Button (use)").gameObject.SetActive(true);
                     }
+                    timer = 0;
                     useAndDropGo.SetActive(true);
                 }
             }

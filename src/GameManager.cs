@@ -162,14 +162,19 @@ public class GameManager : Photon.PunBehaviour
 
 		List<Item> itemsInInventory = new List<Item>();
 
+		// An item no longer held is saved as none.
+		foreach (Item known in Items) PlayerPrefs.DeleteKey(PlayerData.CharacterData.CharacterName + known.name + "AMOUNT");
 		foreach (ItemInInventory item in LocalPlayerInventory.ItemsInInventory) 
 		{
-			// Only empty slots are skipped. An item no longer held keeps its earlier "true" flag
-			// and amount.
+			// Only empty slots are skipped.
 			if(item.Item != null)
 			{
 				Text text = LocalPlayerInventory.GetChildOfParent(item.Image.transform.parent, item.Image.transform.parent);
-				PlayerPrefs.SetInt(PlayerData.CharacterData.CharacterName + item.Item.name + "AMOUNT", int.Parse(text.text));
+				int amount = int.Parse(text.text);
+				// Grenades each have an icon of their own, so their amounts add up.
+				if(item.Item.Type == Item.Types.Grenade)
+					amount += PlayerPrefs.GetInt(PlayerData.CharacterData.CharacterName + item.Item.name + "AMOUNT");
+				PlayerPrefs.SetInt(PlayerData.CharacterData.CharacterName + item.Item.name + "AMOUNT", amount);
 				PlayerPrefs.SetString(PlayerData.CharacterData.CharacterName + item.Item.name, "true");					
 			}
 		}

@@ -62,6 +62,7 @@ public class Pickup : Photon.PunBehaviour
                 }
 
                 PlayerInventory pInventory = other.GetComponent<PlayerInventory>();
+                if (!pInventory.CanPickupItem(item)) return; // full: it stays where it lies
                 pInventory.AddItem(item);
                 particleSy.gameObject.SetActive(false);
                 gameObject.SetActive(false);

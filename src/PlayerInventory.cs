@@ -115,15 +115,15 @@ public class PlayerInventory : Photon.PunBehaviour {
 	}
 
 	/// <summary>
-	/// Counts distinct ItemName values, not entries. For example, three pistol entries and one
-	/// grenade entry give 2.
+	/// Counts the icons in use, not entries. For example, three pistol entries (one icon) and two
+	/// grenade entries (an icon each) give 3.
 	/// </summary>
 	private int GetSlotsUsed() {
 		int used = 0;
-		List<string> itemList = new List<string>();
+		List<Image> itemList = new List<Image>();
 		foreach(ItemInInventory mItem in ItemsInInventory) {
-			if(!itemList.Contains(mItem.Item.ItemName)) {
-				itemList.Add(mItem.Item.ItemName);
+			if(!itemList.Contains(mItem.Image)) {
+				itemList.Add(mItem.Image);
 				used++;
 			}
 		}
@@ -164,8 +164,8 @@ public class PlayerInventory : Photon.PunBehaviour {
 			}
 
 			// When every slot is taken, a pickup is still allowed if an icon already holds an item
-			// with the same name.
-			if(exists && itemR.ItemName == _item.ItemName) {
+			// with the same name, unless it is a grenade, which needs an icon of its own.
+			if(exists && itemR.ItemName == _item.ItemName && itemR.Type != Item.Types.Grenade) {
 				return true;
 			}
 		}
@@ -356,17 +356,17 @@ public class PlayerInventory : Photon.PunBehaviour {
 		for (int i = 0; i < itemsToRemove; i++) {
 			
 			ItemInInventory itemToRemove = null;
+			ItemInInventory own = ItemsInInventory.Find(m => m.Item == item);
 			foreach(ItemInInventory mItem in ItemsInInventory) {
-				// Matching by name means any unit with that name may be taken, not only the passed
-				// instance.
-				if(mItem.Item == item || mItem.Item.ItemName == item.ItemName ) {
+				// The passed instance is taken when it is held, else any unit with that name.
+				if(own != null ? mItem == own : mItem.Item.ItemName == item.ItemName ) {
 					itemToRemove = mItem;
 					Text textComponentAmount = GetChildOfParent(itemToRemove.Image.transform.parent, itemToRemove.Image.transform.parent);
 					int amountz = int.Parse(textComponentAmount.text);
-					// A shown amount of 0 stays at 0 and the icon is emptied.
+					// The icon is emptied once the shown amount is 0.
 					if(amountz > 0) {
 						amountz--;
-					}else {
+					}if(amountz == 0) {
 
 						//Lo quitamos de la vista
 						itemToRemove.Image.sprite = GameManager.current.InventoryEmptySpaceIcon;
@@ -385,8 +385,8 @@ public class PlayerInventory : Photon.PunBehaviour {
 	}
 
 	/// <summary>
-	/// Sets the slot's amount to 0 and empties its icon, but removes and destroys only the entry
-	/// whose Item is usingItem.
+	/// Removes and destroys the entry whose Item is usingItem; UseItem already took it from the
+	/// slot's amount and emptied the icon at 0.
 	/// </summary>
 	public void RemoveUsingItem() {
 		ItemInInventory itemInv = null;
@@ -394,13 +394,6 @@ public class PlayerInventory : Photon.PunBehaviour {
 			foreach(Image icon in GameManager.current.InventoryItemsImages) {
 				if(mItem.Item == usingItem && mItem.Image == icon) {
 					itemInv = mItem;
-
-					//Lo quitamos de la vista
-					itemInv.Image.sprite = GameManager.current.InventoryEmptySpaceIcon;
-					Text textComponentAmount = GetChildOfParent(mItem.Image.transform.parent, mItem.Image.transform.parent);
-					int amountToRemove = int.Parse(textComponentAmount.text);
-					amountToRemove = 0;
-					textComponentAmount.text = amountToRemove.ToString();
 					break;
 				}
 			}
@@ -441,7 +434,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 		ItemInInventory itemInv = null;
 		int amount = -9999;
 		foreach(ItemInInventory mItem in ItemsInInventory) {
-			if(mItem.Image == iconImage) {
+			if(mItem.Image == iconImage && mItem.Item != usingItem) {
 				itemInv = mItem;
 				Text textComponentAmount = GetChildOfParent(mItem.Image.transform.parent, mItem.Image.transform.parent);
 				amount = int.Parse(textComponentAmount.text);
@@ -625,6 +618,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 			GameManager.current.InventoryItemsImages[i].sprite = GMI.Icon;
 				ItemInInventory item = new ItemInInventory();
 				item.Image = GameManager.current.InventoryItemsImages[i];
+				item.Image.transform.parent.GetComponent<GUIItemCollector>().Item = GMI;
 				Text textComponentAmount = GetChildOfParent(item.Image.transform.parent, item.Image.transform.parent);
 				textComponentAmount.text = ItemAmountInList(mItem, StartItems).ToString();
 			item.Item = GMI;

@@ -156,6 +156,7 @@ namespace UnityEngine
                 var old = transform; var rt = new RectTransform();
                 rt.TakeOver(old); Attach(rt); return rt;
             }
+            if (typeof(UI.Graphic).IsAssignableFrom(type) && !(transform is RectTransform)) AddComponent(typeof(RectTransform)); // as the engine's graphics require
             var c = (Component)Activator.CreateInstance(type);
             Attach(c);
             if (activeInHierarchy && !isAsset) EngineHost.Wake(c);
