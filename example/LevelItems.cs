@@ -86,7 +86,7 @@ public static class LevelItems
         Btn(ui, "Open crafting", () => gm.OpenPanelByName("Crafting"));
 
         // East of the start, in a row the player walks along after turning right.
-        var lying = new[] { "Scrap", "Scrap", "Medkit", "Rifle", "Grenade", "Ammo" };
+        var lying = new[] { "Ammo", "Scrap", "Scrap", "Medkit", "Rifle", "Grenade" };
         for (int i = 0; i < lying.Length; i++)
         {
             var pickup = Object.Instantiate(items[lying[i]].gameObject);

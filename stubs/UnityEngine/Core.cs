@@ -733,6 +733,7 @@ namespace UnityEngine
         /// <summary>One frame of the engine's loop.</summary>
         public static void Frame(float dt = 0.02f)
         {
+            DestroyDue(); // what the host's own calls (clicks) destroyed goes before this frame's physics, as in the engine
             Time.Advance(dt);
             Input.BeginFrame();
             foreach (var c in Live(c => !c.started).ToList())
@@ -750,13 +751,18 @@ namespace UnityEngine
             RunCoroutines(false);
             Send("LateUpdate");
             RunCoroutines(true);
+            DestroyDue();
+            SceneManager.EndOfFrame();
+            Input.EndFrame();
+        }
+
+        static void DestroyDue()
+        {
             foreach (var d in destroyQueue.Where(d => d.time <= Time.time).ToList())
             {
                 destroyQueue.Remove(d);
                 DestroyNow(d.obj);
             }
-            SceneManager.EndOfFrame();
-            Input.EndFrame();
         }
 
         static void RunInvokes()
