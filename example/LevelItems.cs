@@ -43,7 +43,7 @@ public static class LevelItems
         foreach (var c in characters) c.GetComponent<PUNPlayer>().GrenadeBase.localRotation = Quaternion.Euler(-35, 0, 0);
     }
 
-    /// <summary>The scene's part: drag and drop, the crafting panel and its button, pickups east of the start.</summary>
+    /// <summary>The scene's part: drag and drop, the crafting panel and its button, pickups behind the start.</summary>
     public static void Build(GameManager gm, Transform ui, Dictionary<string, Item> items)
     {
         foreach (var icon in gm.InventoryItemsImages)
@@ -85,13 +85,13 @@ public static class LevelItems
         gm.Panels = gm.Panels.Append(craft).ToArray();
         Btn(ui, "Open crafting", () => gm.OpenPanelByName("Crafting"));
 
-        // East of the start, in a row the player walks along after turning right.
+        // A row behind the start, that the player walks over backwards.
         var lying = new[] { "Ammo", "Scrap", "Scrap", "Medkit", "Rifle", "Grenade" };
         for (int i = 0; i < lying.Length; i++)
         {
             var pickup = Object.Instantiate(items[lying[i]].gameObject);
             pickup.name = lying[i];
-            pickup.transform.position = new Vector3(5 + 2 * i, 0, 0);
+            pickup.transform.position = new Vector3(0, 0, -5 - 2 * i);
         }
     }
 }

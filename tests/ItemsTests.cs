@@ -42,17 +42,15 @@ public class ItemsTests : IDisposable
     static void Click(string path) { Assert.True(View.Find<Button>(path)?.Press() == true, path); EngineHost.Frame(); }
     static void Use(int slot) { Click("Slot " + slot + "/Icon"); Click("Slot " + slot + "/Button (use)"); }
     static void Drop(int slot) { Click("Slot " + slot + "/Icon"); Click("Slot " + slot + "/Button (drop)"); }
-    static void Hold(string axis, float seconds) { Input.SetAxis(axis, 1); EngineHost.Run(seconds); Input.SetAxis(axis, 0); EngineHost.Frame(); }
-    static void Walk(float metres) => Hold("Vertical", metres / 10);
-    static void TurnRight() => Hold("Horizontal", 0.6f);
+    /// <summary>Forward, or backward for negative metres.</summary>
+    static void Walk(float metres) { Input.SetAxis("Vertical", Mathf.Sign(metres)); EngineHost.Run(Mathf.Abs(metres) / 10); Input.SetAxis("Vertical", 0); EngineHost.Frame(); }
 
-    /// <summary>East along the row of pickups: the ammo (used at once, to free its slot), then both scraps.</summary>
+    /// <summary>Back along the row of pickups: the ammo (used at once, to free its slot), then both scraps.</summary>
     static void GatherScrap()
     {
-        TurnRight();
-        Walk(5.5f);
+        Walk(-5.5f);
         Use(4);
-        Walk(4);
+        Walk(-4);
     }
 
     /// <summary>Scrap gathered and crafted into a second grenade, which takes slot 4.</summary>
@@ -81,15 +79,14 @@ public class ItemsTests : IDisposable
     {
         Play();
         Assert.Equal("1 1 1 1 0", Slots());
-        TurnRight();
-        Walk(5.5f);
+        Walk(-5.5f);
         Assert.Equal("1 1 1 1 1", Slots());
         Assert.Equal("Ammo", Icon(4));
         Use(4);
         Assert.Equal((1036, 1036), (Player.BulletsAmmount, PlayerPrefs.GetInt("AnnPlayerBulletsAmount")));
         Assert.Equal(("0", "Empty slot"), (Slots()[^1..], Icon(4)));
 
-        Walk(6);
+        Walk(-6);
         Assert.Equal("1 1 1 2 2", Slots());
         Use(1);
         var rifle = Inventory.usingItem;
@@ -97,7 +94,7 @@ public class ItemsTests : IDisposable
         Assert.Same(Player.PistolBase, rifle.transform.parent);
         Assert.Same(rifle.transform.Find("shootbase"), Player.ShootBase);
         Assert.Equal(("1 0 1 2 2", "Empty slot"), (Slots(), Icon(1)));
-        Walk(4);
+        Walk(-4);
         Assert.Equal(("1 1 1 2 2", "Rifle"), (Slots(), Icon(1)));
         // Every icon is taken: the grenade, which needs one of its own, stays where it lies, spinning.
         var grenade = Lying("Grenade");
@@ -254,7 +251,7 @@ public class ItemsTests : IDisposable
         // No icon is left for a third grenade, though medkits still stack.
         Assert.False(Inventory.CanPickupItem(Prefab("Grenade")));
         Assert.True(Inventory.CanPickupItem(Prefab("Medkit")));
-        Walk(6);
+        Walk(-6);
         Assert.True(Lying("Grenade").activeSelf);
         Assert.Equal("1 2 1 2 1", Slots());
         Assert.All(Inventory.ItemsInInventory, i => Assert.NotNull(i.Image));
