@@ -50,6 +50,8 @@ namespace UnityEngine
 
         /// <summary>Back to the default state with the parameters cleared.</summary>
         public void Rebind() { values.Clear(); triggers.Clear(); current = null; time = 0; }
+        // As in the engine, an animator switched off starts again from its default state.
+        void OnDisable() => Rebind();
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
