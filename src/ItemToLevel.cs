@@ -84,6 +84,9 @@ public class ItemToLevel : Photon.PunBehaviour {
 					grenadeComp.Initialize(GameManager.current.Player.PlayerGrenades,PlayerData.InventoryTransform, PlayerData.GrenadeBase, GameManager.current.Player.ThrowGrenadeForce, gameObject);
 					grenadeComp.Pickuped();
 				}
+				// The grenade taken in hand is the next one thrown.
+				GameManager.current.Player.PlayerGrenades.Remove(grenadeComp);
+				GameManager.current.Player.PlayerGrenades.Insert(0, grenadeComp);
 			}
 			transform.localPosition = Vector3.zero;
 

@@ -256,14 +256,17 @@ public class ItemsTests : IDisposable
         Assert.Equal("1 2 1 2 1", Slots());
         Assert.All(Inventory.ItemsInInventory, i => Assert.NotNull(i.Image));
 
+        // Taken in hand, put back for the other one: the one in hand is thrown, and the right slot empties.
         var first = Inventory.ItemsInInventory[2].Item;
+        Use(2);
         Use(4);
         Input.SetMouseButton(1, true);
         EngineHost.Frame();
         Input.SetMouseButton(1, false);
         EngineHost.Run(3);
         Assert.Equal(("1 2 1 2 0", "Grenade", "Empty slot"), (Slots(), Icon(2), Icon(4)));
-        Assert.True(first != null);
+        Assert.True(first != null && !first.gameObject.activeSelf);
+        Assert.Equal(100, Health.currentHealth);
         Assert.Same(first, Inventory.ItemsInInventory.Single(i => i.Item.name == "Grenade").Item);
     }
 
