@@ -132,7 +132,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 	public void DeleteAll() {
 		ItemsInInventory = new List<ItemInInventory>();
 		if(usingItem) {
-			Destroy(usingItem);
+			Destroy(usingItem.gameObject);
 		}
 		usingItem = null;
 

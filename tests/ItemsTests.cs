@@ -126,6 +126,13 @@ public class ItemsTests : IDisposable
         Assert.All(cells, c => Assert.Same(Gm.LargeInventoryContent, c.parent));
         Assert.Equal(new[] { new Vector2(3, -3), new Vector2(56, -3), new Vector2(3, -56) }, new[] { cells[0], cells[1], cells[5] }.Select(c => c.anchoredPosition));
         Assert.Equal("Scrap", cells[5].GetComponent<GUIItemCollector>().Icon.sprite.name);
+
+        Use(1);
+        var held = Inventory.usingItem.gameObject;
+        Inventory.DeleteAll();
+        EngineHost.Frame();
+        Assert.True(held == null);
+        Assert.Equal(("0 0 0 0 0", "Empty slot"), (Slots(), Icon(0)));
     }
 
     [Fact]
