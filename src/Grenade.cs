@@ -216,7 +216,7 @@ public class Grenade : Photon.PunBehaviour{
 			if (rb != null && rb.gameObject != gameObject && rb.GetComponent<PUNHealth>() != null)
 			{
 				float distance = (transform.position - rb.transform.position).magnitude;
-				float distancePercentage = 1 - (distance / Radius);
+				float distancePercentage = Mathf.Max(0, 1 - (distance / Radius)); // a body only reaching in is not healed
 
 				if (GameData.Networked)
 				{
@@ -235,7 +235,7 @@ public class Grenade : Photon.PunBehaviour{
 				
 				if(IsOfPlayer && rb.gameObject.GetComponent<PUNHealth>().currentHealth <= 0){
 					PlayerData.EnemiesKilledWithGrenade++;
-					PlayerPrefs.SetInt("ZombiesKilledWithGrenade", PlayerPrefs.GetInt("ZombiesKilledWithGrenade") + PlayerData.EnemiesKilledWithGrenade);
+					PlayerPrefs.SetInt("ZombiesKilledWithGrenade", PlayerPrefs.GetInt("ZombiesKilledWithGrenade") + 1);
 				}
 			}
 		}

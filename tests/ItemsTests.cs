@@ -24,6 +24,7 @@ public class ItemsTests : IDisposable
             PlayerData.Score = PlayerData.EnemiesKilled = PlayerData.EnemiesKilledInActualRound = PlayerData.EnemiesKilledWithGrenade = 0;
         }
         PlayerData.CharacterData = new CharacterCreated { CharacterName = "Ann", CharacterPrefab = LevelScene.Characters[0] };
+        UnityEngine.Random.InitState(7);
         SceneManager.LoadScene("City");
         EngineHost.Run(0.1f);
         PUNEnemySpawner.current.MaxEnemies = 0;
@@ -192,27 +193,27 @@ public class ItemsTests : IDisposable
         EngineHost.Run(1.95f);
         Assert.True(grenade.transform.position.z > 3);
 
-        // Zombies placed around it just before it goes off: one hurt already, one further, one out of its radius.
-        var zombies = PUNEnemySpawner.current.Enemies.Take(3).ToArray();
+        // Zombies placed around it just before it goes off: two hurt already, one further, one reaching in but beyond its radius.
+        var zombies = PUNEnemySpawner.current.Enemies;
         var health = zombies.Select(z => z.GetComponent<PUNHealth>()).ToArray();
         var at = grenade.transform.position;
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < 4; i++)
         {
-            zombies[i].transform.position = new Vector3(at.x + new[] { 0.6f, -1.6f, 3.2f }[i], 0, at.z);
+            zombies[i].transform.position = new Vector3(at.x + new[] { 0.9f, -1.6f, 2.8f, -0.9f }[i], 0, at.z + 0.3f);
             zombies[i].SetActive(true);
         }
-        health[0].currentHealth = 40;
+        (health[0].currentHealth, health[3].currentHealth) = (40, 10);
         var distance = new float[3];
         while (health[1].currentHealth == 100 && Time.time < 4)
         {
             EngineHost.Frame();
             for (int i = 0; i < 3; i++) distance[i] = (grenade.transform.position - zombies[i].transform.position).magnitude;
         }
-        Assert.True(health[0].isDead);
+        Assert.True(health[0].isDead && health[3].isDead);
         Assert.Equal(100 * distance[1] / 2.5f, health[1].currentHealth, 2);
         Assert.Equal(100, health[2].currentHealth);
         Assert.Equal(100, Health.currentHealth);
-        Assert.Equal((1, 1, 1), (PlayerData.EnemiesKilled, PlayerData.EnemiesKilledWithGrenade, PlayerPrefs.GetInt("ZombiesKilledWithGrenade")));
+        Assert.Equal((2, 2, 2), (PlayerData.EnemiesKilled, PlayerData.EnemiesKilledWithGrenade, PlayerPrefs.GetInt("ZombiesKilledWithGrenade")));
         EngineHost.Frame();
         Assert.DoesNotContain("Grenade", Held());
         Assert.True(grenade == null);
