@@ -203,14 +203,14 @@ public class ItemsTests : IDisposable
             zombies[i].SetActive(true);
         }
         (health[0].currentHealth, health[3].currentHealth) = (40, 10);
-        var distance = new float[3];
+        float distance = 0;
         while (health[1].currentHealth == 100 && Time.time < 4)
         {
             EngineHost.Frame();
-            for (int i = 0; i < 3; i++) distance[i] = (grenade.transform.position - zombies[i].transform.position).magnitude;
+            distance = (grenade.transform.position - zombies[1].transform.position).magnitude;
         }
         Assert.True(health[0].isDead && health[3].isDead);
-        Assert.Equal(100 * distance[1] / 2.5f, health[1].currentHealth, 2);
+        Assert.Equal(100 * distance / 2.5f, health[1].currentHealth, 2);
         Assert.Equal(100, health[2].currentHealth);
         Assert.Equal(100, Health.currentHealth);
         Assert.Equal((2, 2, 2), (PlayerData.EnemiesKilled, PlayerData.EnemiesKilledWithGrenade, PlayerPrefs.GetInt("ZombiesKilledWithGrenade")));
