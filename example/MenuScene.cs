@@ -290,7 +290,7 @@ public static class MenuScene
             Character("OldMan", Item.CharacterTypes.OldMan, "Slow but steady", 8),
             Character("Hazard", Item.CharacterTypes.Hazard, "Shrugs off the fumes", 12),
         };
-        Item Iap(Item item, string id, Item.IAPProductType kind) { item.IAPID += id; item.ProductType = kind; return item; }
+        Item Iap(Item item, string id, Item.IAPProductType kind) { if (!item.IAPID.EndsWith(id)) item.IAPID += id; item.ProductType = kind; return item; }
         var coins = EngineHost.MakeAsset(new GameObject("Coins")).AddComponent<Item>();
         coins.Type = Item.Types.Score; coins.ItemName = "Coins"; coins.CharacterDescription = "A bag of coins"; coins.CharacterIcon = new Texture();
         mm.ItemsIAP = new[]

@@ -52,8 +52,11 @@ while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
                 if (sb != null) sb.value = F(w[2]); else if (sl != null) sl.value = F(w[2]); else Console.WriteLine("no scrollbar: " + a1);
                 break;
             case "wait": EngineHost.Run(F(a1)); break;
+            case "platform": Application.platform = Enum.Parse<RuntimePlatform>(a1, true); break;
+            case "touch": UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.SetButton(a1, down); break;
+            case "stick": UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.SetAxis(a1, F(w[2])); break;
             case "ad": UnityEngine.Advertisements.Advertisement.NextResult = Enum.Parse<UnityEngine.Advertisements.ShowResult>(a1, true); break;
-            default: Console.WriteLine("commands: click|hover <name or path>, type <field> <text>, key <KeyCode> down|up, button <name> down|up, axis <name> <value>, mouse <0|1> down|up, scroll <name> <value>, ad finished|skipped|failed, wait <seconds>, quit"); continue;
+            default: Console.WriteLine("commands: click|hover <name or path>, type <field> <text>, key <KeyCode> down|up, button <name> down|up, axis <name> <value>, mouse <0|1> down|up, scroll <name> <value>, ad finished|skipped|failed, platform <name>, touch <button> down|up, stick <axis> <value>, wait <seconds>, quit"); continue;
         }
     }
     catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) { Console.WriteLine("bad command: " + line); continue; }

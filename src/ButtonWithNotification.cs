@@ -59,12 +59,13 @@ public class ButtonWithNotification : PunBehaviour
     }
 
     /// <summary>
-    /// Deletes no PlayerPrefs and leaves the inventory as it is, so items survive. The coroutine
-    /// runs locally even when networked.
+    /// Deletes no PlayerPrefs and leaves the inventory as it is, so items survive. Networked,
+    /// respawn goes through PUNHealth's RPC, as in Respawn.
     /// </summary>
     public void WatchAdsToRespawnWithItems()
     {   
-        GameManager.current.Player.GetComponent<PUNHealth>().StartCoroutine(GameManager.current.Player.GetComponent<PUNHealth>().Respawn());
+        if (GameData.Networked) GameManager.current.Player.GetComponent<PUNHealth>().SendRPCRespawn();
+        else GameManager.current.Player.GetComponent<PUNHealth>().StartCoroutine(GameManager.current.Player.GetComponent<PUNHealth>().Respawn());
         GameManager.current.ClosePanelByName("Respawn");
     }
 	

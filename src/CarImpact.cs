@@ -87,6 +87,7 @@ public class CarImpact : MonoBehaviour
                             GameManager.current.ActivateInputButtons();
                             GameManager.current.ExitCarBtImage.gameObject.SetActive(false);
                             GameManager.current.PlayerCar.GetComponent<RCC_EnterExitCar>().ExitCar();
+                            GameManager.current.PlayerCar = null;
 
                             if (GameData.Networked && GameManager.current.Player.photonView.isMine)
                             {

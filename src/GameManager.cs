@@ -307,6 +307,9 @@ public class GameManager : Photon.PunBehaviour
 		{
 			ExitCarBtImage.gameObject.SetActive(false);
 		}
+		RCC_EnterExitCar nearCar = Player && !PlayerCar ? Player.GetComponent<RCC_EnterExitPlayer>().nearCar : null;
+		PlayerNearCar = nearCar ? nearCar.gameObject : null;
+		EnterCarBtImage.gameObject.SetActive(PlayerNearCar);
 
 		// Autosave runs every SaveEachSeconds of scaled time, 30 by default. While timeScale is 0
 		// the timer stops, so a paused game does not autosave.

@@ -641,7 +641,7 @@ public class PUNPlayer : Photon.PunBehaviour
                                 if (CrossPlatformInputManager.GetButton("Shoot") && shootTimer >= ShootInterval)
                                 {
                                     shootTimer = 0;
-                                    if (BulletsAmmount > 0 && currentAmmoInCartridge > 0)
+                                    if (currentAmmoInCartridge > 0)
                                     {
                                         Shoot();
                                     }
