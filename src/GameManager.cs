@@ -664,6 +664,7 @@ public class GameManager : Photon.PunBehaviour
 		// Score and time are cleared only after the texts are filled, so the panel shows the final
 		// values.
 		PlayerData.Score = 0;
+		Score = 0;
 		PlayerData.TimeInGame = 0;
 
 		isEnding = true;
@@ -1257,6 +1258,9 @@ public class GameManager : Photon.PunBehaviour
 	/// </summary>
 	void OnLevelFinishedLoading(Scene scene, LoadSceneMode mode)
 	{
+		if(PlayerData.CharacterData == null)
+			PlayerData.CharacterData = new CharacterCreated { CharacterPrefab = PlayerPrefab.GetComponent<Item>(), CharacterName = PlayerPrefab.name };
+
 		if(!GameData.Networked)
 		{
 			var localPlayer = Instantiate(PlayerData.CharacterData.CharacterPrefab);
