@@ -8,7 +8,7 @@ public static class LevelCars
     public static void Build()
     {
         var car = new GameObject("Car");
-        car.transform.position = new Vector3(3, 0, 5);
+        car.transform.position = new Vector3(3, 0, 10);
         car.AddComponent<Rigidbody>().mass = 1000;
         var box = car.AddComponent<BoxCollider>();
         (box.size, box.center) = (new Vector3(2, 1.5f, 4), new Vector3(0, 0.75f, 0));

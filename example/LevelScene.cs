@@ -275,6 +275,7 @@ public static class LevelScene
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
         Go("RCC Camera").AddComponent<RCC_Camera>();
+        LevelCars.Build();
         var start = Go("Player start").transform;
 
         var gmGo = Go("GameManager");

@@ -8,6 +8,7 @@ using UnityEngine.Advertisements;
 using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using UnityStandardAssets.CrossPlatformInput;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -101,5 +102,204 @@ public class ServicesTests : IDisposable
         Assert.True(Logged("RestorePurchases continuing: True"));
         Assert.Equal("true", PlayerPrefs.GetString("PlayerGasMask"));
         Assert.False(PlayerPrefs.HasKey("PlayerSpecialForces"));
+    }
+
+    // ---- the level ----
+
+    /// <summary>Into the level as PlayCharacter takes a character there (online: into a room of its own); the spawner stopped, zombies come by hand.</summary>
+    void PlayLevel(Action before = null, bool online = false)
+    {
+        Session.Start(prefs);
+        before?.Invoke();
+        if (online)
+        {
+            GameData.Networked = true;
+            PhotonNetwork.player.NickName = "Ann";
+            PhotonNetwork.ConnectUsingSettings("v1.0");
+            EngineHost.Run(0.2f);
+            PhotonNetwork.CreateRoom("Room");
+            EngineHost.Run(0.2f);
+        }
+        (GameData.EnemiesSpawnedInThisRound, GameData.MinZombiesSpeed, GameData.MaxZombiesSpeed) = (0, 5, 6);
+        PlayerData.Score = PlayerData.EnemiesKilled = PlayerData.EnemiesKilledInActualRound = PlayerData.EnemiesKilledWithGrenade = 0;
+        UnityEngine.Random.InitState(7);
+        PlayerData.CharacterData = new CharacterCreated { CharacterName = "Ann", CharacterPrefab = LevelScene.Characters[0] };
+        SceneManager.LoadScene("City");
+        EngineHost.Frame();
+        PUNEnemySpawner.current.enabled = false;
+        EngineHost.Run(0.1f);
+    }
+    static GameManager Gm => GameManager.current;
+    static PUNPlayer Player => Gm.Player;
+    static void Hold(string axis, float value, float seconds) { Input.SetAxis(axis, value); EngineHost.Run(seconds); Input.SetAxis(axis, 0); }
+    static void Touch(string button, bool held) { CrossPlatformInputManager.SetButton(button, held); EngineHost.Frame(); }
+    static void Equip(int slot) { Click("Slot " + slot + "/Icon"); Click("Slot " + slot + "/Button (use)"); }
+    static Item ItemOf(string name) => Gm.Items.First(i => i.name == name);
+    static float Flat(Vector3 a, Vector3 b) { a.y = b.y = 0; return Vector3.Distance(a, b); }
+
+    [Fact]
+    public void G11_EnterDriveIntoAZombieExitAndTheFarCarHides()
+    {
+        PlayLevel();
+        var car = Object.FindObjectOfType<RCC_EnterExitCar>();
+        Assert.False(Shown("Enter car"));
+        Hold("Vertical", 1, 1);
+        EngineHost.Frame();
+        Assert.True(Shown("Enter car"));
+        Click("Enter car");
+        Assert.True(car.isPlayerIn && !Player.gameObject.activeSelf);
+        Assert.True(Shown("Exit car") && !Shown("Enter car"));
+        var zombie = PUNEnemySpawner.current.Enemies[0];
+        zombie.transform.position = car.transform.position + new Vector3(0.8f, 0, 18);
+        zombie.SetActive(true);
+        Input.SetAxis("Vertical", 1);
+        EngineHost.Run(2);
+        Input.SetAxis("Vertical", 0);
+        Assert.True(zombie.GetComponent<PUNHealth>().isDead);
+        Assert.False(zombie.GetComponent<Animator>().enabled);
+        EngineHost.Run(3);
+        Click("Exit car");
+        Assert.True(Player.gameObject.activeSelf && !car.isPlayerIn && Gm.PlayerCar == null);
+        Assert.InRange(Flat(Player.transform.position, car.transform.position), 2, 3);
+        Player.transform.rotation = Quaternion.Euler(0, 180, 0);
+        Hold("Vertical", 1, 10);
+        Assert.False(car.gameObject.activeSelf);
+        Hold("Vertical", -1, 3);
+        Assert.True(car.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void G11_ASlowCarSparesZombiesAndATippedCarEjectsItsDriverForGood()
+    {
+        PlayLevel();
+        var car = Object.FindObjectOfType<RCC_EnterExitCar>();
+        Hold("Vertical", 1, 1);
+        Click("Enter car");
+        var zombie = PUNEnemySpawner.current.Enemies[0];
+        zombie.transform.position = car.transform.position + new Vector3(0, 0, 6);
+        zombie.SetActive(true);
+        Hold("Vertical", 0.15f, 2);
+        Assert.False(zombie.GetComponent<PUNHealth>().isDead);
+        car.transform.rotation = Quaternion.Euler(0, 0, 90);
+        EngineHost.Run(2.5f);
+        Assert.True(car.isPlayerIn);
+        EngineHost.Run(1);
+        Assert.True(Player.gameObject.activeSelf && !car.isPlayerIn);
+        Assert.Null(Gm.PlayerCar);
+        Assert.True(Shown("Enter car") && !Shown("Exit car"));
+    }
+
+    [Fact]
+    public void G2_OnAPhoneTheStickMovesAndTheShootButtonFires()
+    {
+        PlayLevel(() => PlayerPrefs.SetInt("AnnPlayerBulletsAmount", 24));
+        Application.platform = RuntimePlatform.Android;
+        Hold("Vertical", 1, 0.3f);
+        Assert.Equal(0, Player.transform.position.z, 2);
+        CrossPlatformInputManager.SetAxis("Vertical", 1);
+        EngineHost.Run(0.5f);
+        CrossPlatformInputManager.SetAxis("Vertical", 0);
+        Assert.True(Player.GetComponent<Animator>().GetBool("Run"));
+        Assert.Equal(5, Player.transform.position.z, 1);
+        Equip(0);
+        Touch("Shoot", true);
+        EngineHost.Run(0.5f);
+        Touch("Shoot", false);
+        Assert.Equal("11 / 0", Gm.AmmoTxt.text);
+        Equip(1);
+        Touch("Shoot", true);
+        EngineHost.Run(0.5f);
+        Touch("Shoot", false);
+        Assert.Equal("6 / 0", Gm.AmmoTxt.text);
+    }
+
+    [Fact]
+    public void G9_OnAPhoneTheGrenadeButtonThrows()
+    {
+        PlayLevel();
+        Application.platform = RuntimePlatform.IPhonePlayer;
+        Equip(2);
+        var zombie = PUNEnemySpawner.current.Enemies[0];
+        zombie.transform.position = Player.transform.position + new Vector3(0, 0, 8);
+        zombie.SetActive(true);
+        Input.SetMouseButton(1, true);
+        EngineHost.Run(1);
+        Input.SetMouseButton(1, false);
+        Assert.Single(Player.PlayerGrenades);
+        Touch("Grenade", true);
+        Touch("Grenade", false);
+        EngineHost.Run(3);
+        Assert.Empty(Player.PlayerGrenades);
+        Assert.DoesNotContain(Gm.LocalPlayerInventory.ItemsInInventory, i => i.Item.name == "Grenade");
+        Assert.True(zombie.GetComponent<PUNHealth>().currentHealth < 100);
+    }
+
+    [Fact]
+    public void G5_WatchingAnAdRespawnsWithTheItemsKept()
+    {
+        PlayLevel();
+        Player.GetComponent<PUNHealth>().TakeDamage(30, Vector3.zero, Vector3.zero, true, 0);
+        Equip(3);
+        Gm.SaveGame();
+        Player.GetComponent<PUNHealth>().TakeDamage(1000, Vector3.zero, Vector3.zero, true, 0);
+        EngineHost.Run(1);
+        Assert.True(Shown("Respawn/Watch ads to respawn with items"));
+        Click("Game over/Retry");
+        Click("Respawn/Watch ads to respawn with items");
+        EngineHost.Run(3);
+        Assert.False(Player.GetComponent<PUNHealth>().isDead);
+        Assert.Equal(new[] { "Pistol", "Rifle", "Grenade" }, Gm.LocalPlayerInventory.ItemsInInventory.Where(i => i.Item).Select(i => i.Item.name));
+        Assert.True(PlayerPrefs.HasKey("AnnPistol"));
+        Assert.False(Shown("Respawn/Title"));
+    }
+
+    [Fact]
+    public void G12_AnAdRespawnsASpectatorAtOnce()
+    {
+        PlayLevel(null, true);
+        PhotonServer.Instantiate(PhotonServer.Join("Room", "Bob"), "PlayerBusinessman", new Vector3(5, 0, 0), Quaternion.identity);
+        EngineHost.Run(1.5f);
+        var health = Player.GetComponent<PUNHealth>();
+        health.TakeDamage(1000, Vector3.zero, Vector3.zero, true, 0);
+        EngineHost.Run(1);
+        Assert.Equal("Bob", Text("Spected player"));
+        Assert.True(Shown("Watch video to spawn"));
+        Advertisement.NextResult = ShowResult.Skipped;
+        Click("Watch video to spawn");
+        Assert.True(health.isDead);
+        Click("Watch video to spawn");
+        Assert.False(health.isDead);
+        Assert.False(Shown("Watch video to spawn"));
+    }
+
+    [Fact]
+    public void G5_OnlineTheAdsRespawnReachesTheOtherPlayers()
+    {
+        PlayLevel(null, true);
+        var health = Player.GetComponent<PUNHealth>();
+        health.TakeDamage(1000, Vector3.zero, Vector3.zero, true, 0);
+        EngineHost.Run(1);
+        Click("Respawn/Watch ads to respawn with items");
+        EngineHost.Run(3);
+        Assert.False(health.isDead);
+        Assert.Contains(PhotonServer.Sent, r => r.view == health.photonView && r.method == "Respawn" && r.target == PhotonTargets.All);
+    }
+
+    [Fact]
+    public void G10_AnAdGivesTheMissingNeedsAndTheCraftThenGoesThrough()
+    {
+        PlayLevel();
+        var crafter = new ItemCrafter { ItemResult = ItemOf("Grenade"), CraftTime = 1,
+            ItemNeeds = new[] { new ItemNeed { ItemNeeded = ItemOf("Ammo"), Amount = 2 }, new ItemNeed { ItemNeeded = ItemOf("Pistol"), Amount = 1 } } };
+        var list = new GameObject("Crafts").AddComponent<GUICraftListLoader>();
+        list.SelectCraft(0, crafter);
+        EngineHost.Run(1);
+        Assert.True(Shown("GetRemainingItems/Watch ads to get remaining items"));
+        Click("Watch ads to get remaining items");
+        Assert.Equal(new[] { "Pistol", "Rifle", "Grenade", "Medkit", "Ammo", "Ammo" }, Gm.LocalPlayerInventory.ItemsInInventory.Select(i => i.Item.name));
+        Assert.False(Gm.Panels.First(p => p.name == "GetRemainingItems").activeSelf);
+        list.SelectCraft(0, crafter);
+        EngineHost.Run(1.5f);
+        Assert.Equal(new[] { "Rifle", "Grenade", "Medkit", "Grenade" }, Gm.LocalPlayerInventory.ItemsInInventory.Where(i => i.Item).Select(i => i.Item.name));
     }
 }
