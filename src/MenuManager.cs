@@ -128,11 +128,8 @@ public class MenuManager : Photon.PunBehaviour {
 			}
 		}
 
-		if (!boughtClones) {
-			// The button is only switched off here, never back on, so it stays hidden for the rest
-			// of the scene once no purchase was found.
-			BtSelectBoughtChars.SetActive (false);
-		}
+		// The button shows only while a bought character is found, so a purchase made since shows it.
+		BtSelectBoughtChars.SetActive (boughtClones);
 			
 
         // Load chars created

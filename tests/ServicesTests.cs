@@ -104,6 +104,23 @@ public class ServicesTests : IDisposable
         Assert.False(PlayerPrefs.HasKey("PlayerSpecialForces"));
     }
 
+    [Fact]
+    public void C4_ACharacterBoughtAfterTheListWasOpenedCanBeChosen()
+    {
+        OpenMenu();
+        Click("Characters");
+        Click("MyCharacters");
+        Click("LoadCharacter/Back");
+        Click("Store");
+        StoreStandIn.PayNext(Card("SpecialForces").ItemPrefab.IAPID);
+        Click("SpecialForces/Buy");
+        Click("Shop/Back");
+        Click("MyCharacters");
+        Click("LoadCharacter/New");
+        Click("Bought");
+        Assert.True(Shown("SelectCharacter/SpecialForces"));
+    }
+
     // ---- the level ----
 
     /// <summary>Into the level as PlayCharacter takes a character there (online: into a room of its own); the spawner stopped, zombies come by hand.</summary>
