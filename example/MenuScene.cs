@@ -210,7 +210,7 @@ public static class MenuScene
         // online lobby of Menu
         menu.TypeNickNameField = Go("NickNamePanel", canvas, false);
         var nick = Field(menu.TypeNickNameField.transform, "NickName");
-        menu.NickNameInputField = nick.GetComponentInParent<InputField>();
+        menu.NickNameInputField = nick.transform.parent.GetComponent<InputField>();
         menu.EnteredNicknameError = Label(menu.TypeNickNameField.transform, "Error");
         Btn(menu.TypeNickNameField.transform, "OK", menu.NickNameEntered);
         menu.ConnectingToMultiplayer = Fader(canvas, "ConnectingPanel");

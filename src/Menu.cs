@@ -391,11 +391,10 @@ public class Menu : Photon.PunBehaviour
     // This function is called each time a new scene is loaded.
     void OnLevelFinishedLoading(Scene scene, LoadSceneMode mode)
     {
-        // GameData.Timeout is set elsewhere, before the menu scene reloads. It is cleared here so
-        // the popup shows only once.
+        // GameData.Timeout is set elsewhere, before the menu scene reloads. MenuManager.Start,
+        // which runs after this, shows its own popup for it and clears it.
         if (GameData.Timeout)
         {
-            GameData.Timeout = false;
             MessagePopUpOkBt.onClick.RemoveAllListeners();
             MessagePopUpOkBt.onClick.AddListener(() => FadeOutMessagePopUp(false));
             MessageTxt.text = "Failed to join to room";
@@ -477,13 +476,13 @@ public class Menu : Photon.PunBehaviour
     public override void OnReceivedRoomListUpdate()
     {
         RoomInfo[] rooms = PhotonNetwork.GetRoomList();
+        if (rooms.Length == 0) { foreach (GameObject _room in RoomsInstantiated) Destroy(_room); RoomsInstantiated.Clear(); }
 
         foreach (RoomInfo room in rooms)
         {
             bool isNew = true;
 
-            // Every row whose name is no longer in the room list is destroyed. This runs once per
-            // listed room, so with an empty list stale rows are never removed.
+            // Every row whose name is no longer in the room list is destroyed.
             if (RoomsInstantiated.Count > 0)
             {
                 List<GameObject> roomsToDestroy = new List<GameObject>();
@@ -653,6 +652,8 @@ public class Menu : Photon.PunBehaviour
     public void CreateRoom()
     {
         bool exists = false;
+        NewRoomNameError.text = string.Empty;
+        NewRoomMaxPlayersError.text = string.Empty;
 
         for (int i = 0; i < PhotonNetwork.GetRoomList().Length; i++)
         {
@@ -668,8 +669,6 @@ public class Menu : Photon.PunBehaviour
         if (NewRoomName.text != string.Empty && NewRoomMaxPlayers.text != string.Empty && int.Parse(NewRoomMaxPlayers.text) < 9 && int.Parse(NewRoomMaxPlayers.text) > 1 && !exists)
         {
 
-            NewRoomNameError.text = string.Empty;
-            NewRoomMaxPlayersError.text = string.Empty;
             RoomOptions roomOptions = new RoomOptions();
             string[] arr = { "m", "r" }; //La llave m = Map ;; La llave r = Round
             // "m" holds the map name and "r" holds the round, starting at 1. Both are exposed to

@@ -279,6 +279,7 @@ public class MenuManager : Photon.PunBehaviour {
         else
         {
             // If already connected
+            isJoiningLobby = true;
             PhotonNetwork.JoinLobby();
 			OpenPanelByName ("Network");
         }
@@ -311,9 +312,7 @@ public class MenuManager : Photon.PunBehaviour {
             roomOptions.CustomRoomPropertiesForLobby = roomPropsInLobby;
 
             PhotonNetwork.CreateRoom(NewRoomName.text, roomOptions, TypedLobby.Default);
-            // Calling the iterator method without StartCoroutine only builds the enumerator, so no
-            // timeout is started for room creation.
-            CheckTimeout(7);
+            StartCoroutine(CheckTimeout(7));
         }
         else if(NewRoomName.text == string.Empty)
         {
@@ -330,6 +329,7 @@ public class MenuManager : Photon.PunBehaviour {
         base.OnReceivedRoomListUpdate();
 
         // Room List Update Received
+        if (PhotonNetwork.GetRoomList().Length == 0) { foreach (GameObject go in RoomsInstantiated) Destroy(go); RoomsInstantiated.Clear(); }
         foreach (RoomInfo ri in PhotonNetwork.GetRoomList())
         {
             // Delete all rooms instantiated in the canvas if it doesn't exist yet
@@ -462,6 +462,7 @@ public class MenuManager : Photon.PunBehaviour {
     public override void OnJoinedLobby()
     {
         base.OnJoinedLobby();
+        if (!isJoiningLobby) return; // a lobby joined by Menu's own online play
 
         GameData.Networked = true;
 
@@ -659,6 +660,7 @@ public class MenuManager : Photon.PunBehaviour {
             if (Panels[i].name == name)
             {
                 Panels[i].SetActive(true);
+                if (Panels[i].GetComponent<Animator>()) Panels[i].GetComponent<Animator>().SetBool("Open", true);
             }
             else
             {
@@ -676,6 +678,7 @@ public class MenuManager : Photon.PunBehaviour {
 			if (Panels[i].name == name)
 			{
 				Panels[i].SetActive(true);
+				if (Panels[i].GetComponent<Animator>()) Panels[i].GetComponent<Animator>().SetBool("Open", true);
 			}
 		}
 	}
@@ -701,10 +704,9 @@ public class MenuManager : Photon.PunBehaviour {
 			panelAnimator.SetBool ("Open", false);
 		}
 		// Panels are deactivated only after 0.7 s so the "Open"=false animation can play; a panel
-		// reopened with SetActive(true) inside that window is still switched off when this
-		// coroutine resumes.
+		// reopened inside that window (its "Open" set again) stays on.
 		yield return new WaitForSeconds (0.7f);
-		panel.SetActive (false);
+		if (!panelAnimator || !panelAnimator.GetBool ("Open")) panel.SetActive (false);
 	
 	}
 }
