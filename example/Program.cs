@@ -76,6 +76,7 @@ public static partial class Scenes
     public static void Register()
     {
         AddPrefabs();
+        OnlineLevel.AddPrefabs();
         SceneManager.AddScene("Menu", MenuScene.Build);
         foreach (var level in Levels) SceneManager.AddScene(level, () => BuildLevel(level));
     }

@@ -376,10 +376,10 @@ public class GameManager : Photon.PunBehaviour
 
 				if(enemiesKilled >= EnemiesForThisRound)
 				{
-					// The room property "r" is built from round as it stands before the RPC
-					// increments it.
-					ExitGames.Client.Photon.Hashtable props = new ExitGames.Client.Photon.Hashtable() {{ "r", round }};
+					// The room property "r" is built from round once the RPC (run here at once) has
+					// incremented it.
 					photonView.RPC("NextRound", PhotonTargets.All);
+					ExitGames.Client.Photon.Hashtable props = new ExitGames.Client.Photon.Hashtable() {{ "r", round }};
 					PhotonNetwork.room.SetCustomProperties(props, null, false); 
 				}				
 			}
@@ -941,6 +941,8 @@ public class GameManager : Photon.PunBehaviour
 	public override void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer)
 	{
 		base.OnPhotonPlayerDisconnected(otherPlayer);
+		SetPlayersNames();
+		SetPlayersScore();
 	}
 
 	/// <summary>
@@ -991,7 +993,7 @@ public class GameManager : Photon.PunBehaviour
 		{
 			foreach(ConnectedPlayers cp in OtherPlayers)
 			{
-				if(cp.ID == PhotonNetwork.otherPlayers[i].ID)
+				if(cp.ID == PhotonNetwork.otherPlayers[i].ID && cp == OtherPlayers[0])
 				{
 					SpectedPlayerNameTxt.text = PhotonNetwork.otherPlayers[i].NickName;
 				}
@@ -1048,7 +1050,7 @@ public class GameManager : Photon.PunBehaviour
 		{
 			foreach(ConnectedPlayers cp in OtherPlayers)
 			{
-				if(cp.ID == PhotonNetwork.otherPlayers[i].ID)
+				if(cp.ID == PhotonNetwork.otherPlayers[i].ID && cp == OtherPlayers[indexOfPlayerSpecting])
 				{
 					SpectedPlayerNameTxt.text = PhotonNetwork.otherPlayers[i].NickName;
 				}
@@ -1071,7 +1073,7 @@ public class GameManager : Photon.PunBehaviour
 		{
 			foreach(ConnectedPlayers cp in OtherPlayers)
 			{
-				if(cp.ID == PhotonNetwork.otherPlayers[i].ID)
+				if(cp.ID == PhotonNetwork.otherPlayers[i].ID && cp == OtherPlayers[indexOfPlayerSpecting])
 				{
 					SpectedPlayerNameTxt.text = PhotonNetwork.otherPlayers[i].NickName;
 				}
@@ -1092,6 +1094,7 @@ public class GameManager : Photon.PunBehaviour
 	public override void OnJoinedRoom()
 	{
 		base.OnJoinedRoom();
+		GameData.Networked = true; // the quick match joins from a level started offline
 
 		PauseButton.SetActive(true);
 

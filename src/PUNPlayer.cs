@@ -235,7 +235,7 @@ public class PUNPlayer : Photon.PunBehaviour
         rigidBody.freezeRotation = true;
         if (GameData.Networked)
         {
-            playerNameTxt.text = PhotonNetwork.player.NickName;
+            playerNameTxt.text = photonView.owner.NickName;
         }
         WeaponReloaded();
     }
@@ -355,7 +355,7 @@ public class PUNPlayer : Photon.PunBehaviour
         }
         if (!punHealth.isDead)
         {
-            EnemiesKilledInRound = PlayerData.EnemiesKilledInActualRound;
+            if (!GameData.Networked || photonView.isMine) EnemiesKilledInRound = PlayerData.EnemiesKilledInActualRound; // another player's copy must not count our kills again
 
             if (GameData.Networked)
             {
@@ -803,6 +803,7 @@ public class PUNPlayer : Photon.PunBehaviour
                     // Offline, TakeDamage is called directly instead.
                     hitHealth.SendTakeDamageRPC(Damage, hit.point, hit.normal, this, 0);
                     PhotonNetwork.player.AddScore(hitZombie.ScoreByHit);
+                    GameManager.current.SendRPCSetPlayerScore();
                     // This reads the health right after the damage is sent. Online, the value may
                     // not have changed yet by the time it is checked.
                     if (hitHealth.currentHealth <= 0)

@@ -29,6 +29,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 	public float Spacing = 3.0f;
 
 	void Start () {
+		if (GameData.Networked && !photonView.isMine) return; // another player's copy: the inventory bar is the local player's
 		// Restores saved items first, then writes each entry's shown amount back under
 		// CharacterName + item name + "AMOUNT" with the flag "true".
 		OnLevelFinishedLoading();

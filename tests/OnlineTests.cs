@@ -230,4 +230,297 @@ public class OnlineTests : IDisposable
         Assert.True(Panel("PopUp"));
         Assert.Equal("Failed to connect", Text("PopUp/Text"));
     }
+
+    // ---- the networked level ----
+
+    static GameManager Gm => GameManager.current;
+    static PUNPlayer Me => Gm.LocalPlayer;
+    static Transform Child(GameObject go, string name) => go.GetComponentsInChildren<Transform>(true).First(t => t.name == name);
+    static string[] Names() => Gm.PlayersNicknameTxt.Where(t => t.gameObject.activeSelf && t.text != "").Select(t => t.text).ToArray();
+
+    /// <summary>Into a room of our own (Bob, master) from the menu's lobby; the spawner sends no zombies unless asked.</summary>
+    void Host(int zombies = 0)
+    {
+        Open();
+        (GameData.EnemiesSpawnedInThisRound, PlayerData.EnemiesKilledInActualRound, PlayerData.EnemiesKilled) = (0, 0, 0);
+        ConnectAs("Bob");
+        Click("Lobby/CreateRoom");
+        Type("RoomName", "Mine"); Type("MaxPlayers", "4");
+        Click("CreateRoomPanel/Create", 2);
+        PUNEnemySpawner.current.MaxEnemies = zombies;
+    }
+
+    /// <summary>Another player joins our room, instantiates his character and tells everyone the names, as his copy does.</summary>
+    static (PhotonPlayer player, GameObject character) Other(string nick, Vector3 at)
+    {
+        var p = PhotonServer.Join(PhotonNetwork.room.Name, nick);
+        EngineHost.Run(0.1f);
+        var go = PhotonServer.Instantiate(p, "PlayerOldMan", at, Quaternion.identity);
+        PhotonServer.RPC(Gm.photonView, "SetPlayersNames");
+        EngineHost.Run(1.2f);
+        return (p, go);
+    }
+
+    static GameObject ZombieAhead(float distance)
+    {
+        var z = PhotonNetwork.InstantiateSceneObject("Zombie", Me.transform.position + Me.transform.forward * distance, Quaternion.identity, 0, null);
+        EngineHost.Run(0.1f);
+        return z;
+    }
+
+    static void Equip(int slot) { Click("Slot " + slot + "/Icon", 0.02f); Click("Slot " + slot + "/Button (use)", 0.3f); }
+    static void Mouse(int button, float wait) { Input.SetMouseButton(button, true); EngineHost.Frame(); Input.SetMouseButton(button, false); EngineHost.Run(wait); }
+    static bool Sent(string method, int from = 0) => PhotonServer.Sent.Skip(from).Any(s => s.method == method);
+
+    [Fact]
+    public void G12_MasterPlaysNamesScoresAndRounds()
+    {
+        Host(3);
+        Assert.True(Me.photonView.isMine && Me.photonView.ownerId == PhotonNetwork.player.ID && PhotonNetwork.isMasterClient);
+        Assert.Equal(new[] { "Bob" }, Names());
+        var amounts = Text("Slot 0/Amount");
+        var (ann, annGo) = Other("Ann", new Vector3(3, 0, 0));
+        Assert.Equal(new[] { "Bob", "Ann" }, Names());
+        Assert.Equal("Ann", Child(annGo, "player name").GetComponent<Text>().text);
+        Assert.Equal(amounts, Text("Slot 0/Amount"));     // his copy leaves our inventory alone
+        Assert.Equal(2, Gm.Players.Count);
+        Assert.Equal(annGo, Gm.OtherPlayers.Single().PlayerInstance);
+
+        var zombies = Object.FindObjectsOfType<PUNZombie>();
+        Assert.NotEmpty(zombies);
+        Assert.All(zombies, z => Assert.True(z.photonView.ownerId == 0 && z.photonView.isMine));
+        Equip(0);
+        var target = zombies[0];
+        target.transform.position = Me.transform.position + Me.transform.forward * 4;
+        Mouse(0, 0.1f);
+        Assert.True(PhotonNetwork.player.GetScore() > 0);
+        Assert.Equal(PhotonNetwork.player.GetScore().ToString(), Text("Players/Score 0"));
+        for (int i = 0; i < 400 && Gm.RoundTxt.text == "1"; i++)
+        {
+            foreach (var z in Object.FindObjectsOfType<PUNHealth>().Where(h => h.GetComponent<PUNZombie>() && !h.isDead)) z.SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
+            EngineHost.Run(0.2f);
+        }
+        Assert.Equal("2", Gm.RoundTxt.text);
+        Assert.Equal(2, PhotonNetwork.room.CustomProperties["r"]);
+        Assert.True(PlayerData.EnemiesKilled >= 12);
+
+        PhotonServer.Leave(ann);
+        EngineHost.Run(0.5f);
+        Assert.Equal(new[] { "Bob" }, Names());
+        Assert.Single(Gm.Players);
+        Assert.Empty(Gm.OtherPlayers);
+    }
+
+    [Fact]
+    public void G12_QuickMatchJoinsARandomRoomElseMyMatchThenNumbered()
+    {
+        string QuickMatch(Action rooms)
+        {
+            Session.Start(prefs);
+            rooms();
+            PlayerData.CharacterData = new CharacterCreated { CharacterName = "Zed", CharacterPrefab = LevelScene.Characters[1] };
+            SceneManager.LoadScene("City");
+            EngineHost.Run(1);
+            Gm.ExitGame();
+            EngineHost.Run(0.1f);
+            Type("Quick match/Nickname", "Bob");
+            Click("Quick match/Play", 2);
+            Assert.True(GameData.Networked && Me.photonView.isMine);
+            Assert.Equal(("PlayerOldMan", "Bob"), (Me.name, PhotonNetwork.player.NickName));
+            return PhotonNetwork.room.Name;
+        }
+        Assert.Equal("MyMatch", QuickMatch(() => { }));
+        Assert.Equal("Open", QuickMatch(() => PhotonServer.OpenRoom("Open", 4, null, "Ann")));
+        Assert.Equal("MyMatch1", QuickMatch(() => { PhotonServer.OpenRoom("MyMatch", 1, null, "Ann"); PhotonServer.OpenRoom("MyMatch0", 1, null, "Cid"); }));
+    }
+
+    [Fact]
+    public void G12_G5_DeadPlayerSpectatesStepsAndComesBackNextRound()
+    {
+        Host();
+        var (ann, annGo) = Other("Ann", new Vector3(3, 0, 0));
+        var (cid, cidGo) = Other("Cid", new Vector3(-3, 0, 0));
+        Me.GetComponent<PUNHealth>().SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
+        EngineHost.Run(1);
+        Assert.True(Me.GetComponent<PUNHealth>().isDead && Sent("SomePlayerHasDeath"));
+        Assert.True(Shown("Spectating") && Shown("Respawn/Title"));
+        Assert.Equal((annGo, "Ann"), (Me.cameraScript.target, Text("Spected player")));
+        Click("Spectating/Next");
+        Assert.Equal((cidGo, "Cid"), (Me.cameraScript.target, Text("Spected player")));
+        Click("Spectating/Previous");
+        Assert.Equal((annGo, "Ann"), (Me.cameraScript.target, Text("Spected player")));
+        PhotonServer.RPC(Gm.photonView, "NextRound");     // the master's round: back into play
+        EngineHost.Run(1);
+        Assert.False(Me.GetComponent<PUNHealth>().isDead || Shown("Spectating"));
+        Assert.Equal(Me.gameObject, Me.cameraScript.target);
+
+        Me.GetComponent<PUNHealth>().SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
+        EngineHost.Run(1);
+        int n = PhotonServer.Sent.Count;
+        Click("Respawn/Respawn", 4);                      // G5: respawn for everyone
+        Assert.True(Sent("Respawn", n) && !Me.GetComponent<PUNHealth>().isDead);
+        Assert.Equal(100, Me.GetComponent<PUNHealth>().currentHealth);
+    }
+
+    [Fact]
+    public void G12_LastOneStandingDiesGameOverWithoutRetry()
+    {
+        Host();
+        var (ann, annGo) = Other("Ann", new Vector3(3, 0, 0));
+        Me.GetComponent<PUNHealth>().SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
+        EngineHost.Run(1);
+        PhotonServer.RPC(annGo.GetComponent<PhotonView>(), "TakeDamage", 1000f, Vector3.zero, Vector3.zero, true, 0);
+        PhotonServer.RPC(Gm.photonView, "SomePlayerHasDeath");
+        EngineHost.Run(2);
+        Assert.True(Shown("Game over/Title") && !Shown("Spectating"));
+        Assert.False(Gm.GameOverButtonRetry.activeSelf);
+    }
+
+    [Fact]
+    public void C2_PlayCharacterJoinsTheChosenRoom()
+    {
+        Open();
+        Peer("Alpha", 4, "City", 2, "Ann");
+        PlayerPrefs.SetString("PlayerHazard", "Zed");
+        Click("MainMenu/Characters");
+        Click("Welcome/Online");
+        Click("Network/Alpha");
+        Click("Zed/Play", 2);
+        Assert.Equal(("City", "Alpha", "Zed"), (SceneManager.GetActiveScene().name, PhotonNetwork.room.Name, PhotonNetwork.player.NickName));
+        Assert.Equal("PlayerHazard", Me.name);
+        Assert.True(Me.photonView.isMine && !PhotonNetwork.isMasterClient);
+        Assert.Equal(new[] { "Zed", "Ann" }, Names());
+    }
+
+    [Fact]
+    public void G2_G3_ShotsAndZombieAttacksGoThroughRPCs()
+    {
+        Host();
+        Equip(0);
+        var z = ZombieAhead(4);
+        Assert.True(z.GetComponent<PhotonView>().isMine && z.GetComponent<PUNAgent>());
+        int n = PhotonServer.Sent.Count;
+        Mouse(0, 0);
+        Assert.Contains(Me.MuzzleFlashes, f => f.activeSelf);
+        EngineHost.Run(0.1f);
+        Assert.True(Sent("PUNShootSound", n) && Sent("PUNActivateShell", n) && Sent("PUNActivateMuzzleFlash", n));
+        Assert.True(Sent("TakeDamage", n) && Sent("NetworkedBlood", n));
+        Assert.Equal(75, z.GetComponent<PUNHealth>().currentHealth);
+        Assert.Equal(10, PhotonNetwork.player.GetScore());
+        z.transform.position = Me.transform.position + Me.transform.forward * 1.5f;
+        var health = Me.GetComponent<PUNHealth>().currentHealth;
+        EngineHost.Run(3);                                 // the zombie's melee
+        Assert.True(Sent("AttackMt", n) && Me.GetComponent<PUNHealth>().currentHealth < health);
+        PhotonNetwork.Destroy(z);
+        EngineHost.Run(0.1f);
+        n = PhotonServer.Sent.Count;
+        while (Me.currentAmmoInCartridge > 0) Mouse(0, 0.2f);
+        EngineHost.Run(0.1f);
+        Assert.True(Sent("PUNActivateHitMark", n) && Sent("PUNReload", n));
+        EngineHost.Run(1.5f);
+        Assert.Equal(12, Me.currentAmmoInCartridge);
+    }
+
+    [Fact]
+    public void G6_OnlinePauseKeepsTimeAndHomeLeavesTheRoom()
+    {
+        Host();
+        Click("Pause", 2);
+        Assert.Equal(1, Time.timeScale);
+        Click("Resume");
+        PhotonNetwork.player.SetScore(120);
+        Gm.GameOver();
+        EngineHost.Run(2);
+        Assert.Equal("120", Text("Game over/Score"));
+        Assert.Equal(1120, PlayerPrefs.GetInt("Money"));
+        Click("Game over/Home", 2);
+        Assert.Equal(("Menu", 0, false), (SceneManager.GetActiveScene().name, PhotonNetwork.player.GetScore(), GameData.Networked));
+        Assert.Null(PhotonNetwork.room);
+        Assert.Empty(PhotonServer.Rooms);
+    }
+
+    [Fact]
+    public void G9_OwnersGrenadeExplodesForEveryoneAndGoes()
+    {
+        Host();
+        var z = ZombieAhead(3);
+        Equip(2);
+        var grenade = Me.PlayerGrenades.Single();
+        int n = PhotonServer.Sent.Count;
+        Mouse(1, 0.1f);
+        Assert.True(Sent("PUNThrowGrenade", n));
+        EngineHost.Run(4);
+        Assert.True(Sent("PUNExplote", n) && Sent("TakeDamage", n));
+        Assert.True(z.GetComponent<PUNHealth>().currentHealth < 100);
+        Assert.Empty(Me.PlayerGrenades);
+        EngineHost.Run(6);
+        Assert.False(grenade);
+    }
+
+    static GameObject NetPrefab<T>(string name, Action<T> set) where T : Component
+    {
+        var go = EngineHost.MakeAsset(new GameObject(name));
+        go.AddComponent<PhotonView>();
+        set(go.AddComponent<T>());
+        Resources.Add(name, go);
+        return go;
+    }
+
+    [Fact]
+    public void G12_GuestSeesOthersCopiesThroughRPCsAndStreams()
+    {
+        Open();
+        NetPrefab<PUNMuzzleFlash>("Flash", f => f.TimeToDesactivate = 0.5f);
+        NetPrefab<PUNDestroy>("Blast", d => d.DestroyAfter = 1);
+        Peer("AnnRoom", 4, "City", 1, "Ann");
+        ConnectAs("Bob");
+        Click("AnnRoom/Select");
+        Click("Lobby/Join", 2);
+        Assert.False(PhotonNetwork.isMasterClient);
+        var ann = PhotonNetwork.otherPlayers.Single();
+        var annGo = PhotonServer.Instantiate(ann, "PlayerOldMan", new Vector3(3, 0, 0), Quaternion.identity);
+        var annView = annGo.GetComponent<PhotonView>();
+        var z = PhotonServer.Instantiate(null, "Zombie", new Vector3(0, 0, 20), Quaternion.identity);
+        EngineHost.Run(3);
+        Assert.Equal(new[] { z }, Object.FindObjectsOfType<PUNZombie>().Select(x => x.gameObject));  // the master spawns, not us
+        PhotonServer.Serialize(z.GetComponent<PhotonView>(), new Vector3(0, 0, 10), Quaternion.identity);
+        EngineHost.Run(1);
+        Assert.True((z.transform.position - new Vector3(0, 0, 10)).magnitude < 0.5f);            // PUNAgent eases to the master's pose
+        PhotonServer.RPC(z.GetComponent<PhotonView>(), "SyncAnimatorValues", true);
+        Assert.True(z.GetComponent<Animator>().GetBool("Run"));
+
+        PhotonServer.RPC(annView, "UsingItemToPlayerConnected", 1, ann.ID);                       // her rifle in hand
+        Assert.True(Child(annGo, "Rifle").gameObject.activeSelf && !Child(annGo, "Pistol").gameObject.activeSelf);
+        PhotonServer.RPC(annView, "PUNActivateMuzzleFlash");
+        Assert.Contains(annGo.GetComponent<PUNPlayer>().MuzzleFlashes, f => f.activeSelf);
+        PhotonServer.RPC(annView, "UpdateMy3DHealthbar", 0.5f);
+        EngineHost.Run(0.1f);
+        Assert.Equal(0.5f, Child(annGo, "health bar").GetComponent<Slider>().value);
+        Assert.True(Child(annGo, "health bar").gameObject.activeSelf);
+        PhotonServer.RPC(annView, "PUNReload");
+        EngineHost.Run(0.1f);
+        Assert.True(annGo.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Reload"));
+        PhotonServer.Serialize(annView, false, new Vector3(3, 0, 5), Quaternion.identity, 0f, 0f);
+        EngineHost.Run(0.5f);
+        Assert.True(annGo.transform.position.z > 0.5f);
+
+        Equip(1);                                           // our rifle: told to whoever comes next
+        int n = PhotonServer.Sent.Count;
+        PhotonServer.Join("AnnRoom", "Cid");
+        EngineHost.Run(0.2f);
+        var told = PhotonServer.Sent.Skip(n).Single(s => s.method == "UsingItemToPlayerConnected");
+        Assert.Equal((PhotonTargets.Others, 1, PhotonNetwork.player.ID), (told.target, (int)told.args[0], (int)told.args[1]));
+
+        var flash = PhotonServer.Instantiate(ann, "Flash", Vector3.zero, Quaternion.identity);
+        EngineHost.Run(0.1f);
+        Assert.False(flash.activeSelf);
+        flash.SetActive(true);
+        EngineHost.Run(0.6f);
+        Assert.False(flash.activeSelf);
+        var mine = PhotonNetwork.Instantiate("Blast", Vector3.zero, Quaternion.identity, 0);
+        var hers = PhotonServer.Instantiate(ann, "Blast", Vector3.zero, Quaternion.identity);
+        EngineHost.Run(1.2f);
+        Assert.False(mine);
+        Assert.True(hers);
+    }
 }

@@ -127,15 +127,15 @@ public static class PhotonNetwork
         return Spawn(prefabName, position, rotation, 0);
     }
 
-    /// <summary>Removes a networked object for everyone; only its owner (or the master for room objects) may.</summary>
+    /// <summary>Removes a networked object (or a part of one, by its view) for everyone; only its owner (or the master for room objects) may.</summary>
     public static void Destroy(GameObject targetGo)
     {
         if (!inRoom) { Debug.LogError("PhotonNetwork.Destroy() failed: the client is not in a room."); return; }
         var view = targetGo ? targetGo.GetComponent<PhotonView>() : null;
         int i = N.networked.FindIndex(n => n.go == targetGo);
-        if (i < 0 || view == null) { Debug.LogError("PhotonNetwork.Destroy() failed: " + targetGo + " was not instantiated over the network."); return; }
+        if (view == null || (i < 0 && view.viewID == 0)) { Debug.LogError("PhotonNetwork.Destroy() failed: " + targetGo + " was not instantiated over the network."); return; }
         if (!view.isMine) { Debug.LogError("PhotonNetwork.Destroy() failed: " + targetGo + " belongs to another player."); return; }
-        N.networked.RemoveAt(i);
+        if (i >= 0) N.networked.RemoveAt(i);
         Object.Destroy(targetGo);
     }
 

@@ -87,15 +87,24 @@ public static class PhotonServer
         RemovePlayer(r, player);
     }
 
-    /// <summary>Another player in the client's room instantiates a prefab of Resources: its copy appears here now.</summary>
+    /// <summary>Another player in the client's room instantiates a prefab of Resources (owner null: the master, a room
+    /// object): its copy appears here now.</summary>
     public static GameObject Instantiate(PhotonPlayer owner, string prefabName, Vector3 position, Quaternion rotation)
     {
-        if (N.room == null || !N.room.players.Contains(owner)) throw new InvalidOperationException(owner + " is not in the client's room.");
-        return Spawn(prefabName, position, rotation, owner.ID);
+        if (N.room == null || (owner != null && !N.room.players.Contains(owner))) throw new InvalidOperationException(owner + " is not in the client's room.");
+        return Spawn(prefabName, position, rotation, owner?.ID ?? 0);
     }
 
     /// <summary>An RPC from another player arrives at this client's copy of the view now.</summary>
     public static void RPC(PhotonView view, string methodName, params object[] parameters) => Execute(view, methodName, parameters ?? new object[0]);
+
+    /// <summary>Another player's state for his copy of the view arrives now: its observed components read the values in order.</summary>
+    public static void Serialize(PhotonView view, params object[] values)
+    {
+        var stream = new PhotonStream(false, values.ToList());
+        foreach (var c in view.ObservedComponents)
+            if (c is MonoBehaviour mb && mb) Call(mb, "OnPhotonSerializeView", stream, new PhotonMessageInfo());
+    }
 
     // ---- The server's and client's work ----
 

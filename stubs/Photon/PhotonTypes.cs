@@ -121,6 +121,8 @@ public class PhotonView : UnityEngine.MonoBehaviour
     public List<Component> ObservedComponents = new List<Component>();
 
     public bool isMine => ownerId == PhotonNetwork.player.ID || (ownerId == 0 && PhotonNetwork.isMasterClient);
+    /// <summary>The player in the room who owns this view (none for the room's own objects or outside a room).</summary>
+    public PhotonPlayer owner => PhotonNetwork.room?.players.FirstOrDefault(p => p.ID == ownerId);
 
     /// <summary>All and AllBuffered run here at once and go to the others; Others only goes to the others.
     /// Outside a room nothing is sent and what targets this copy still runs here.</summary>

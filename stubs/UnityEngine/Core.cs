@@ -721,7 +721,7 @@ namespace UnityEngine
         static void Send(string message)
         {
             foreach (var c in Live(c => Messages.Has(c, message)).ToList())
-                if (!c.destroyed && c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled)) Messages.Call(c, message);
+                if (!c.destroyed && c.started && c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled)) Messages.Call(c, message);
         }
 
         public static void Run(float seconds, float dt = 0.02f)
