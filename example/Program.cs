@@ -53,13 +53,19 @@ while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
                 break;
             case "wait": EngineHost.Run(F(a1)); break;
             case "server": PhotonServer.Reachable = a1 != "down"; break;
-            case "peer": // another copy of the game: open <room> <max> <map> <nick> | join <room> <nick> | leave <nick>
+            case "peer": // another copy of the game: open <room> <max> <map> <nick> | join <room> <nick> | spawn <nick> | leave <nick>
                 var p = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (p[0] == "open") PhotonServer.OpenRoom(p[1], int.Parse(p[2]), new ExitGames.Client.Photon.Hashtable { { "m", p[3] }, { "r", 1 } }, p[4]);
                 else if (p[0] == "join") PhotonServer.Join(p[1], p[2]);
+                else if (p[0] == "spawn") // his character in our level, and the names he sends
+                {
+                    PhotonServer.Instantiate(PhotonNetwork.otherPlayers.First(x => x.NickName == p[1]), "PlayerOldMan", new Vector3(2, 0, 2), Quaternion.identity);
+                    PhotonServer.RPC(GameManager.current.photonView, "SetPlayersNames");
+                    PhotonServer.RPC(GameManager.current.photonView, "SetPlayersScore");
+                }
                 else PhotonServer.Leave(PhotonServer.Rooms.SelectMany(r => r.Players).First(x => x.NickName == p[1]));
                 break;
-            default: Console.WriteLine("commands: click|hover <name or path>, type <field> <text>, key <KeyCode> down|up, button <name> down|up, axis <name> <value>, mouse <0|1> down|up, scroll <name> <value>, wait <seconds>, server up|down, peer open <room> <max> <map> <nick>|join <room> <nick>|leave <nick>, quit"); continue;
+            default: Console.WriteLine("commands: click|hover <name or path>, type <field> <text>, key <KeyCode> down|up, button <name> down|up, axis <name> <value>, mouse <0|1> down|up, scroll <name> <value>, wait <seconds>, server up|down, peer open <room> <max> <map> <nick>|join <room> <nick>|spawn <nick>|leave <nick>, quit"); continue;
         }
     }
     catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is InvalidOperationException) { Console.WriteLine("bad command: " + line); continue; }

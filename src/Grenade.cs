@@ -244,7 +244,7 @@ public class Grenade : Photon.PunBehaviour{
 
 	IEnumerator WaitToDestroy(float time, bool networked){
 		yield return new WaitForSeconds(time);
-		if(!networked){
+		if(!networked || photonView.viewID == 0){ // a grenade each copy made for itself goes locally
 			Destroy(gameObject);
 		}
 		else{

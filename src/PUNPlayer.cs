@@ -698,7 +698,7 @@ public class PUNPlayer : Photon.PunBehaviour
     void PUNThrowGrenade()
     {
         animator.SetTrigger("Grenade");
-        PlayerGrenades[0].StartThrowing();
+        if (PlayerGrenades.Count > 0) PlayerGrenades[0].StartThrowing(); // other players' copies hold none: only the owner's is thrown
     }
 
     public void FinishThrowingGrenade()

@@ -259,8 +259,7 @@ public class PUNZombie : Photon.PunBehaviour
 
         if (GameData.Networked)
         {
-            // Online, the owner retargets as soon as the target is lost; unlike the offline
-            // branch, the result is not checked for null before GetComponent.
+            // Online, the owner retargets as soon as the target is lost.
             if (photonView.isMine && playerTarget == null)
             {
                 playerTarget = GetPlayerTarget();
@@ -268,7 +267,7 @@ public class PUNZombie : Photon.PunBehaviour
                 {
                     setDestination.fsm.ChangeState(SetDestination.States.goDestination, StateTransition.Overwrite);
                 }
-                playerTargetScript = playerTarget.GetComponent<PUNPlayer>();
+                if (playerTarget) playerTargetScript = playerTarget.GetComponent<PUNPlayer>();
                 setDestination.target = playerTarget;
                 fsm.ChangeState(States.Pursue, StateTransition.Overwrite);
             }

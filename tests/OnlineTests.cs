@@ -370,6 +370,9 @@ public class OnlineTests : IDisposable
         Me.GetComponent<PUNHealth>().SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
         EngineHost.Run(1);
         PhotonServer.RPC(annGo.GetComponent<PhotonView>(), "TakeDamage", 1000f, Vector3.zero, Vector3.zero, true, 0);
+        Debug.Logged.Clear();
+        ZombieAhead(10);                                  // nobody left to pursue
+        Assert.Empty(Debug.Logged);
         PhotonServer.RPC(Gm.photonView, "SomePlayerHasDeath");
         EngineHost.Run(2);
         Assert.True(Shown("Game over/Title") && !Shown("Spectating"));
@@ -500,6 +503,12 @@ public class OnlineTests : IDisposable
         PhotonServer.RPC(annView, "PUNReload");
         EngineHost.Run(0.1f);
         Assert.True(annGo.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Reload"));
+        EngineHost.Run(1);
+        Debug.Logged.Clear();
+        PhotonServer.RPC(annView, "PUNThrowGrenade");
+        EngineHost.Run(0.1f);
+        Assert.True(annGo.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Throw"));
+        Assert.Empty(Debug.Logged);
         PhotonServer.Serialize(annView, false, new Vector3(3, 0, 5), Quaternion.identity, 0f, 0f);
         EngineHost.Run(0.5f);
         Assert.True(annGo.transform.position.z > 0.5f);
@@ -522,5 +531,26 @@ public class OnlineTests : IDisposable
         EngineHost.Run(1.2f);
         Assert.False(mine);
         Assert.True(hers);
+    }
+
+    [Fact]
+    public void G9_G12_ZombieGrenadesAreRoomObjectsAndExplode()
+    {
+        Host();
+        var z = ZombieAhead(6).GetComponent<PUNZombie>();
+        (z.CanShoot, z.ProbabilityToThrowGrenade, z.DistanceToAttack) = (true, 1, 10);
+        var held = ((GameObject)Object.Instantiate(Resources.Load("Grenadeoffline"), z.InventoryTransform)).GetComponent<Grenade>();
+        held.Initialize(z.Grenades, z.InventoryTransform, z.GrenadeBase, z.ThrowGrenadeForce, z.gameObject);
+        held.Pickuped();
+        int n = PhotonServer.Sent.Count;
+        EngineHost.Run(1);
+        Assert.True(Sent("PUNThrowGrenade", n));
+        Assert.Contains(EngineHost.Objects, g => g.GetComponent<Grenade>() && g.GetComponent<PhotonView>().viewID > 0 && g.GetComponent<PhotonView>().ownerId == 0);
+        EngineHost.Run(3);
+        Assert.True(Sent("PUNExplote", n));
+        Debug.Logged.Clear();
+        EngineHost.Run(6);
+        Assert.False(held);
+        Assert.Empty(Debug.Logged);
     }
 }
