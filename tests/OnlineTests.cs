@@ -243,6 +243,7 @@ public class OnlineTests : IDisposable
     {
         Open();
         (GameData.EnemiesSpawnedInThisRound, PlayerData.EnemiesKilledInActualRound, PlayerData.EnemiesKilled) = (0, 0, 0);
+        (GameData.MinZombiesSpeed, GameData.MaxZombiesSpeed) = (5, 6);
         ConnectAs("Bob");
         Click("Lobby/CreateRoom");
         Type("RoomName", "Mine"); Type("MaxPlayers", "4");
@@ -340,6 +341,11 @@ public class OnlineTests : IDisposable
         Host();
         var (ann, annGo) = Other("Ann", new Vector3(3, 0, 0));
         var (cid, cidGo) = Other("Cid", new Vector3(-3, 0, 0));
+        int n = PhotonServer.Sent.Count;
+        Me.transform.position = new Vector3(-6, 0, 0);   // G5: the fire burns through an RPC
+        EngineHost.Run(0.1f);
+        Assert.True(Sent("TakeDamage", n) && Me.GetComponent<PUNHealth>().currentHealth == 75);
+        Me.transform.position = Vector3.zero;
         Me.GetComponent<PUNHealth>().SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
         EngineHost.Run(1);
         Assert.True(Me.GetComponent<PUNHealth>().isDead && Sent("SomePlayerHasDeath"));
@@ -356,7 +362,7 @@ public class OnlineTests : IDisposable
 
         Me.GetComponent<PUNHealth>().SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
         EngineHost.Run(1);
-        int n = PhotonServer.Sent.Count;
+        n = PhotonServer.Sent.Count;
         Click("Respawn/Respawn", 4);                      // G5: respawn for everyone
         Assert.True(Sent("Respawn", n) && !Me.GetComponent<PUNHealth>().isDead);
         Assert.Equal(100, Me.GetComponent<PUNHealth>().currentHealth);
