@@ -450,6 +450,7 @@ public class Menu : Photon.PunBehaviour
     public override void OnConnectedToPhoton()
     {
         base.OnConnectedToPhoton();
+        if (!hasEnteredNickname) return; // a connection MenuManager made, without a nickname
 
         Username.text = PhotonNetwork.player.NickName;
         Username.gameObject.SetActive(true);

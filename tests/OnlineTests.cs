@@ -182,7 +182,8 @@ public class OnlineTests : IDisposable
         Assert.True(Panel("Connecting"));
         EngineHost.Run(1);
         Assert.True(Panel("Network") && !Panel("Connecting") && !Panel("Welcome"));
-        Assert.True(GameData.Networked && !Shown("Lobby"));
+        Assert.True(GameData.Networked && !Shown("Lobby") && !Shown("Username"));
+        Assert.False(PlayerPrefs.HasKey("Username"));   // Menu's online play still asks for a nickname
         var rows = Object.FindObjectsOfType<GUIGameRoom>();
         Assert.Equal(new[] { "Alpha" }, rows.Select(r => r.RoomName.text));
         Assert.Equal(Mm._Network.Canvas, rows[0].transform.parent);
@@ -277,10 +278,13 @@ public class OnlineTests : IDisposable
     public void G12_MasterPlaysNamesScoresAndRounds()
     {
         Host(3);
+        EngineHost.Run(2.5f);
         Assert.True(Me.photonView.isMine && Me.photonView.ownerId == PhotonNetwork.player.ID && PhotonNetwork.isMasterClient);
         Assert.Equal(new[] { "Bob" }, Names());
         var amounts = Text("Slot 0/Amount");
+        int n = PhotonServer.Sent.Count;
         var (ann, annGo) = Other("Ann", new Vector3(3, 0, 0));
+        Assert.True(Sent("SyncAnimatorValues", n) && Sent("OnSpawnedNewEnemy", n));   // the newcomer learns the zombies' state
         Assert.Equal(new[] { "Bob", "Ann" }, Names());
         Assert.Equal("Ann", Child(annGo, "player name").GetComponent<Text>().text);
         Assert.Equal(amounts, Text("Slot 0/Amount"));     // his copy leaves our inventory alone
