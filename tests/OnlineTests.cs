@@ -1,5 +1,5 @@
-// The online jobs (M7, C5) through the menu scene as the start builds it, with other copies of the
-// game played through the Photon stand-in server.
+// The online jobs (M7, C5, C2 online, G12 and the online branches of G2, G3, G5, G6, G9) through the
+// start's menu and level scenes, with the other copies of the game played through the Photon stand-in server.
 using System;
 using System.IO;
 using System.Linq;
