@@ -210,7 +210,7 @@ public static class MenuScene
         // online lobby of Menu
         menu.TypeNickNameField = Go("NickNamePanel", canvas, false);
         var nick = Field(menu.TypeNickNameField.transform, "NickName");
-        menu.NickNameInputField = nick.GetComponentInParent<InputField>();
+        menu.NickNameInputField = nick.transform.parent.GetComponent<InputField>();
         menu.EnteredNicknameError = Label(menu.TypeNickNameField.transform, "Error");
         Btn(menu.TypeNickNameField.transform, "OK", menu.NickNameEntered);
         menu.ConnectingToMultiplayer = Fader(canvas, "ConnectingPanel");
@@ -290,7 +290,7 @@ public static class MenuScene
             Character("OldMan", Item.CharacterTypes.OldMan, "Slow but steady", 8),
             Character("Hazard", Item.CharacterTypes.Hazard, "Shrugs off the fumes", 12),
         };
-        Item Iap(Item item, string id, Item.IAPProductType kind) { item.IAPID += id; item.ProductType = kind; return item; }
+        Item Iap(Item item, string id, Item.IAPProductType kind) { if (!item.IAPID.EndsWith(id)) item.IAPID += id; item.ProductType = kind; return item; }
         var coins = EngineHost.MakeAsset(new GameObject("Coins")).AddComponent<Item>();
         coins.Type = Item.Types.Score; coins.ItemName = "Coins"; coins.CharacterDescription = "A bag of coins"; coins.CharacterIcon = new Texture();
         mm.ItemsIAP = new[]

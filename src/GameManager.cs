@@ -312,6 +312,9 @@ public class GameManager : Photon.PunBehaviour
 		{
 			ExitCarBtImage.gameObject.SetActive(false);
 		}
+		RCC_EnterExitCar nearCar = Player && !PlayerCar ? Player.GetComponent<RCC_EnterExitPlayer>().nearCar : null;
+		PlayerNearCar = nearCar ? nearCar.gameObject : null;
+		EnterCarBtImage.gameObject.SetActive(PlayerNearCar);
 
 		// Autosave runs every SaveEachSeconds of scaled time, 30 by default. While timeScale is 0
 		// the timer stops, so a paused game does not autosave.
@@ -381,10 +384,10 @@ public class GameManager : Photon.PunBehaviour
 
 				if(enemiesKilled >= EnemiesForThisRound)
 				{
-					// The room property "r" is built from round as it stands before the RPC
-					// increments it.
-					ExitGames.Client.Photon.Hashtable props = new ExitGames.Client.Photon.Hashtable() {{ "r", round }};
+					// The room property "r" is built from round once the RPC (run here at once) has
+					// incremented it.
 					photonView.RPC("NextRound", PhotonTargets.All);
+					ExitGames.Client.Photon.Hashtable props = new ExitGames.Client.Photon.Hashtable() {{ "r", round }};
 					PhotonNetwork.room.SetCustomProperties(props, null, false); 
 				}				
 			}
@@ -946,6 +949,8 @@ public class GameManager : Photon.PunBehaviour
 	public override void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer)
 	{
 		base.OnPhotonPlayerDisconnected(otherPlayer);
+		SetPlayersNames();
+		SetPlayersScore();
 	}
 
 	/// <summary>
@@ -996,7 +1001,7 @@ public class GameManager : Photon.PunBehaviour
 		{
 			foreach(ConnectedPlayers cp in OtherPlayers)
 			{
-				if(cp.ID == PhotonNetwork.otherPlayers[i].ID)
+				if(cp.ID == PhotonNetwork.otherPlayers[i].ID && cp == OtherPlayers[0])
 				{
 					SpectedPlayerNameTxt.text = PhotonNetwork.otherPlayers[i].NickName;
 				}
@@ -1053,7 +1058,7 @@ public class GameManager : Photon.PunBehaviour
 		{
 			foreach(ConnectedPlayers cp in OtherPlayers)
 			{
-				if(cp.ID == PhotonNetwork.otherPlayers[i].ID)
+				if(cp.ID == PhotonNetwork.otherPlayers[i].ID && cp == OtherPlayers[indexOfPlayerSpecting])
 				{
 					SpectedPlayerNameTxt.text = PhotonNetwork.otherPlayers[i].NickName;
 				}
@@ -1076,7 +1081,7 @@ public class GameManager : Photon.PunBehaviour
 		{
 			foreach(ConnectedPlayers cp in OtherPlayers)
 			{
-				if(cp.ID == PhotonNetwork.otherPlayers[i].ID)
+				if(cp.ID == PhotonNetwork.otherPlayers[i].ID && cp == OtherPlayers[indexOfPlayerSpecting])
 				{
 					SpectedPlayerNameTxt.text = PhotonNetwork.otherPlayers[i].NickName;
 				}
@@ -1097,6 +1102,7 @@ public class GameManager : Photon.PunBehaviour
 	public override void OnJoinedRoom()
 	{
 		base.OnJoinedRoom();
+		GameData.Networked = true; // the quick match joins from a level started offline
 
 		PauseButton.SetActive(true);
 
