@@ -456,13 +456,16 @@ public class OnlineTests : IDisposable
     public void G9_OwnersGrenadeExplodesForEveryoneAndGoes()
     {
         Host();
-        var z = ZombieAhead(3);
         Equip(2);
         var grenade = Me.PlayerGrenades.Single();
         int n = PhotonServer.Sent.Count;
         Mouse(1, 0.1f);
         Assert.True(Sent("PUNThrowGrenade", n));
-        EngineHost.Run(4);
+        while (grenade.transform.parent != null) EngineHost.Frame();
+        EngineHost.Run(1.8f);
+        var at = grenade.transform.position;     // a zombie beside it just before it goes off, the thrower clear of both
+        var z = PhotonNetwork.InstantiateSceneObject("Zombie", new Vector3(at.x, 0, at.z) + Me.transform.forward, Quaternion.identity, 0, null);
+        EngineHost.Run(2);
         Assert.True(Sent("PUNExplote", n) && Sent("TakeDamage", n));
         Assert.True(z.GetComponent<PUNHealth>().currentHealth < 100);
         Assert.Empty(Me.PlayerGrenades);
