@@ -612,6 +612,7 @@ namespace UnityEngine
             foreach (var go in all.ToList()) foreach (var c in go.components) c.destroyed = true;
             all.Clear(); destroyQueue.Clear(); building = 0; QuitRequested = false;
             Time.Reset(); Input.Reset(); Resources.Reset(); SceneManager.Reset(); Debug.Logged.Clear();
+            Random.InitState(1); // a reset engine repeats its runs
             UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.Reset(); Advertisements.Advertisement.Reset();
             Purchasing.StoreStandIn.Reset(); RCC_Settings.Reset();
             Application.platform = RuntimePlatform.WindowsPlayer;
