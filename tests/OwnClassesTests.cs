@@ -96,6 +96,107 @@ public class OwnClassesTests
         Assert.Equal(2, events);
     }
 
+    static UnityEngine.Events.UnityEvent Act(System.Action action)
+    {
+        var e = new UnityEngine.Events.UnityEvent();
+        e.AddListener(() => action());
+        return e;
+    }
+
+    [Fact]
+    public void K4_NodesSetTheAnimatorWaitForSightSoundAndContactsThenHoldOrLoop()
+    {
+        var nodes = new List<Node>();
+        FsmGameObject target = ScriptableObject.CreateInstance<FsmGameObject>(), heard = ScriptableObject.CreateInstance<FsmGameObject>();
+        FsmBool done = ScriptableObject.CreateInstance<FsmBool>();
+        var changes = new List<object>();
+        heard.m_OnVariableChange = done.m_OnVariableChange = changes.Add;
+        var vars = new List<FsmVariable> { target, heard };
+        int sent = 0, looped = 0, held = 0;
+        GameObject agent = null, player = null, watcher = null;
+        AudioSource voice = null;
+        CanSeeNode blind = null; CanHearNode ear = null, quiet = null; OnCollisionEnterNode bump = null; EmptyNode end = null;
+        EngineHost.Build(() =>
+        {
+            agent = Body("Agent", Vector3.zero);
+            agent.AddComponent<Animator>().AddClip("Roar", 1f, "Roar");
+            agent.AddComponent<Rigidbody>().useGravity = false;
+            var zone = agent.AddComponent<SphereCollider>();
+            zone.isTrigger = true; zone.radius = 3;
+            player = Body("Player", new Vector3(0, 0, 10), "Player");
+            player.layer = LayerMask.NameToLayer("Player");
+            voice = player.AddComponent<AudioSource>();
+            voice.clip = AudioClip.Create("Moan", 100, 1, 100, false); voice.loop = true;
+            target.SetValue(player);
+            var f = Node<AnimatorSetFloatNode>(nodes, Node<StartAINode>(nodes)); f.Parameter = "Speed"; f.Value = 2.5f;
+            var i = Node<AnimatorSetIntNode>(nodes, f); i.Parameter = "Mode"; i.Value = 3;
+            var t = Node<AnimatorSetTriggerNode>(nodes, i); t.Parameter = "Roar";
+            blind = Node<CanSeeNode>(nodes, t); blind.useInverted = true; blind.fsmVariables = vars;
+            // Hearing searches the Player layer and writes what it hears to the second variable,
+            // which the inverted node then listens to.
+            ear = Node<CanHearNode>(nodes, blind); ear.fsmVariables = vars; ear.indexVarSelected = new[] { 1, 0 }; ear.useInternalVar = new[] { true, false };
+            ear._objectLayerMask = LayerMask.NameToLayer("Player");
+            bump = Node<OnCollisionEnterNode>(nodes, ear); bump.Tag = "Player";
+            var off = Node<OnCollisionExitNode>(nodes, bump); off.Tag = "Player";
+            var gone = Node<OnTriggerExitNode>(nodes, off); gone.Tag = "Player";
+            var send = Node<SendEventNode>(nodes, gone); send.Actions = Act(() => sent++);
+            quiet = Node<CanHearNode>(nodes, send); quiet.useInverted = true; quiet.targetTag = "Untagged";
+            quiet.fsmVariables = vars; quiet.indexVarSelected = new[] { 1, 0 };
+            end = Node<EmptyNode>(nodes, quiet); end.Actions = Act(() => done.Value = true);
+            agent.AddComponent<EasyAIFSM>().nodes = nodes;
+
+            // Start -> Send -> Timer -> WaitForFinish -> Send (which has finished): a loop.
+            var loop = new List<Node>();
+            var ping = Node<SendEventNode>(loop, Node<StartAINode>(loop)); ping.Actions = Act(() => looped++);
+            var timer = Node<TimerNode>(loop, ping); timer.timer = 0.2f;
+            Node<WaitForFinishNode>(loop, timer).connectors[0].connections.Add(ping.connectors[0]);
+            Body("Looper", new Vector3(50, 0, 0)).AddComponent<EasyAIFSM>().nodes = loop;
+            // Start -> Running -> Send: never sent.  Start -> SmoothLookAt: keeps turning to the player.
+            var hold = new List<Node>();
+            Node<SendEventNode>(hold, Node<RunningNode>(hold, Node<StartAINode>(hold))).Actions = Act(() => held++);
+            Body("Idle", new Vector3(-50, 0, 0)).AddComponent<EasyAIFSM>().nodes = hold;
+            var look = new List<Node>();
+            Node<SmoothLookAtNode>(look, Node<StartAINode>(look))._target = player;
+            watcher = Body("Watcher", new Vector3(-60, 0, 0));
+            watcher.AddComponent<EasyAIFSM>().nodes = look;
+        });
+        Animator animator = agent.GetComponent<Animator>();
+        void Walk(float z) { player.transform.position = new Vector3(0, 0, z); EngineHost.Run(0.06f); }
+
+        EngineHost.Run(0.2f);
+        Assert.Equal(2.5f, animator.GetFloat("Speed"));
+        Assert.Equal(3, animator.GetInteger("Mode"));
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Roar"));
+        // The inverted sight waits while the player is in view, and passes once he is behind.
+        Assert.True(blind.isRunning);
+        Walk(-4);
+        Assert.True(blind.hasFinished && ear.isRunning);
+        EngineHost.Run(0.2f);
+        Assert.Empty(changes);
+        voice.Play();
+        EngineHost.Run(0.06f);
+        Assert.Equal(new object[] { player }, changes);
+        // Into the agent's trigger zone (nothing yet), against its body, off it, out of the zone.
+        Walk(-2);
+        Assert.True(bump.isRunning);
+        Walk(-0.95f);
+        Assert.True(bump.hasFinished);
+        Walk(-2);
+        Assert.Equal(0, sent);
+        Walk(-4);
+        Assert.Equal(1, sent);
+        // Still heard (in range, playing): held; walked out of hearing range: passes to Empty.
+        EngineHost.Run(0.2f);
+        Assert.True(quiet.isRunning);
+        Walk(-20);
+        Assert.Equal(new object[] { player, true }, changes);
+        Assert.True(end.isRunning);
+        EngineHost.Run(0.5f);
+        Assert.True(looped >= 3, "looped " + looped);
+        Assert.Equal(0, held);
+        Assert.InRange(Vector3.Angle(watcher.transform.forward, player.transform.position - watcher.transform.position), 0f, 3f);
+    }
+
     [Fact]
     public void SetDestination_WalksToTargetAndReportsArrival()
     {

@@ -115,7 +115,9 @@ namespace DordeVo
                     taggedObject = targetObject;
                 }
 
-                // The target is only tested while it is strictly closer than hearingRadius.
+                // The target is only tested while it is strictly closer than hearingRadius; beyond
+                // it nothing is heard.
+                returnedObject = null;
                 if (Vector3.Distance(targetObject.transform.position, self.transform.position) < hearingRadius)
                 {
                     returnedObject = MovementUtility.WithinHearingRange(self.transform, offset, audibilityThreshold, targetObject);

@@ -46,6 +46,8 @@ namespace UnityEngine
         public bool GetBool(string name) => values.TryGetValue(name, out var v) && v != 0;
         public void SetFloat(string name, float value) => values[name] = value;
         public void SetInteger(string name, int value) => values[name] = value;
+        public float GetFloat(string name) => values.TryGetValue(name, out var v) ? v : 0f;
+        public int GetInteger(string name) => (int)GetFloat(name);
         public void SetTrigger(string name) => triggers[name] = true;
 
         /// <summary>Back to the default state with the parameters cleared.</summary>
