@@ -117,6 +117,65 @@ public class EngineTests
         Assert.Empty(Debug.Logged);
     }
 
+    static Camera Ortho(GameObject cam, float size)
+    {
+        var ortho = Shape<Camera>("Ortho", cam.transform.position, cam.transform).GetComponent<Camera>();
+        ortho.orthographic = true; ortho.orthographicSize = size; ortho.farClipPlane = 2;
+        return ortho;
+    }
+
+    [Fact]
+    public void K1_CullingSphereFadesAndDisablesObjectsSeesNearOnesByItsOrthoCameraAndSwitchesCameras()
+    {
+        GameObject cam = null, other = null, ahead = null, side = null, back = null;
+        ECL_CullingSphere cull = null;
+        EngineHost.Build(() =>
+        {
+            var world = new GameObject("_World").transform;
+            ahead = Shape<MeshRenderer>("Ahead", new Vector3(0, 0, 10), world);
+            side = Shape<MeshRenderer>("Side", new Vector3(3, 0, 1), world);
+            back = Shape<MeshRenderer>("Back", new Vector3(0, 0, -10), world);
+            cam = MainCamera(Vector3.zero);
+            Ortho(cam, 4);
+            other = new GameObject("Rear Camera");
+            other.transform.rotation = Quaternion.Euler(0, 180, 0);
+            other.AddComponent<Camera>();
+            Ortho(other, 1);
+            cull = cam.AddComponent<ECL_CullingSphere>();
+            cull.parentRootTransform = world; cull.tagsToCull = new List<string>();
+            cull.enableFading = cull.disableGameObject = cull.useAdditionalCameras = true;
+            cull.additionalCamera = new List<Camera> { other.GetComponent<Camera>() };
+        });
+        float Alpha(GameObject go) => go.GetComponent<Renderer>().material.color.a;
+        EngineHost.Run(0.1f);
+        Assert.True(ahead.activeSelf && Shown(ahead));
+        Assert.True(side.activeSelf && Shown(side), "outside the perspective view, inside the ortho camera's");
+        Assert.False(back.activeSelf);
+        Assert.False(other.GetComponent<Camera>().enabled || other.transform.GetChild(0).GetComponent<Camera>().enabled);
+
+        // The rear camera takes over: the main pair is switched off, what it sees fades in, the rest
+        // fades out and is then switched off.
+        cull.SwitchActiveCamera();
+        Assert.Equal(other.GetComponent<Camera>(), cull.GetActiveCamera());
+        Assert.False(cam.GetComponent<Camera>().enabled || cam.transform.GetChild(0).GetComponent<Camera>().enabled);
+        Assert.True(other.transform.GetChild(0).GetComponent<Camera>().enabled);
+        EngineHost.Run(0.1f);
+        Assert.True(back.activeSelf && Shown(back));
+        Assert.True(ahead.activeSelf && Alpha(ahead) < 1f, "fading out");
+        EngineHost.Run(0.5f);
+        Assert.False(ahead.activeSelf || side.activeSelf);
+        Assert.True(back.GetComponent<ECL_FadeManager>().isVisible);
+
+        cull.SwitchActiveCamera();
+        Assert.Equal(-1, cull.GetActiveCameraID());
+        Assert.True(cam.GetComponent<Camera>().enabled && !other.GetComponent<Camera>().enabled);
+        EngineHost.Run(0.1f);
+        Assert.True(ahead.activeSelf && Shown(ahead) && Alpha(ahead) < 1f, "fading in again");
+        EngineHost.Run(0.6f);
+        Assert.True(ahead.GetComponent<ECL_FadeManager>().isVisible);
+        Assert.False(back.activeSelf);
+    }
+
     [Fact]
     public void K2_2DCullingHidesSpritesOutOfRangeAndShowsThemWhenTheyComeBack()
     {
@@ -166,6 +225,43 @@ public class EngineTests
         EngineHost.Run(5f);
         Assert.True(spawned == null, "auto-destroyed after 5 s");
         Assert.Empty(Debug.Logged);
+    }
+
+    [Fact]
+    public void K2_CullingSwitchesObjectsOffAndOnAndTheCircleFollowsThePlayerWithItsChildCamera()
+    {
+        GameObject hero = null, near = null, far = null, below = null, box = null;
+        EngineHost.Build(() =>
+        {
+            var cull = MainCamera(new Vector3(0, 0, -10)).AddComponent<ECL_CullingBox2D>();
+            cull.parentRootTransform = new GameObject("_Side").transform;
+            cull.enableFading = false; cull.disableGameObject = true;
+            box = Shape<SpriteRenderer>("Crate", new Vector3(40, 0, 0), cull.parentRootTransform);
+            var world = new GameObject("_World").transform;
+            near = Shape<SpriteRenderer>("Near", new Vector3(5, 0, 0), world);
+            far = Shape<SpriteRenderer>("Far", new Vector3(20, 0, 0), world);
+            below = Shape<SpriteRenderer>("Below", new Vector3(0, -8, 0), world);
+            hero = Shape<SpriteRenderer>("Hero", Vector3.zero, null);
+            Shape<Camera>("Camera", new Vector3(0, 0, -10), hero.transform);
+            var circle = hero.AddComponent<ECL_CullingSphere2D>();
+            circle.parentRootTransform = world; circle.tagsToCull = new List<string>();
+            circle.cullingRadius = 15; circle.disableGameObject = true;
+        });
+        EngineHost.Run(0.6f);
+        Assert.False(box.activeSelf);
+        Assert.True(near.activeSelf && near.GetComponent<ECL_FadeManager>().isVisible);
+        Assert.False(far.activeSelf, "out of the circle");
+        Assert.False(below.activeSelf, "in the circle, out of the child camera's view");
+
+        box.transform.position = new Vector3(10, 0, 0);
+        hero.transform.position = new Vector3(25, 0, 0);
+        EngineHost.Run(0.1f);
+        Assert.True(box.activeSelf && Shown(box));
+        Assert.True(far.activeSelf && Shown(far));
+        Assert.True(near.activeSelf, "fading out");
+        EngineHost.Run(0.5f);
+        Assert.False(near.activeSelf);
+        Assert.True(far.GetComponent<ECL_FadeManager>().isVisible);
     }
 
     [Fact]

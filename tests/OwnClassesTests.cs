@@ -125,6 +125,10 @@ public class OwnClassesTests
             zone.isTrigger = true; zone.radius = 3;
             player = Body("Player", new Vector3(0, 0, 10), "Player");
             player.layer = LayerMask.NameToLayer("Player");
+            // A trigger on the Ignore Raycast layer between them does not hide the player.
+            var door = Body("Door", new Vector3(0, 0, 5));
+            door.layer = LayerMask.NameToLayer("Ignore Raycast");
+            door.GetComponent<Collider>().isTrigger = true;
             voice = player.AddComponent<AudioSource>();
             voice.clip = AudioClip.Create("Moan", 100, 1, 100, false); voice.loop = true;
             target.SetValue(player);

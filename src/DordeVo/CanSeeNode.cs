@@ -38,7 +38,7 @@ namespace DordeVo
             // The mask applied at runtime comes from _objectLayerMask. objectLayerMask is
             // overwritten on every start.
             objectLayerMask = _objectLayerMask;
-            ignoreLayerMask = LayerMask.NameToLayer("Ignore Raycast");
+            ignoreLayerMask = 1 << LayerMask.NameToLayer("Ignore Raycast");
             // Guards the index before reading variable slot 0. A non-FsmGameObject variable there
             // makes the cast throw.
             if (fsmVariables.Count > indexVarSelected[0])
