@@ -156,7 +156,7 @@ public static class LevelScene
         zombie.MuzzleFlashes = Pool("Muzzle flash", z.transform, 3, 0.05f);
         zombie.Pickups = new GameObject[0];
         zombie.ProbabilityToThrowPickup = 10;
-        var bar = Go("Canvas 3D", z.transform, new Vector3(0, 2.3f, 0));
+        var bar = Go("Canvas 3D", z.transform, new Vector3(0, 2.3f, 0)); bar.AddComponent<Canvas>();
         Go("health bar", bar.transform, default, false).AddComponent<Slider>().value = 1;
         if (shooter)
         {
@@ -224,7 +224,7 @@ public static class LevelScene
         player.HitsMark = Pool("Hit mark", effects.transform, 5, 2f);
         health.Bloods = Pool("Blood", p.transform, 3, 1f);
         health.SmallBloods = Pool("Small blood", p.transform, 3, 1f);
-        var canvas3D = Go("Canvas 3D", p.transform, new Vector3(0, 2.3f, 0));
+        var canvas3D = Go("Canvas 3D", p.transform, new Vector3(0, 2.3f, 0)); canvas3D.AddComponent<Canvas>();
         Go("health bar", canvas3D.transform, default, false).AddComponent<Slider>().value = 1;
         Go("player name", canvas3D.transform, default, false).AddComponent<Text>();
         return item;

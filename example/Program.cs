@@ -106,7 +106,7 @@ public static class View
 {
     public static bool Visible(GameObject go)
     {
-        if (!go.activeInHierarchy) return false;
+        if (!go.activeInHierarchy || go.GetComponentInParent<Canvas>() == null) return false; // UI draws only under a canvas
         for (var t = go.transform; t != null; t = t.parent)
             if (t.GetComponents<CanvasGroup>().Any(g => g.enabled && g.alpha <= 0)) return false;
         return true;
@@ -157,6 +157,8 @@ public static class View
     {
         foreach (var t in EngineHost.Objects.SelectMany(g => g.GetComponents<Text>()))
             if (t.enabled && t.text != "" && Visible(t.gameObject)) Console.WriteLine("  " + Path(t.transform) + ": " + t.text.Replace("\n", " | "));
+        foreach (var i in EngineHost.Objects.SelectMany(g => g.GetComponents<Image>()))
+            if (i.enabled && !string.IsNullOrEmpty(i.sprite?.name) && Visible(i.gameObject)) Console.WriteLine("  " + Path(i.transform) + ": [" + i.sprite.name + "]");
         foreach (var go in EngineHost.Objects.Where(Visible))
             foreach (var v in go.GetComponents<Scrollbar>().Select(x => x.value).Concat(go.GetComponents<Slider>().Select(x => x.value)))
                 Console.WriteLine("  " + Path(go.transform) + " = " + v.ToString("0.##", CultureInfo.InvariantCulture));
