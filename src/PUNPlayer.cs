@@ -808,7 +808,7 @@ public class PUNPlayer : Photon.PunBehaviour
                     // not have changed yet by the time it is checked.
                     if (hitHealth.currentHealth <= 0)
                     {
-                        PlayerPrefs.SetInt("ZombiesKilled", PlayerPrefs.GetInt("ZombiesKilled") + PlayerData.EnemiesKilled);
+                        PlayerPrefs.SetInt("ZombiesKilled", PlayerPrefs.GetInt("ZombiesKilled") + 1);
                     }
                 }
                 else
@@ -895,7 +895,7 @@ public class PUNPlayer : Photon.PunBehaviour
                     GameManager.current.Score += hitZombie.ScoreByHit;
                     if (hitHealth.currentHealth <= 0)
                     {
-                        PlayerPrefs.SetInt("ZombiesKilled", PlayerPrefs.GetInt("ZombiesKilled") + PlayerData.EnemiesKilled);
+                        PlayerPrefs.SetInt("ZombiesKilled", PlayerPrefs.GetInt("ZombiesKilled") + 1);
                     }
                 }
                 else

@@ -285,6 +285,23 @@ public class LevelTests : IDisposable
     }
 
     [Fact]
+    public void ShotKillsAddOneEachToTheSavedKillCountAcrossARound()
+    {
+        Play("Ann", () => PlayerPrefs.SetInt("ZombiesKilled", 5));
+        Spawner.MaxEnemies = 0;
+        Equip(1);
+        for (int i = 0; i < 12; i++)
+        {
+            if (i % 4 == 0) EngineHost.Run(5.1f);
+            var z = Zombie(6, i % 4).GetComponent<PUNHealth>();
+            Input.SetMouseButton(0, true);
+            for (int f = 0; f < 200 && !z.isDead; f++) EngineHost.Frame();
+            Input.SetMouseButton(0, false);
+        }
+        Assert.Equal(("2", 17), (Gm.RoundTxt.text, PlayerPrefs.GetInt("ZombiesKilled")));
+    }
+
+    [Fact]
     public void G5_FireAndBitesKillThePlayerIntoARagdollAndRespawnStartsTheCharacterOver()
     {
         Play("Ann");
