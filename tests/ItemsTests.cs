@@ -9,20 +9,13 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class ItemsTests : IDisposable
+public class ItemsTests : SceneTests
 {
-    readonly string prefs = Path.Combine(Path.GetTempPath(), "items-" + Guid.NewGuid() + ".json");
-    public void Dispose() => File.Delete(prefs);
 
     /// <summary>Into the level as the character Ann, the spawner stopped; fresh: a new run of the game with its own prefs.</summary>
     void Play(bool fresh = true)
     {
-        if (fresh)
-        {
-            Session.Start(prefs);
-            GameData.EnemiesSpawnedInThisRound = 0;
-            PlayerData.Score = PlayerData.EnemiesKilled = PlayerData.EnemiesKilledInActualRound = PlayerData.EnemiesKilledWithGrenade = 0;
-        }
+        if (fresh) Session.Start(prefs);
         PlayerData.CharacterData = new CharacterCreated { CharacterName = "Ann", CharacterPrefab = LevelScene.Characters[0] };
         UnityEngine.Random.InitState(7);
         SceneManager.LoadScene("City");

@@ -11,24 +11,13 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class LevelTests : IDisposable
+public class LevelTests : SceneTests
 {
-    readonly string prefs = Path.Combine(Path.GetTempPath(), "level-" + Guid.NewGuid() + ".json");
-    public void Dispose() => File.Delete(prefs);
-
-    /// <summary>A new run of the game: the engine reset, the statics a new process starts with, its own prefs.</summary>
+    /// <summary>A new run of the game (Session.Start) with a fixed random sequence.</summary>
     void Fresh()
     {
-        EngineHost.Reset();
-        PlayerPrefs.FilePath = prefs;
-        Menu.money = 1000;
-        UserData.Items.Clear(); UserData.SelectedItems.Clear(); UserData.LevelsBlocked.Clear(); UserData.LevelsCompleted.Clear();
-        GameData.SelectedItems.Clear(); GameData.Networked = GameData.Timeout = false;
-        (GameData.EnemiesSpawnedInThisRound, GameData.MinZombiesSpeed, GameData.MaxZombiesSpeed) = (0, 5, 6);
-        (PlayerData.CharacterData, PlayerData.PlayerBulletsAmount, PlayerData.PlayerSpeed, PlayerData.TimeInGame) = (null, 1000, 0, 0);
-        PlayerData.Score = PlayerData.EnemiesKilled = PlayerData.EnemiesKilledInActualRound = PlayerData.EnemiesKilledWithGrenade = 0;
+        Session.Start(prefs);
         UnityEngine.Random.InitState(7);
-        Scenes.Register();
     }
 
     /// <summary>Into the level as MenuManager.PlayCharacter takes a character there (before: choices made first).</summary>
@@ -46,8 +35,6 @@ public class LevelTests : IDisposable
     static PUNPlayer Player => Gm.Player;
     static PUNHealth Health => Player.GetComponent<PUNHealth>();
     static PUNEnemySpawner Spawner => PUNEnemySpawner.current;
-    static string Text(string path) => View.Find<Text>(path).text;
-    static bool Shown(string path) => View.Visible(View.Find<Transform>(path).gameObject);
     static void Click(string path) { Assert.True(View.Find<Button>(path)?.Press() == true, path); EngineHost.Frame(); }
     static void Tap(string path) { Click(path); EngineHost.Run(1); }
     static void Equip(int slot) { Click("Slot " + slot + "/Icon"); Click("Slot " + slot + "/Button (use)"); EngineHost.Run(0.3f); }

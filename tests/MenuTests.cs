@@ -9,39 +9,11 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>A fresh run of the game: the engine reset, the statics a new process starts with, its own prefs file.</summary>
-public static class Session
+public class MenuTests : SceneTests
 {
-    public static void Start(string prefs)
-    {
-        EngineHost.Reset();
-        Menu.money = 1000;
-        UserData.Items.Clear(); UserData.SelectedItems.Clear(); UserData.LevelsBlocked.Clear(); UserData.LevelsCompleted.Clear();
-        GameData.SelectedItems.Clear(); GameData.Networked = GameData.Timeout = false; GameData.MusicVolume = GameData.SoundEffectVolume = 0;
-        PlayerData.CharacterData = null; PlayerData.PlayerBulletsAmount = 1000;
-        foreach (var f in typeof(Purchaser).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)) f.SetValue(null, null);
-        PlayerPrefs.FilePath = prefs;
-        Scenes.Register();
-    }
-}
-
-public class MenuTests : IDisposable
-{
-    readonly string prefs = Path.Combine(Path.GetTempPath(), "menu-" + Guid.NewGuid() + ".json");
-    public MenuTests() => PlayerPrefs.FilePath = prefs;
-    public void Dispose() => File.Delete(prefs);
-
-    void Open()
-    {
-        Session.Start(prefs);
-        SceneManager.LoadScene("Menu");
-        EngineHost.Run(1);
-    }
     static Menu Menu => Menu.current;
     static MenuManager Mm => Object.FindObjectOfType<MenuManager>();
     static T Find<T>(string path) where T : Component => View.Find<T>(path);
-    static string Text(string path) => Find<Text>(path).text;
-    static bool Shown(string path) => View.Visible(Find<Transform>(path).gameObject);
     static bool Press(string path) { bool done = Find<Button>(path)?.Press() == true; EngineHost.Run(1); return done; }
     static void Click(string path) => Assert.True(Press(path), path);
     static Item ItemOf(string name) => Menu.Items.First(i => i.name == name);

@@ -10,22 +10,10 @@ using Xunit;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Object = UnityEngine.Object;
 
-public class OnlineTests : IDisposable
+public class OnlineTests : SceneTests
 {
-    readonly string prefs = Path.Combine(Path.GetTempPath(), "online-" + Guid.NewGuid() + ".json");
-    public OnlineTests() => PlayerPrefs.FilePath = prefs;
-    public void Dispose() => File.Delete(prefs);
-
-    void Open()
-    {
-        Session.Start(prefs);
-        SceneManager.LoadScene("Menu");
-        EngineHost.Run(1);
-    }
     static MenuManager Mm => Object.FindObjectOfType<MenuManager>();
     static T Find<T>(string path) where T : Component => View.Find<T>(path);
-    static string Text(string path) => Find<Text>(path).text;
-    static bool Shown(string path) => Find<Transform>(path) is Transform t && View.Visible(t.gameObject);
     static void Click(string path, float run = 1) { Assert.True(Find<Button>(path)?.Press() == true, path); EngineHost.Run(run); }
     static void Type(string field, string text)
     {

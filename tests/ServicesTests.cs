@@ -12,27 +12,15 @@ using UnityStandardAssets.CrossPlatformInput;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class ServicesTests : IDisposable
+public class ServicesTests : SceneTests
 {
-    readonly string prefs = Path.Combine(Path.GetTempPath(), "services-" + Guid.NewGuid() + ".json");
-    public ServicesTests() => PlayerPrefs.FilePath = prefs;
-    public void Dispose() => File.Delete(prefs);
-
-    void OpenMenu()
-    {
-        Session.Start(prefs);
-        SceneManager.LoadScene("Menu");
-        EngineHost.Run(1);
-    }
-    static string Text(string path) => View.Find<Text>(path).text;
-    static bool Shown(string path) => View.Visible(View.Find<Transform>(path).gameObject);
     static void Click(string path) { Assert.True(View.Find<Button>(path)?.Press() == true, path); EngineHost.Run(1); }
     static bool Logged(string text) => Debug.Logged.Any(l => l.Contains(text));
 
     [Fact]
     public void M8_AFinishedAdPaysAndSaves()
     {
-        OpenMenu();
+        Open();
         Click("GetMoney");
         Assert.True(Shown("GetMoneyPanel/WatchVideo") && !Shown("MainMenu/Play"));
         Click("WatchVideo");
@@ -45,7 +33,7 @@ public class ServicesTests : IDisposable
     [Fact]
     public void M8_SkippedOrFailedAdsPayNothing()
     {
-        OpenMenu();
+        Open();
         Click("GetMoney");
         Advertisement.NextResult = ShowResult.Skipped;
         Click("WatchVideo");
@@ -60,7 +48,7 @@ public class ServicesTests : IDisposable
 
     void OpenStore()
     {
-        OpenMenu();
+        Open();
         Click("Characters");
         Click("Store");
     }
@@ -107,7 +95,7 @@ public class ServicesTests : IDisposable
     [Fact]
     public void C4_ACharacterBoughtAfterTheListWasOpenedCanBeChosen()
     {
-        OpenMenu();
+        Open();
         Click("Characters");
         Click("MyCharacters");
         Click("LoadCharacter/Back");
