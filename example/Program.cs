@@ -49,7 +49,6 @@ while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
                 foreach (var t in f.GetComponentsInChildren<Text>(true)) t.text = f.text;
                 break;
             case "key": Input.SetKey(Enum.Parse<KeyCode>(a1, true), down); break;
-            case "button": Input.SetButton(a1, down); break;
             case "axis": Input.SetAxis(a1, F(w[2])); break;
             case "mouse": Input.SetMouseButton(int.Parse(a1), down); break;
             case "scroll":
@@ -74,7 +73,7 @@ while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
                 }
                 else PhotonServer.Leave(PhotonServer.Rooms.SelectMany(r => r.Players).First(x => x.NickName == p[1]));
                 break;
-            default: Console.WriteLine("commands: click|hover <name or path>, drag <name or path> onto <name or path>, type <field> <text>, key <KeyCode> down|up, button <name> down|up, axis <name> <value>, mouse <0|1> down|up, scroll <name> <value>, ad finished|skipped|failed, platform <name>, touch <button> down|up, stick <axis> <value>, wait <seconds>, server up|down, peer open <room> <max> <map> <nick>|join <room> <nick>|spawn <nick>|leave <nick>, quit"); continue;
+            default: Console.WriteLine("commands: click|hover <name or path>, drag <name or path> onto <name or path>, type <field> <text>, key <KeyCode> down|up, axis <name> <value>, mouse <0|1> down|up, scroll <name> <value>, ad finished|skipped|failed, platform <name>, touch <button> down|up, stick <axis> <value>, wait <seconds>, server up|down, peer open <room> <max> <map> <nick>|join <room> <nick>|spawn <nick>|leave <nick>, quit"); continue;
         }
     }
     catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is InvalidOperationException) { Console.WriteLine("bad command: " + line); continue; }

@@ -12,8 +12,6 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-    public enum Space { World, Self }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
     [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
@@ -37,7 +35,6 @@ namespace UnityEngine
         string objectName;
 
         public virtual string name { get => objectName; set => objectName = value; }
-        public int GetInstanceID() => id;
         public override string ToString() => destroyed ? "null" : name + " (" + GetType().FullName + ")";
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
         public override int GetHashCode() => id;
@@ -165,11 +162,8 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
-        public Component GetComponent(string type) => components.FirstOrDefault(c => c.GetType().Name == type);
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public Component[] GetComponents(Type type) => components.Where(type.IsInstanceOfType).ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => GetComponentsInChildren(type, includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
@@ -212,7 +206,6 @@ namespace UnityEngine
         public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
         public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => EngineHost.Objects.Where(g => g.activeInHierarchy && g.tagName == tag).ToArray();
-        public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
     }
 
     public class Component : Object
@@ -227,7 +220,6 @@ namespace UnityEngine
         public bool CompareTag(string tag) => owner.CompareTag(tag);
         public T GetComponent<T>() => owner.GetComponent<T>();
         public Component GetComponent(Type type) => owner.GetComponent(type);
-        public Component GetComponent(string type) => owner.GetComponent(type);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
@@ -261,8 +253,6 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         [NonSerialized] internal readonly List<(string method, float time, float repeat)> invokes = new List<(string, float, float)>();
 
-        public static void print(object message) => Debug.Log(message);
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) return null;
@@ -276,7 +266,6 @@ namespace UnityEngine
             co.Step();
             return co;
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(Messages.Invoke(this, methodName) as IEnumerator);
         public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.done = true; coroutines.Remove(routine); } }
         public void StopCoroutine(IEnumerator routine)
         {
@@ -291,9 +280,6 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.time + time, -1f));
         public void InvokeRepeating(string methodName, float time, float repeatRate) => invokes.Add((methodName, Time.time + time, repeatRate));
         public void CancelInvoke() => invokes.Clear();
-        public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
-        public bool IsInvoking(string methodName) => invokes.Any(i => i.method == methodName);
-        public bool IsInvoking() => invokes.Count > 0;
     }
 
     public class Transform : Component, IEnumerable
@@ -365,9 +351,7 @@ namespace UnityEngine
         public int GetSiblingIndex() => parentT == null ? 0 : parentT.children.IndexOf(this);
         public void SetSiblingIndex(int index) { if (parentT != null) { parentT.children.Remove(this); parentT.children.Insert(Math.Min(index, parentT.children.Count), this); } }
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
         public Transform FindChild(string n) => Find(n);
         public Transform Find(string n)
         {
@@ -382,25 +366,15 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var s = lossyScale; var v = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(v.x / s.x, v.y / s.y, v.z / s.z);
         }
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-        public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRot = localRot * q; else rotation = q * rotation;
-        }
+        public void Translate(Vector3 translation) => position += TransformDirection(translation);
+        public void Rotate(Vector3 eulers) => localRot = localRot * Quaternion.Euler(eulers);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void Rotate(Vector3 axis, float angle) => localRot = localRot * Quaternion.AngleAxis(angle, axis);
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
             var q = Quaternion.AngleAxis(angle, axis);
@@ -447,11 +421,10 @@ namespace UnityEngine
 
         internal static bool Has(object target, string name) => Find(target.GetType(), name).Length > 0;
 
-        internal static object Invoke(object target, string name, object arg = null)
+        internal static void Invoke(object target, string name)
         {
-            var mi = Find(target.GetType(), name).FirstOrDefault(x => x.GetParameters().Length == (arg == null ? 0 : 1)) ?? Find(target.GetType(), name).FirstOrDefault();
-            if (mi == null) return null;
-            return Run(target, mi, arg);
+            var mi = Find(target.GetType(), name).FirstOrDefault(x => x.GetParameters().Length == 0) ?? Find(target.GetType(), name).FirstOrDefault();
+            if (mi != null) Run(target, mi, null);
         }
 
         static object Run(object target, MethodInfo mi, object arg)
@@ -497,7 +470,7 @@ namespace UnityEngine
                 map[t.gameObject] = go;
                 foreach (var c in t.gameObject.components)
                 {
-                    var nc = c is Transform ? (Component)Activator.CreateInstance(c.GetType()) : (Component)Activator.CreateInstance(c.GetType());
+                    var nc = (Component)Activator.CreateInstance(c.GetType());
                     map[c] = nc;
                     go.Attach(nc);
                 }
@@ -736,7 +709,6 @@ namespace UnityEngine
         {
             DestroyDue(); // what the host's own calls (clicks) destroyed goes before this frame's physics, as in the engine
             Time.Advance(dt);
-            Input.BeginFrame();
             foreach (var c in Live(c => !c.started).ToList())
             {
                 c.started = true;
@@ -749,9 +721,8 @@ namespace UnityEngine
             }
             Send("Update");
             RunInvokes();
-            RunCoroutines(false);
+            RunCoroutines();
             Send("LateUpdate");
-            RunCoroutines(true);
             DestroyDue();
             SceneManager.EndOfFrame();
             Input.EndFrame();
@@ -781,23 +752,18 @@ namespace UnityEngine
                     }
         }
 
-        static void RunCoroutines(bool endOfFrame)
+        static void RunCoroutines()
         {
             foreach (var go in Objects)
                 if (go.activeInHierarchy)
                     foreach (var mb in go.components.OfType<MonoBehaviour>().ToArray())
                         foreach (var co in mb.coroutines.ToArray())
-                            if (!co.done && co.Ready(endOfFrame)) co.Step();
+                            if (!co.done && co.Ready()) co.Step();
         }
     }
 
     public class YieldInstruction { }
-    public class WaitForEndOfFrame : YieldInstruction { }
-    public class WaitForFixedUpdate : YieldInstruction { }
     public class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
-    public class WaitForSecondsRealtime : YieldInstruction { internal readonly float seconds; public WaitForSecondsRealtime(float time) { seconds = time; } }
-    public class WaitUntil : YieldInstruction { internal readonly Func<bool> predicate; public WaitUntil(Func<bool> predicate) { this.predicate = predicate; } }
-    public class WaitWhile : YieldInstruction { internal readonly Func<bool> predicate; public WaitWhile(Func<bool> predicate) { this.predicate = predicate; } }
 
     public sealed class Coroutine : YieldInstruction
     {
@@ -817,18 +783,14 @@ namespace UnityEngine
 
         internal bool Runs(IEnumerator routine) => stack.Contains(routine);
 
-        internal bool Ready(bool endOfFrame)
+        internal bool Ready()
         {
             switch (waiting)
             {
-                case WaitForEndOfFrame _: return endOfFrame;
-                case WaitForSeconds _: return !endOfFrame && Time.time >= until;
-                case WaitForSecondsRealtime _: return !endOfFrame && Time.unscaledTime >= until;
-                case WaitUntil w: return !endOfFrame && w.predicate();
-                case WaitWhile w: return !endOfFrame && !w.predicate();
-                case Coroutine c: return !endOfFrame && c.done;
-                case AsyncOperation op: return !endOfFrame && op.isDone;
-                default: return !endOfFrame;
+                case WaitForSeconds _: return Time.time >= until;
+                case Coroutine c: return c.done;
+                case AsyncOperation op: return op.isDone;
+                default: return true;
             }
         }
 
@@ -846,7 +808,6 @@ namespace UnityEngine
                 if (y is IEnumerator nested) { stack.Push(nested); continue; }
                 waiting = y;
                 if (y is WaitForSeconds ws) until = Time.time + ws.seconds;
-                if (y is WaitForSecondsRealtime wr) until = Time.unscaledTime + wr.seconds;
                 return;
             }
             done = true;
@@ -873,7 +834,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int intVal) => new LayerMask { value = intVal };
         public static int NameToLayer(string layerName) => TagManager.layers.IndexOf(layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < TagManager.layers.Count ? TagManager.layers[layer] : "";
         public static int GetMask(params string[] layerNames) => layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | 1 << l);
     }
 }

@@ -25,63 +25,40 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        static float levelLoadTime;
 
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt; unscaledTime += dt;
+            unscaledTime += dt;
             deltaTime = dt * timeScale; time += deltaTime;
             frameCount++;
         }
-        internal static void LevelLoaded() => levelLoadTime = time;
-        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = levelLoadTime = 0; timeScale = 1; frameCount = 0; }
+        internal static void Reset() { time = deltaTime = unscaledTime = 0; timeScale = 1; frameCount = 0; }
     }
 
-    /// <summary>Input as the host sets it; Down and Up compare with the previous frame.</summary>
+    /// <summary>Input as the host sets it; Down compares with the keys held at the end of the previous frame.</summary>
     public static class Input
     {
-        static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), before = new HashSet<KeyCode>(), previous = new HashSet<KeyCode>();
-        static readonly HashSet<string> buttons = new HashSet<string>(), buttonsBefore = new HashSet<string>(), buttonsPrevious = new HashSet<string>();
+        static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), before = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-        public static Vector3 mousePosition { get; set; }
 
         public static void SetKey(KeyCode key, bool down) { if (down) keys.Add(key); else keys.Remove(key); }
         public static void SetMouseButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
-        public static void SetButton(string name, bool down) { if (down) buttons.Add(name); else buttons.Remove(name); }
         public static void SetAxis(string name, float value) => axes[name] = value;
 
         public static bool GetKey(KeyCode key) => keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keys.Contains(key) && !before.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !keys.Contains(key) && before.Contains(key);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static bool GetButton(string name) => buttons.Contains(name);
-        public static bool GetButtonDown(string name) => buttons.Contains(name) && !buttonsBefore.Contains(name);
-        public static bool GetButtonUp(string name) => !buttons.Contains(name) && buttonsBefore.Contains(name);
         public static float GetAxis(string name) => axes.TryGetValue(name, out var v) ? v : 0f;
         public static float GetAxisRaw(string name) => Math.Sign(GetAxis(name));
 
-        internal static void BeginFrame()
-        {
-            before.Clear(); before.UnionWith(previous);
-            buttonsBefore.Clear(); buttonsBefore.UnionWith(buttonsPrevious);
-        }
         internal static void EndFrame()
         {
-            previous.Clear(); previous.UnionWith(keys);
-            buttonsPrevious.Clear(); buttonsPrevious.UnionWith(buttons);
+            before.Clear(); before.UnionWith(keys);
         }
         internal static void Reset()
         {
-            keys.Clear(); before.Clear(); previous.Clear(); buttons.Clear(); buttonsBefore.Clear(); buttonsPrevious.Clear(); axes.Clear();
-            mousePosition = Vector3.zero;
+            keys.Clear(); before.Clear(); axes.Clear();
         }
     }
 
@@ -98,7 +75,6 @@ namespace UnityEngine
             LogHandler?.Invoke(type, text);
         }
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
@@ -107,8 +83,6 @@ namespace UnityEngine
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
 
     public static class Application
@@ -116,7 +90,6 @@ namespace UnityEngine
         /// <summary>The platform the game runs on; the host sets it to run the mobile branches.</summary>
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsPlayer;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         public static void Quit() => EngineHost.QuitRequested = true;
     }
 
@@ -176,7 +149,6 @@ namespace UnityEngine
     {
         public float progress { get; internal set; }
         public bool isDone { get; internal set; }
-        public bool allowSceneActivation { get; set; } = true;
     }
 }
 
@@ -188,7 +160,6 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool IsValid() => buildIndex >= 0 && name != null;
     }
 
     /// <summary>Loads the scenes the host gives it; a load happens at the end of the frame.</summary>
@@ -201,7 +172,6 @@ namespace UnityEngine.SceneManagement
         public static event Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
         public static void AddScene(string name, Action build) => scenes.Add((name, build));
-        public static int sceneCountInBuildSettings => scenes.Count;
         public static Scene GetActiveScene() => active;
 
         static int IndexOf(string name)
@@ -224,7 +194,7 @@ namespace UnityEngine.SceneManagement
         internal static void EndOfFrame()
         {
             if (pending < 0) return;
-            if (pendingOp != null && (pendingOp.progress < 0.9f || !pendingOp.allowSceneActivation))
+            if (pendingOp != null && pendingOp.progress < 0.9f)
             {
                 pendingOp.progress = Math.Min(0.9f, pendingOp.progress + 0.3f);
                 return;
@@ -233,7 +203,6 @@ namespace UnityEngine.SceneManagement
             pending = -1; pendingOp = null;
             EngineHost.UnloadScene();
             active = new Scene { name = scenes[index].name, buildIndex = index };
-            Time.LevelLoaded();
             EngineHost.Build(scenes[index].build);
             if (op != null) { op.progress = 1f; op.isDone = true; }
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
