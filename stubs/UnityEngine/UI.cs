@@ -98,13 +98,12 @@ namespace UnityEngine.UI
     {
         public class SliderEvent : UnityEvent<float> { }
         public SliderEvent onValueChanged = new SliderEvent();
-        float _min, _max = 1, _value;
-        public float minValue { get => _min; set { _min = value; Set(_value); } }
+        float _max = 1, _value;
         public float maxValue { get => _max; set { _max = value; Set(_value); } }
         public float value { get => _value; set => Set(value); }
         void Set(float v)
         {
-            v = Mathf.Clamp(v, _min, _max);
+            v = Mathf.Clamp(v, 0, _max);
             if (v == _value) return;
             _value = v;
             onValueChanged.Invoke(v);
