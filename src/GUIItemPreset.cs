@@ -35,14 +35,14 @@ public class GUIItemPreset : MonoBehaviour
         purchaser.BuyItem(ItemPrefab);
     }
     /// <summary>
-    /// Writes into the menu's shared description text.
+    /// Writes into the store's description text.
     /// </summary>
     public void Hover()
     {
         MenuManager menu = (MenuManager)FindObjectOfType(typeof(MenuManager));
         if (menu)
         {
-            menu._GUICharacterPresetLoader.Description.text = Description;
+            menu._Shop.Description.text = Description;
         }
     }
 }

@@ -273,6 +273,8 @@ public class MenuTests : SceneTests
         Assert.Equal(new[] { "SpecialForces", "GasMask", "Coins" }, cards.Select(c => c.Name.text));
         Assert.True(cards[0].Purchased.activeSelf && !cards[0].NotPurchased.activeSelf);
         Assert.True(!cards[1].Purchased.activeSelf && cards[1].NotPurchased.activeSelf);
+        cards[1].Hover();
+        Assert.Equal("Breathes anything", Text("Shop/Description"));
         PlayerPrefs.SetString("PlayerGasMask", "true");
         cards[1].UpdateStatus();
         Assert.True(cards[1].Purchased.activeSelf);
