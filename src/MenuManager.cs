@@ -179,10 +179,7 @@ public class MenuManager : Photon.PunBehaviour {
 
 			float marginLeft = 0;
 			RectTransform rectCanvas = _GUICharacterPresetLoader.Canvas.gameObject.GetComponent<RectTransform>();
-			// The centring margin is computed from all of ItemsIAP, not from the purchased
-			// characters alone, so with few purchases the row is centred as if every shop item
-			// were shown.
-			float totalWidth = (CharacterPresetPrefab.sizeDelta.x + 5) * ItemsIAP.Length;
+			float totalWidth = (CharacterPresetPrefab.sizeDelta.x + 5) * characterIAPPurchased.ToArray().Length;
 			if (totalWidth < _GUICharacterPresetLoader.View.rect.width) {
 				marginLeft = (_GUICharacterPresetLoader.View.rect.width - totalWidth) / 2;
 			}

@@ -263,7 +263,7 @@ public class MenuTests : SceneTests
         Assert.Equal(new[] { 192.5f, 297.5f, 402.5f }, Xs());
         Assert.Equal(600, ((RectTransform)Mm._GUICharacterPresetLoader.Canvas).sizeDelta.x);
         Click("Bought");
-        Assert.Equal(new[] { 192.5f }, Xs());
+        Assert.Equal(new[] { 297.5f }, Xs());
         Assert.True(Shown("SpecialForces") && !Shown("Hazard"));
         Click("Default");
         Assert.Equal(3, Xs().Length);
