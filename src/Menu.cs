@@ -808,7 +808,7 @@ public class Menu : Photon.PunBehaviour
     {
         PlayRandomTapSound();
         // activateItems is set when the "not enough money" popup sends the player here. Closing
-        // the panel shows the shop items again.
+        // the panel shows the shop items again, else the main menu.
         if (activateItems)
         {
             for (int i = 0; i < Items.Length; i++)
@@ -820,9 +820,12 @@ public class Menu : Photon.PunBehaviour
             }
             activateItems = false;
         }
+        else
+        {
+            MainMenu.DoFadeIn();
+        }
 
         GetMoneyPanel.DoFadeOut();
-        MainMenu.DoFadeIn();
     }
 
     public void BackToMainMenu()

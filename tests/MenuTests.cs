@@ -79,7 +79,7 @@ public class MenuTests : SceneTests
         Click("MessagePopUp/OK");
         Assert.True(Shown("GetMoneyPanel/WatchVideo") && !Shown("Rifle"));
         Click("GetMoneyPanel/Close");
-        Assert.True(Shown("Rifle"));
+        Assert.True(Shown("Rifle") && !Shown("MainMenu/Play"));
 
         Buy("Grenade");
         Assert.Equal("200", Text("Money"));
