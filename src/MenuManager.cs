@@ -121,9 +121,12 @@ public class MenuManager : Photon.PunBehaviour {
 		for (int i = 0; i < ItemsIAP.Length; i++) {
 			if (ItemsIAP [i]. Type == Item.Types.Character) {
 				// A character counts as bought when PlayerPrefs has a key equal to its GameObject
-				// name; the same key rule is used for the created characters below.
+				// name; a character created on it is kept apart, under that name plus "Character".
 				if (PlayerPrefs.HasKey (ItemsIAP [i].gameObject.name)) {
 					boughtClones = true;
+				}
+				if (PlayerPrefs.HasKey (ItemsIAP [i].gameObject.name + "Character")) {
+					CharactersCreated.Add (new CharacterCreated { CharacterName = PlayerPrefs.GetString (ItemsIAP [i].gameObject.name + "Character"), CharacterPrefab = ItemsIAP [i] });
 				}
 			}
 		}
@@ -573,9 +576,9 @@ public class MenuManager : Photon.PunBehaviour {
             if (cc.CharacterPrefab == character.CharacterPrefab && cc.CharacterName == character.CharacterName)
             {
 				CharactersCreated.RemoveAll (c => c.CharacterPrefab == character.CharacterPrefab && c.CharacterName == character.CharacterName);
-                // Deleting the preset-name key removes the only saved record, so the character
-                // does not return on the next LoadCharacters.
-                PlayerPrefs.DeleteKey(character.CharacterPrefab.gameObject.name);
+                // Deleting the preset's key (a bought preset's own "Character" key) removes the only
+                // saved record, so the character does not return on the next LoadCharacters.
+                PlayerPrefs.DeleteKey(character.CharacterPrefab.gameObject.name + (Array.IndexOf(ItemsIAP, character.CharacterPrefab) < 0 ? "" : "Character"));
                 break;
             }
         }
@@ -630,9 +633,9 @@ public class MenuManager : Photon.PunBehaviour {
 				OpenPanelByName("LoadCharacter");
 				ClosePanelByName("NewCharacter");
 
-				// Saving under the selected preset's name replaces any character already stored
-				// for that preset.
-				PlayerPrefs.SetString(CharacterSelected.name, textName.text);
+				// Saving under the selected preset's name (a bought one's plus "Character", its name
+				// being the purchase's key) replaces any character already stored for that preset.
+				PlayerPrefs.SetString(CharacterSelected.name + (Array.IndexOf(ItemsIAP, CharacterSelected.GetComponent<Item>()) < 0 ? "" : "Character"), textName.text);
 				CharacterCreated cc = new CharacterCreated ();
 				cc.CharacterPrefab = CharacterSelected.GetComponent<Item> ();
 				cc.CharacterName = textName.text;

@@ -109,6 +109,30 @@ public class ServicesTests : SceneTests
         Assert.True(Shown("SelectCharacter/SpecialForces"));
     }
 
+    [Fact]
+    public void C4_ACharacterMadeOnABoughtOneIsKeptApartFromThePurchase()
+    {
+        PlayerPrefs.SetString("PlayerHazard", "Bob");
+        OpenStore();
+        StoreStandIn.PayNext(Card("GasMask").ItemPrefab.IAPID);
+        Click("GasMask/Buy");
+        Click("Shop/Back");
+        Click("MyCharacters");
+        Click("LoadCharacter/New");
+        Click("Bought");
+        Click("SelectCharacter/GasMask");
+        View.Find<Text>("NewCharacter/Name/Text").text = "Zed";
+        Click("NewCharacter/Create");
+        Open();
+        Click("Characters");
+        Click("MyCharacters");
+        Assert.Equal(("GasMask", "Hazard"), (Text("Zed/Type"), Text("Bob/Type")));
+        Click("Zed/Delete");
+        Click("LoadCharacter/Back");
+        Click("Store");
+        Assert.True(Card("GasMask").Purchased.activeSelf);
+    }
+
     // ---- the level ----
 
     /// <summary>Into the level as PlayCharacter takes a character there (online: into a room of its own); the spawner stopped, zombies come by hand.</summary>
