@@ -79,7 +79,7 @@ public class MenuTests : SceneTests
         Click("MessagePopUp/OK");
         Assert.True(Shown("GetMoneyPanel/WatchVideo") && !Shown("Rifle"));
         Click("GetMoneyPanel/Close");
-        Assert.True(Shown("Rifle"));
+        Assert.True(Shown("Rifle") && !Shown("MainMenu/Play"));
 
         Buy("Grenade");
         Assert.Equal("200", Text("Money"));
@@ -263,7 +263,7 @@ public class MenuTests : SceneTests
         Assert.Equal(new[] { 192.5f, 297.5f, 402.5f }, Xs());
         Assert.Equal(600, ((RectTransform)Mm._GUICharacterPresetLoader.Canvas).sizeDelta.x);
         Click("Bought");
-        Assert.Equal(new[] { 192.5f }, Xs());
+        Assert.Equal(new[] { 297.5f }, Xs());
         Assert.True(Shown("SpecialForces") && !Shown("Hazard"));
         Click("Default");
         Assert.Equal(3, Xs().Length);
@@ -273,6 +273,8 @@ public class MenuTests : SceneTests
         Assert.Equal(new[] { "SpecialForces", "GasMask", "Coins" }, cards.Select(c => c.Name.text));
         Assert.True(cards[0].Purchased.activeSelf && !cards[0].NotPurchased.activeSelf);
         Assert.True(!cards[1].Purchased.activeSelf && cards[1].NotPurchased.activeSelf);
+        cards[1].Hover();
+        Assert.Equal("Breathes anything", Text("Shop/Description"));
         PlayerPrefs.SetString("PlayerGasMask", "true");
         cards[1].UpdateStatus();
         Assert.True(cards[1].Purchased.activeSelf);
