@@ -77,6 +77,7 @@ public class MenuManager : Photon.PunBehaviour {
 
 
 	private bool isJoiningLobby;
+	private bool isJoiningRoom;
 
 	[HideInInspector]
 	public List<GUIItemPreset> ItemsIAPPurchased = new List<GUIItemPreset>();
@@ -429,6 +430,7 @@ public class MenuManager : Photon.PunBehaviour {
     public override void OnPhotonJoinRoomFailed(object[] codeAndMsg)
     {
         base.OnPhotonJoinRoomFailed(codeAndMsg);
+        isJoiningRoom = false;
 
         // StopCoroutine with a string only stops coroutines started with the string overload,
         // while CheckTimeout is started with StartCoroutine(IEnumerator), so the pending timeout
@@ -443,13 +445,14 @@ public class MenuManager : Photon.PunBehaviour {
 			}
 		}
 
-		OpenPanelByName ("Welcome");
+		OpenPanelByNameNoCloseOthers ("Welcome");
 		ClosePanelByName ("Connecting");
     }
 
     public override void OnJoinedRoom()
     {
         base.OnJoinedRoom();
+        if (isJoiningRoom) { PlayCharacter(PlayerData.CharacterData); return; }
 
         LoadCharacters();
         OpenPanelByName("LoadCharacter");
@@ -593,16 +596,19 @@ public class MenuManager : Photon.PunBehaviour {
         PlayerPrefs.SetFloat("SoundEffecsVolume", GameData.SoundEffectVolume);
 
         PlayerData.CharacterData = character;
+        // Online, the room is joined first; OnJoinedRoom plays the character again once we are in
+        // it. After CreateRoom we are in the room already.
+        if (GameData.Networked && PhotonNetwork.room == null)
+        {
+			isJoiningRoom = true;
+			PhotonNetwork.JoinRoom (GameData.RoomToJoin);
+			OpenPanelByName ("Connecting");
+			return;
+        }
         // LoadScene runs at the end of this frame, so the panel calls after it still execute in
         // the menu scene first.
         SceneManager.LoadScene(currentScene);
         OpenPanelByName("Loading");
-
-        if (GameData.Networked)
-        {
-			PhotonNetwork.JoinRoom (GameData.RoomToJoin);
-			OpenPanelByName ("Connecting");
-        }
     }
 
     public void CreateCharacter(UnityEngine.UI.Text textName)

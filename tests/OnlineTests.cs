@@ -394,6 +394,30 @@ public class OnlineTests : SceneTests
     }
 
     [Fact]
+    public void C2_RefusedJoinStaysInTheMenuAndACreatedRoomPlaysAtOnce()
+    {
+        Open();
+        Peer("Alpha", 2, "City", 1, "Bob");
+        PlayerPrefs.SetString("PlayerHazard", "Zed");
+        Click("MainMenu/Characters");
+        Click("Welcome/Online");
+        Click("Network/Alpha");
+        PhotonServer.Join("Alpha", "Cid");                // the room fills before we join
+        Click("Zed/Play", 2);
+        Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+        Assert.True(Panel("PopUp") && Panel("Welcome"));
+        Assert.Equal("Failed to join to room", Text("PopUp/Text"));
+        Click("PopUp/OK");
+        Click("Welcome/Online");
+        Type("Network/RoomName", "Mine");
+        Click("Network/Create", 2);
+        Debug.Logged.Clear();
+        Click("Zed/Play", 2);                             // in the room already: no second join
+        Assert.Equal(("City", "Mine", "PlayerHazard"), (SceneManager.GetActiveScene().name, PhotonNetwork.room.Name, Me.name));
+        Assert.DoesNotContain(Debug.Logged, l => l.Contains("failed"));
+    }
+
+    [Fact]
     public void G2_G3_ShotsAndZombieAttacksGoThroughRPCs()
     {
         Host();
