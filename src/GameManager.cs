@@ -1035,6 +1035,7 @@ public class GameManager : Photon.PunBehaviour
 
 		isSpecter = false;
 		PlayerData.PlayerPUNHealth.SendRPCRespawnInstantly();
+		ClosePanelByName("Respawn");
 	}
 
 	int indexOfPlayerSpecting = 0;

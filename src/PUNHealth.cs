@@ -200,6 +200,13 @@ public class PUNHealth : Photon.PunBehaviour {
 
 	[PunRPC]
 	void RespawnInstantly() {
+		PUNPlayer punPlayerScript = GetComponent<PUNPlayer>();
+
+		// disable ragdoll, re enable its animator and show model, as Respawn does
+		punPlayerScript.ragdollCopy.SetActive(false);
+		punPlayerScript.ragdollCopy.GetComponent<Animator>().enabled = true;
+		punPlayerScript.model.SetActive(true);
+
 		// reset states
 		animator.Rebind();
 

@@ -349,8 +349,14 @@ public class OnlineTests : SceneTests
         Assert.Equal((annGo, "Ann"), (Me.cameraScript.target, Text("Spected player")));
         PhotonServer.RPC(Gm.photonView, "NextRound");     // the master's round: back into play
         EngineHost.Run(1);
-        Assert.False(Me.GetComponent<PUNHealth>().isDead || Shown("Spectating"));
+        Assert.False(Me.GetComponent<PUNHealth>().isDead || Shown("Spectating") || Shown("Respawn/Title"));
         Assert.Equal(Me.gameObject, Me.cameraScript.target);
+
+        Me.GetComponent<PUNHealth>().SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
+        EngineHost.Run(1);
+        Click("Spectating/Watch video to spawn");         // the ad is watched to the end
+        Assert.False(Me.GetComponent<PUNHealth>().isDead || Shown("Spectating") || Shown("Respawn/Title"));
+        Assert.True(Me.model.activeSelf && !Me.ragdollCopy.activeSelf);
 
         Me.GetComponent<PUNHealth>().SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
         EngineHost.Run(1);
