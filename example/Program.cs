@@ -60,7 +60,7 @@ while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
             case "touch": UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.SetButton(a1, down); break;
             case "stick": UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.SetAxis(a1, F(w[2])); break;
             case "ad": UnityEngine.Advertisements.Advertisement.NextResult = Enum.Parse<UnityEngine.Advertisements.ShowResult>(a1, true); break;
-            case "server": PhotonServer.Reachable = a1 != "down"; break;
+            case "server": PhotonServer.Reachable = a1 != "down"; Application.internetReachability = a1 != "down" ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; break;
             case "peer": // another copy of the game: open <room> <max> <map> <nick> | join <room> <nick> | spawn <nick> | leave <nick>
                 var p = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (p[0] == "open") PhotonServer.OpenRoom(p[1], int.Parse(p[2]), new ExitGames.Client.Photon.Hashtable { { "m", p[3] }, { "r", 1 } }, p[4]);
