@@ -300,6 +300,7 @@ public static class LevelScene
         gm.ShootBt = Btn(ui, "Shoot", null).gameObject;
         gm.GrenadeBt = Btn(ui, "Grenade", null, false).gameObject;
         gm.PauseButton = Btn(ui, "Pause", gm.Pause, false).gameObject;
+        var quickMatch = Btn(ui, "Quick match", gm.ExitGame).gameObject;   // leaves the level's game for the quick-match group (below)
 
         // The inventory bar: each slot holds its icon (click opens "Use and drop"), its amount and the panel.
         var bar = Go("Inventory", ui);
@@ -390,7 +391,7 @@ public static class LevelScene
         gm.NickNameInputField = Go("Nickname", gm.MenuGroup.transform).AddComponent<InputField>();
         gm.PlayButton = Btn(gm.MenuGroup.transform, "Play", gm.NickNameEntered).gameObject;
 
-        gm.DesactivateOnPause = new[] { gm.ShootBt, gm.GrenadeBt, gm.PauseButton };
+        gm.DesactivateOnPause = new[] { gm.ShootBt, gm.GrenadeBt, gm.PauseButton, quickMatch };
 
         // The spawner: spawn points (two behind the wall, one in view, one out of reach) and its pool of zombies.
         var spawnerGo = Go("Enemy spawner");

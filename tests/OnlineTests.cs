@@ -314,8 +314,7 @@ public class OnlineTests : SceneTests
             PlayerData.CharacterData = new CharacterCreated { CharacterName = "Zed", CharacterPrefab = LevelScene.Characters[1] };
             SceneManager.LoadScene("City");
             EngineHost.Run(1);
-            Gm.ExitGame();
-            EngineHost.Run(0.1f);
+            Click("Quick match", 0.1f);                   // GameManager.ExitGame
             Type("Quick match/Nickname", "Bob");
             Click("Quick match/Play", 2);
             Assert.True(GameData.Networked && Me.photonView.isMine);
