@@ -314,8 +314,7 @@ public class OnlineTests : SceneTests
             PlayerData.CharacterData = new CharacterCreated { CharacterName = "Zed", CharacterPrefab = LevelScene.Characters[1] };
             SceneManager.LoadScene("City");
             EngineHost.Run(1);
-            Gm.ExitGame();
-            EngineHost.Run(0.1f);
+            Click("Quick match", 0.1f);                   // GameManager.ExitGame
             Type("Quick match/Nickname", "Bob");
             Click("Quick match/Play", 2);
             Assert.True(GameData.Networked && Me.photonView.isMine);
@@ -349,8 +348,14 @@ public class OnlineTests : SceneTests
         Assert.Equal((annGo, "Ann"), (Me.cameraScript.target, Text("Spected player")));
         PhotonServer.RPC(Gm.photonView, "NextRound");     // the master's round: back into play
         EngineHost.Run(1);
-        Assert.False(Me.GetComponent<PUNHealth>().isDead || Shown("Spectating"));
+        Assert.False(Me.GetComponent<PUNHealth>().isDead || Shown("Spectating") || Shown("Respawn/Title"));
         Assert.Equal(Me.gameObject, Me.cameraScript.target);
+
+        Me.GetComponent<PUNHealth>().SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
+        EngineHost.Run(1);
+        Click("Spectating/Watch video to spawn");         // the ad is watched to the end
+        Assert.False(Me.GetComponent<PUNHealth>().isDead || Shown("Spectating") || Shown("Respawn/Title"));
+        Assert.True(Me.model.activeSelf && !Me.ragdollCopy.activeSelf);
 
         Me.GetComponent<PUNHealth>().SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
         EngineHost.Run(1);
@@ -391,6 +396,30 @@ public class OnlineTests : SceneTests
         Assert.Equal("PlayerHazard", Me.name);
         Assert.True(Me.photonView.isMine && !PhotonNetwork.isMasterClient);
         Assert.Equal(new[] { "Zed", "Ann" }, Names());
+    }
+
+    [Fact]
+    public void C2_RefusedJoinStaysInTheMenuAndACreatedRoomPlaysAtOnce()
+    {
+        Open();
+        Peer("Alpha", 2, "City", 1, "Bob");
+        PlayerPrefs.SetString("PlayerHazard", "Zed");
+        Click("MainMenu/Characters");
+        Click("Welcome/Online");
+        Click("Network/Alpha");
+        PhotonServer.Join("Alpha", "Cid");                // the room fills before we join
+        Click("Zed/Play", 2);
+        Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+        Assert.True(Panel("PopUp") && Panel("Welcome"));
+        Assert.Equal("Failed to join to room", Text("PopUp/Text"));
+        Click("PopUp/OK");
+        Click("Welcome/Online");
+        Type("Network/RoomName", "Mine");
+        Click("Network/Create", 2);
+        Debug.Logged.Clear();
+        Click("Zed/Play", 2);                             // in the room already: no second join
+        Assert.Equal(("City", "Mine", "PlayerHazard"), (SceneManager.GetActiveScene().name, PhotonNetwork.room.Name, Me.name));
+        Assert.DoesNotContain(Debug.Logged, l => l.Contains("failed"));
     }
 
     [Fact]
