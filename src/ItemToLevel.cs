@@ -107,7 +107,7 @@ public class ItemToLevel : Photon.PunBehaviour {
 		{
 			player.BulletsAmmount += item.AmmoAmount;
 			PlayerData.PlayerBulletsAmount = player.BulletsAmmount;
-			PlayerPrefs.SetInt(PlayerData.CharacterData.CharacterName + "PlayerBulletsAmount", PlayerData.PlayerBulletsAmount);
+			PlayerPrefs.SetInt("PlayerBulletsAmount", PlayerData.PlayerBulletsAmount);
 			GameManager.current.LocalPlayerInventory.RemoveUsingItem();
 		}
 		// Only this component is destroyed, so the item object stays attached to the player.

@@ -114,26 +114,14 @@ public class PUNPlayer : Photon.PunBehaviour
         animator = GetComponent<Animator>();
         punHealth = GetComponent<PUNHealth>();
 
-        // Saved ammunition is stored per character under the character name followed by
-        // "PlayerBulletsAmount". Each reload writes it back, so ammo carries over between
-        // sessions.
-        if (PlayerPrefs.HasKey(PlayerData.CharacterData.CharacterName + "PlayerBulletsAmount"))
+        // Saved ammunition is stored under "PlayerBulletsAmount", where the shop adds bought
+        // bullets. Each reload writes it back, so ammo carries over between sessions.
+        if (PlayerPrefs.HasKey("PlayerBulletsAmount"))
         {
-            PlayerData.PlayerBulletsAmount = PlayerPrefs.GetInt(PlayerData.CharacterData.CharacterName + "PlayerBulletsAmount");
+            PlayerData.PlayerBulletsAmount = PlayerPrefs.GetInt("PlayerBulletsAmount");
         }
 
         BulletsAmmount = PlayerData.PlayerBulletsAmount;
-
-        // The first cartridge is loaded from the saved stock here, and WeaponReloaded in Start
-        // takes a second cartridge. With 1000 saved and AmmoInCartridge 30, the stock becomes 970
-        // here and then 940.
-        if (BulletsAmmount - AmmoInCartridge >= 0)
-        {
-            BulletsAmmount -= AmmoInCartridge;
-            PlayerData.PlayerBulletsAmount -= AmmoInCartridge;
-            PlayerPrefs.SetInt(PlayerData.CharacterData.CharacterName + "PlayerBulletsAmount", PlayerData.PlayerBulletsAmount);
-            currentAmmoInCartridge = AmmoInCartridge;
-        }
 
         // Only the locally owned player registers itself in the shared PlayerData and GameManager
         // slots and attaches the camera. Remote copies must not overwrite these references.
@@ -281,7 +269,7 @@ public class PUNPlayer : Photon.PunBehaviour
             BulletsAmmount = 0;
         }
         PlayerData.PlayerBulletsAmount = BulletsAmmount;
-        PlayerPrefs.SetInt(PlayerData.CharacterData.CharacterName + "PlayerBulletsAmount", PlayerData.PlayerBulletsAmount);
+        PlayerPrefs.SetInt("PlayerBulletsAmount", PlayerData.PlayerBulletsAmount);
         hasReloaded = false;
     }
 

@@ -77,7 +77,7 @@ public class ItemsTests : SceneTests
         Assert.Equal("1 1 1 1 1", Slots());
         Assert.Equal("Ammo", Icon(4));
         Use(4);
-        Assert.Equal((1036, 1036), (Player.BulletsAmmount, PlayerPrefs.GetInt("AnnPlayerBulletsAmount")));
+        Assert.Equal((1048, 1048), (Player.BulletsAmmount, PlayerPrefs.GetInt("PlayerBulletsAmount")));
         Assert.Equal(("0", "Empty slot"), (Slots()[^1..], Icon(4)));
 
         Walk(-6);

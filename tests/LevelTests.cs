@@ -109,7 +109,20 @@ public class LevelTests : SceneTests
         Assert.Equal("Zed", PlayerData.CharacterData.CharacterName);
         Assert.Equal("PlayerHazard", Player.name);
         Assert.True(PlayerPrefs.HasKey("MusicVolume") && PlayerPrefs.HasKey("SoundEffecsVolume"));
-        Assert.Equal(976, PlayerPrefs.GetInt("ZedPlayerBulletsAmount"));
+        Assert.Equal(988, PlayerPrefs.GetInt("PlayerBulletsAmount"));
+    }
+
+    [Fact]
+    public void M3_G1_AmmoBoughtAfterALevelReachesTheNextLevel()
+    {
+        Play("Ann");
+        ToMenu();
+        Tap("Shop");
+        Tap("Next");
+        Tap("Ammo/Buy");
+        Tap("ConfirmPurchasePopUp/Yes");
+        Play("Ann");
+        Assert.Equal(1076, Player.BulletsAmmount);
     }
 
     [Fact]
@@ -120,12 +133,12 @@ public class LevelTests : SceneTests
         Assert.True(Gm.PauseButton.activeSelf);
         Assert.Equal(new[] { "Pistol", "Rifle", "Grenade", "Medkit" }, Gm.LocalPlayerInventory.ItemsInInventory.Select(i => i.Item.name));
         Assert.Equal(new[] { "1", "1", "1", "1", "0" }, Enumerable.Range(0, 5).Select(i => Text("Slot " + i + "/Amount")));
-        Assert.Equal(976, Player.BulletsAmmount);
+        Assert.Equal(988, Player.BulletsAmmount);
 
         Play("Ann", () =>
         {
             PlayerPrefs.DeleteAll();
-            PlayerPrefs.SetInt("AnnPlayerBulletsAmount", 300);
+            PlayerPrefs.SetInt("PlayerBulletsAmount", 300);
             PlayerPrefs.SetString("AnnGrenade", "true");
             PlayerPrefs.SetInt("AnnGrenadeAMOUNT", 2);
             PlayerPrefs.SetFloat("AnnPlayerPositionX", 5);
@@ -135,7 +148,7 @@ public class LevelTests : SceneTests
         Assert.Equal(new[] { "Grenade", "Grenade" }, Gm.LocalPlayerInventory.ItemsInInventory.Select(i => i.Item.name));
         Assert.Equal(new[] { "1", "1", "0" }, Enumerable.Range(0, 3).Select(i => Text("Slot " + i + "/Amount")));
         Assert.True(Near(new Vector3(5, 0, 7), Player.transform.position));
-        Assert.Equal(276, Player.BulletsAmmount);
+        Assert.Equal(288, Player.BulletsAmmount);
         Assert.True(Player.transform.Find("Rifle").gameObject.activeSelf);
     }
 
@@ -150,7 +163,7 @@ public class LevelTests : SceneTests
         Equip(0);
         Fire();
         Assert.Contains(Player.HitsMark, m => m.activeSelf && Mathf.Abs(m.transform.position.z - 29.5f) < 0.01f);
-        Assert.Equal("11 / 976", Gm.AmmoTxt.text);
+        Assert.Equal("11 / 988", Gm.AmmoTxt.text);
 
         Hold("Horizontal", -1, 0.6f);
         EngineHost.Frame();
@@ -171,16 +184,16 @@ public class LevelTests : SceneTests
         Assert.Equal(1, PlayerData.EnemiesKilled);
 
         for (int i = 0; i < 7; i++) Fire();
-        Assert.Equal("0 / 976", Gm.AmmoTxt.text);
+        Assert.Equal("0 / 988", Gm.AmmoTxt.text);
         EngineHost.Run(1);
-        Assert.Equal("12 / 964", Gm.AmmoTxt.text);
-        Assert.Equal(964, PlayerPrefs.GetInt("AnnPlayerBulletsAmount"));
+        Assert.Equal("12 / 976", Gm.AmmoTxt.text);
+        Assert.Equal(976, PlayerPrefs.GetInt("PlayerBulletsAmount"));
 
         Equip(1);
         Input.SetMouseButton(0, true);
         EngineHost.Run(0.5f);
         Input.SetMouseButton(0, false);
-        Assert.Equal("7 / 964", Gm.AmmoTxt.text);
+        Assert.Equal("7 / 976", Gm.AmmoTxt.text);
     }
 
     [Fact]

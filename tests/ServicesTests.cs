@@ -197,7 +197,7 @@ public class ServicesTests : SceneTests
     [Fact]
     public void G2_OnAPhoneTheStickMovesAndTheShootButtonFires()
     {
-        PlayLevel(() => PlayerPrefs.SetInt("AnnPlayerBulletsAmount", 24));
+        PlayLevel(() => PlayerPrefs.SetInt("PlayerBulletsAmount", 24));
         Application.platform = RuntimePlatform.Android;
         Hold("Vertical", 1, 0.3f);
         Assert.Equal(0, Player.transform.position.z, 2);
@@ -210,12 +210,12 @@ public class ServicesTests : SceneTests
         Touch("Shoot", true);
         EngineHost.Run(0.5f);
         Touch("Shoot", false);
-        Assert.Equal("11 / 0", Gm.AmmoTxt.text);
+        Assert.Equal("11 / 12", Gm.AmmoTxt.text);
         Equip(1);
         Touch("Shoot", true);
         EngineHost.Run(0.5f);
         Touch("Shoot", false);
-        Assert.Equal("6 / 0", Gm.AmmoTxt.text);
+        Assert.Equal("6 / 12", Gm.AmmoTxt.text);
     }
 
     [Fact]
