@@ -264,7 +264,6 @@ public class LevelSettings : MonoBehaviour {
 			if(_item != null)
 			{
 				_item.GetComponent<ItemShop>().enabled = false;
-				_item.gameObject.AddComponent<ItemToLevel>();
 				_item.gameObject.SetActive(true);
 				_item.transform.parent = null;
 				_item.transform.position = Vector3.zero;

@@ -71,7 +71,7 @@ public class LevelTests : SceneTests
         Assert.Equal("PlayerBusinessman", PlayerData.CharacterData.CharacterName);
         Assert.Equal("PlayerBusinessman", Player.name);
         Assert.True(Player.transform.Find("Pistol").gameObject.activeSelf);
-        Assert.Contains(Object.FindObjectsOfType<ItemToLevel>(), i => i.name == "Pistol");
+        Assert.DoesNotContain(Debug.Logged, l => l.Contains("Exception"));
 
         PlayerData.Score = 250;
         Level.current.LevelCompleted();
