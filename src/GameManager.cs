@@ -178,6 +178,9 @@ public class GameManager : Photon.PunBehaviour
 				PlayerPrefs.SetString(PlayerData.CharacterData.CharacterName + item.Item.name, "true");					
 			}
 		}
+		// The item in hand is not in its slot's shown amount.
+		if(LocalPlayerInventory.usingItem)
+			PlayerPrefs.SetInt(PlayerData.CharacterData.CharacterName + LocalPlayerInventory.usingItem.name + "AMOUNT", PlayerPrefs.GetInt(PlayerData.CharacterData.CharacterName + LocalPlayerInventory.usingItem.name + "AMOUNT") + 1);
 	}
 
 	public void DesactivateCar(GameObject car)

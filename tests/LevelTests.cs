@@ -374,7 +374,7 @@ public class LevelTests : SceneTests
 
         Play("Ann");
         Assert.True(Near(new Vector3(0, 0, 3), Player.transform.position));
-        Assert.Equal(new[] { "Rifle", "Grenade", "Medkit" }, Gm.LocalPlayerInventory.ItemsInInventory.Select(i => i.Item.name));
+        Assert.Equal(new[] { "Pistol", "Rifle", "Grenade", "Medkit" }, Gm.LocalPlayerInventory.ItemsInInventory.Select(i => i.Item.name));
     }
 
     [Fact]
