@@ -30,9 +30,10 @@ public class PlayerInventory : Photon.PunBehaviour {
 
 	void Start () {
 		if (GameData.Networked && !photonView.isMine) return; // another player's copy: the inventory bar is the local player's
-		// Restores saved items first, then writes each entry's shown amount back under
-		// CharacterName + item name + "AMOUNT" with the flag "true".
+		// Restores saved items first; start items given instead are saved as each entry's shown
+		// amount under CharacterName + item name + "AMOUNT" with the flag "true".
 		OnLevelFinishedLoading();
+		if(!PlayerPrefs.HasKey(PlayerData.CharacterData.CharacterName + "GiveStartItems"))
 		foreach(ItemInInventory mItem in ItemsInInventory) {
 			Text amountText = GetChildOfParent(mItem.Image.transform.parent, mItem.Image.transform.parent);
 			string amount_PlayerPref = amountText.text;

@@ -147,6 +147,7 @@ public class LevelTests : SceneTests
         });
         Assert.Equal(new[] { "Grenade", "Grenade" }, Gm.LocalPlayerInventory.ItemsInInventory.Select(i => i.Item.name));
         Assert.Equal(new[] { "1", "1", "0" }, Enumerable.Range(0, 3).Select(i => Text("Slot " + i + "/Amount")));
+        Assert.Equal(2, PlayerPrefs.GetInt("AnnGrenadeAMOUNT"));
         Assert.True(Near(new Vector3(5, 0, 7), Player.transform.position));
         Assert.Equal(288, Player.BulletsAmmount);
         Assert.True(Player.transform.Find("Rifle").gameObject.activeSelf);
