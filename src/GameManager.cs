@@ -732,7 +732,7 @@ public class GameManager : Photon.PunBehaviour
 		if(_value)
 		{
 			Replay();
-			PausePanel.DoFadeOut();
+			Resume();
 		}
 
 		ReplayPopUpConfirmation.DoFadeOut();

@@ -361,6 +361,13 @@ public class LevelTests : SceneTests
         EngineHost.Run(0.6f);
         Assert.Equal((1f, "1", 0, 0), (Time.timeScale, Gm.RoundTxt.text, Gm.Score, PlayerData.EnemiesKilled));
         Assert.False(zombie.activeSelf || Shown("Game over/Title"));
+        Click("Pause");
+        EngineHost.Run(0.6f);
+        Click("Pause/Replay");
+        EngineHost.Run(0.1f);
+        Click("Replay confirmation/Yes");
+        EngineHost.Run(1);
+        Assert.False(Shown("Pause/Title") || Gm.MusicAudioSource.mute);
         Hold("Vertical", 1, 0.3f);
         Click("Pause");
         Click("Pause/Replay");
