@@ -397,6 +397,7 @@ public class GameManager : Photon.PunBehaviour
 		}
 		else
 		{
+			ScoreTxt.text = Score.ToString();
 			// Offline, the round advances from the local kill counter, which is reset here so the
 			// next round counts from zero.
 			if(PlayerData.EnemiesKilledInActualRound >= EnemiesForThisRound)

@@ -351,6 +351,7 @@ public class LevelTests : SceneTests
         Equip(0);
         var zombie = Zombie(8);
         for (int i = 0; i < 4; i++) Fire();
+        Assert.Equal("40", Text("Score"));
         Health.TakeDamage(100, Vector3.zero, Vector3.zero, false, 0);
         EngineHost.Run(1);
         Assert.Equal(("40", "1", "40"), (Text("Game over/Score"), Text("Game over/Enemies killed"), Text("Game over/Total money")));
