@@ -520,12 +520,19 @@ public class GameManager : Photon.PunBehaviour
 	}
 
 	/// <summary>
-	/// The reward is granted right after Show is called, without waiting for the ad result. Only
-	/// the required items the player lacks in the needed amount are added.
+	/// The reward is granted only when the ad reports it was watched to the end. Only the
+	/// required items the player lacks in the needed amount are added.
 	/// </summary>
 	public void WatchAdsToGetRemainingItems()
 	{
-		Advertisement.Show("rewardedVideo");
+		Advertisement.Show("rewardedVideo", new ShowOptions { resultCallback = GetRemainingItems });
+
+		ClosePanelByName("GetRemainingItems");
+	}
+
+	void GetRemainingItems(ShowResult result)
+	{
+		if(result != ShowResult.Finished) return;
 
 		Debug.Log(itemCrafter.ItemResult + "ITEM NEEDS" + itemCrafter.ItemNeeds.Length);
 
@@ -540,8 +547,6 @@ public class GameManager : Photon.PunBehaviour
 				LocalPlayerInventory.AddItemByItemData(itemCrafter.ItemNeeds[i].ItemNeeded, itemCrafter.ItemNeeds[i].Amount);
 			}			
 		}
-
-		ClosePanelByName("GetRemainingItems");
 	}
 
 	/// <summary>

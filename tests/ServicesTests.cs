@@ -300,6 +300,11 @@ public class ServicesTests : SceneTests
         list.SelectCraft(0, crafter);
         EngineHost.Run(1);
         Assert.True(Shown("GetRemainingItems/Watch ads to get remaining items"));
+        Advertisement.NextResult = ShowResult.Skipped;
+        Click("Watch ads to get remaining items");
+        Assert.Equal(4, Gm.LocalPlayerInventory.ItemsInInventory.Count);
+        list.SelectCraft(0, crafter);
+        EngineHost.Run(1);
         Click("Watch ads to get remaining items");
         Assert.Equal(new[] { "Pistol", "Rifle", "Grenade", "Medkit", "Ammo", "Ammo" }, Gm.LocalPlayerInventory.ItemsInInventory.Select(i => i.Item.name));
         Assert.False(Gm.Panels.First(p => p.name == "GetRemainingItems").activeSelf);
