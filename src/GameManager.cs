@@ -486,7 +486,7 @@ public class GameManager : Photon.PunBehaviour
 
 	/// <summary>
 	/// Runs on every client, including the master that sent it. Each client bumps its own round and
-	/// speeds, and persists the total kill count.
+	/// speeds.
 	/// </summary>
 	[PunRPC]
 	void NextRound()
@@ -509,7 +509,6 @@ public class GameManager : Photon.PunBehaviour
 		}
 
 		GameData.EnemiesSpawnedInThisRound = 0;
-		PlayerPrefs.SetInt("ZombiesKilled", PlayerData.EnemiesKilled);
 		PlayerData.EnemiesKilledInActualRound = 0;
 
 		// A spectating local player is brought back into play at the start of each new round.

@@ -266,6 +266,7 @@ public class OnlineTests : SceneTests
     public void G12_MasterPlaysNamesScoresAndRounds()
     {
         Host(3);
+        PlayerPrefs.SetInt("ZombiesKilled", 120);
         EngineHost.Run(2.5f);
         Assert.True(Me.photonView.isMine && Me.photonView.ownerId == PhotonNetwork.player.ID && PhotonNetwork.isMasterClient);
         Assert.Equal(new[] { "Bob" }, Names());
@@ -296,6 +297,7 @@ public class OnlineTests : SceneTests
         Assert.Equal("2", Gm.RoundTxt.text);
         Assert.Equal(2, PhotonNetwork.room.CustomProperties["r"]);
         Assert.True(PlayerData.EnemiesKilled >= 12);
+        Assert.Equal(120, PlayerPrefs.GetInt("ZombiesKilled"));
 
         PhotonServer.Leave(ann);
         EngineHost.Run(0.5f);
