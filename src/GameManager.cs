@@ -178,6 +178,9 @@ public class GameManager : Photon.PunBehaviour
 				PlayerPrefs.SetString(PlayerData.CharacterData.CharacterName + item.Item.name, "true");					
 			}
 		}
+		// The item in hand is not in its slot's shown amount.
+		if(LocalPlayerInventory.usingItem)
+			PlayerPrefs.SetInt(PlayerData.CharacterData.CharacterName + LocalPlayerInventory.usingItem.name + "AMOUNT", PlayerPrefs.GetInt(PlayerData.CharacterData.CharacterName + LocalPlayerInventory.usingItem.name + "AMOUNT") + 1);
 	}
 
 	public void DesactivateCar(GameObject car)
@@ -394,6 +397,7 @@ public class GameManager : Photon.PunBehaviour
 		}
 		else
 		{
+			ScoreTxt.text = Score.ToString();
 			// Offline, the round advances from the local kill counter, which is reset here so the
 			// next round counts from zero.
 			if(PlayerData.EnemiesKilledInActualRound >= EnemiesForThisRound)
@@ -482,7 +486,7 @@ public class GameManager : Photon.PunBehaviour
 
 	/// <summary>
 	/// Runs on every client, including the master that sent it. Each client bumps its own round and
-	/// speeds, and persists the total kill count.
+	/// speeds.
 	/// </summary>
 	[PunRPC]
 	void NextRound()
@@ -505,7 +509,6 @@ public class GameManager : Photon.PunBehaviour
 		}
 
 		GameData.EnemiesSpawnedInThisRound = 0;
-		PlayerPrefs.SetInt("ZombiesKilled", PlayerData.EnemiesKilled);
 		PlayerData.EnemiesKilledInActualRound = 0;
 
 		// A spectating local player is brought back into play at the start of each new round.
@@ -516,12 +519,19 @@ public class GameManager : Photon.PunBehaviour
 	}
 
 	/// <summary>
-	/// The reward is granted right after Show is called, without waiting for the ad result. Only
-	/// the required items the player lacks in the needed amount are added.
+	/// The reward is granted only when the ad reports it was watched to the end. Only the
+	/// required items the player lacks in the needed amount are added.
 	/// </summary>
 	public void WatchAdsToGetRemainingItems()
 	{
-		Advertisement.Show("rewardedVideo");
+		Advertisement.Show("rewardedVideo", new ShowOptions { resultCallback = GetRemainingItems });
+
+		ClosePanelByName("GetRemainingItems");
+	}
+
+	void GetRemainingItems(ShowResult result)
+	{
+		if(result != ShowResult.Finished) return;
 
 		Debug.Log(itemCrafter.ItemResult + "ITEM NEEDS" + itemCrafter.ItemNeeds.Length);
 
@@ -536,8 +546,6 @@ public class GameManager : Photon.PunBehaviour
 				LocalPlayerInventory.AddItemByItemData(itemCrafter.ItemNeeds[i].ItemNeeded, itemCrafter.ItemNeeds[i].Amount);
 			}			
 		}
-
-		ClosePanelByName("GetRemainingItems");
 	}
 
 	/// <summary>
@@ -729,7 +737,7 @@ public class GameManager : Photon.PunBehaviour
 		if(_value)
 		{
 			Replay();
-			PausePanel.DoFadeOut();
+			Resume();
 		}
 
 		ReplayPopUpConfirmation.DoFadeOut();

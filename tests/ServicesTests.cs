@@ -221,7 +221,7 @@ public class ServicesTests : SceneTests
     [Fact]
     public void G2_OnAPhoneTheStickMovesAndTheShootButtonFires()
     {
-        PlayLevel(() => PlayerPrefs.SetInt("AnnPlayerBulletsAmount", 24));
+        PlayLevel(() => PlayerPrefs.SetInt("PlayerBulletsAmount", 24));
         Application.platform = RuntimePlatform.Android;
         Hold("Vertical", 1, 0.3f);
         Assert.Equal(0, Player.transform.position.z, 2);
@@ -234,12 +234,12 @@ public class ServicesTests : SceneTests
         Touch("Shoot", true);
         EngineHost.Run(0.5f);
         Touch("Shoot", false);
-        Assert.Equal("11 / 0", Gm.AmmoTxt.text);
+        Assert.Equal("11 / 12", Gm.AmmoTxt.text);
         Equip(1);
         Touch("Shoot", true);
         EngineHost.Run(0.5f);
         Touch("Shoot", false);
-        Assert.Equal("6 / 0", Gm.AmmoTxt.text);
+        Assert.Equal("6 / 12", Gm.AmmoTxt.text);
     }
 
     [Fact]
@@ -324,6 +324,11 @@ public class ServicesTests : SceneTests
         list.SelectCraft(0, crafter);
         EngineHost.Run(1);
         Assert.True(Shown("GetRemainingItems/Watch ads to get remaining items"));
+        Advertisement.NextResult = ShowResult.Skipped;
+        Click("Watch ads to get remaining items");
+        Assert.Equal(4, Gm.LocalPlayerInventory.ItemsInInventory.Count);
+        list.SelectCraft(0, crafter);
+        EngineHost.Run(1);
         Click("Watch ads to get remaining items");
         Assert.Equal(new[] { "Pistol", "Rifle", "Grenade", "Medkit", "Ammo", "Ammo" }, Gm.LocalPlayerInventory.ItemsInInventory.Select(i => i.Item.name));
         Assert.False(Gm.Panels.First(p => p.name == "GetRemainingItems").activeSelf);
