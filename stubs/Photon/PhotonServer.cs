@@ -222,7 +222,7 @@ public static class PhotonServer
     {
         bool found = false;
         foreach (var mb in view.GetComponents<MonoBehaviour>())
-            foreach (var m in Methods(mb.GetType(), method))
+            foreach (var m in Messages.Find(mb.GetType(), method, int.MaxValue))
                 if (m.IsDefined(typeof(PunRPC)) && Fits(m, args)) { Invoke(mb, m, args); found = true; break; }
         if (!found) Debug.LogError("PhotonView " + view.viewID + " has no method \"" + method + "\" marked [PunRPC] for " + args.Length + " arguments.");
     }
@@ -236,20 +236,8 @@ public static class PhotonServer
 
     static void Call(MonoBehaviour mb, string name, params object[] args)
     {
-        var m = Methods(mb.GetType(), name).FirstOrDefault(x => Fits(x, args));
+        var m = Messages.Find(mb.GetType(), name, int.MaxValue).FirstOrDefault(x => Fits(x, args));
         if (m != null) Invoke(mb, m, args);
-    }
-
-    static readonly Dictionary<(Type, string), MethodInfo[]> methods = new Dictionary<(Type, string), MethodInfo[]>();
-
-    static MethodInfo[] Methods(Type type, string name)
-    {
-        if (methods.TryGetValue((type, name), out var found)) return found;
-        var list = new List<MethodInfo>();
-        for (var t = type; t != null && t != typeof(object); t = t.BaseType)
-            list.AddRange(t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                .Where(m => m.Name == name && !list.Any(o => o.GetBaseDefinition() == m.GetBaseDefinition())));
-        return methods[(type, name)] = list.ToArray();
     }
 
     static bool Fits(MethodInfo m, object[] args)

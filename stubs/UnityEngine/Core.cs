@@ -404,16 +404,17 @@ namespace UnityEngine
     /// <summary>Finds and calls the engine's messages by name, private ones too, as the engine does.</summary>
     internal static class Messages
     {
-        static readonly Dictionary<(Type, string), MethodInfo[]> cache = new Dictionary<(Type, string), MethodInfo[]>();
+        static readonly Dictionary<(Type, string, int), MethodInfo[]> cache = new Dictionary<(Type, string, int), MethodInfo[]>();
 
-        static MethodInfo[] Find(Type type, string name)
+        /// <summary>The type's methods of that name with at most maxParameters parameters, most derived first; Photon's RPCs use it too.</summary>
+        internal static MethodInfo[] Find(Type type, string name, int maxParameters = 1)
         {
-            if (cache.TryGetValue((type, name), out var m)) return m;
+            if (cache.TryGetValue((type, name, maxParameters), out var m)) return m;
             var list = new List<MethodInfo>();
             for (var t = type; t != null && t != typeof(object); t = t.BaseType)
                 list.AddRange(t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .Where(mi => mi.Name == name && mi.GetParameters().Length <= 1 && !list.Any(o => o.GetBaseDefinition() == mi.GetBaseDefinition())));
-            return cache[(type, name)] = list.ToArray();
+                    .Where(mi => mi.Name == name && mi.GetParameters().Length <= maxParameters && !list.Any(o => o.GetBaseDefinition() == mi.GetBaseDefinition())));
+            return cache[(type, name, maxParameters)] = list.ToArray();
         }
 
         internal static bool Has(object target, string name) => Find(target.GetType(), name).Length > 0;
