@@ -126,8 +126,8 @@ public class MenuManager : Photon.PunBehaviour {
 				if (PlayerPrefs.HasKey (ItemsIAP [i].gameObject.name)) {
 					boughtClones = true;
 				}
-				if (PlayerPrefs.HasKey (ItemsIAP [i].gameObject.name + "Character")) {
-					CharactersCreated.Add (new CharacterCreated { CharacterName = PlayerPrefs.GetString (ItemsIAP [i].gameObject.name + "Character"), CharacterPrefab = ItemsIAP [i] });
+				if (PlayerPrefs.HasKey (CharacterKey (ItemsIAP [i]))) {
+					CharactersCreated.Add (new CharacterCreated { CharacterName = PlayerPrefs.GetString (CharacterKey (ItemsIAP [i])), CharacterPrefab = ItemsIAP [i] });
 				}
 			}
 		}
@@ -568,6 +568,15 @@ public class MenuManager : Photon.PunBehaviour {
 
 	}
 
+    /// <summary>
+    /// The key a character made on this preset is saved under: the preset's name, plus "Character"
+    /// for a bought preset, whose name is the purchase's own key.
+    /// </summary>
+    string CharacterKey(Item preset)
+    {
+        return preset.gameObject.name + (Array.IndexOf(ItemsIAP, preset) < 0 ? "" : "Character");
+    }
+
     public void RemoveCharacter(CharacterCreated character)
     {
 
@@ -579,9 +588,9 @@ public class MenuManager : Photon.PunBehaviour {
             if (cc.CharacterPrefab == character.CharacterPrefab && cc.CharacterName == character.CharacterName)
             {
 				CharactersCreated.RemoveAll (c => c.CharacterPrefab == character.CharacterPrefab && c.CharacterName == character.CharacterName);
-                // Deleting the preset's key (a bought preset's own "Character" key) removes the only
+                // Deleting the preset's key (CharacterKey) removes the only
                 // saved record, so the character does not return on the next LoadCharacters.
-                PlayerPrefs.DeleteKey(character.CharacterPrefab.gameObject.name + (Array.IndexOf(ItemsIAP, character.CharacterPrefab) < 0 ? "" : "Character"));
+                PlayerPrefs.DeleteKey(CharacterKey(character.CharacterPrefab));
                 break;
             }
         }
@@ -639,9 +648,9 @@ public class MenuManager : Photon.PunBehaviour {
 				OpenPanelByName("LoadCharacter");
 				ClosePanelByName("NewCharacter");
 
-				// Saving under the selected preset's name (a bought one's plus "Character", its name
-				// being the purchase's key) replaces any character already stored for that preset.
-				PlayerPrefs.SetString(CharacterSelected.name + (Array.IndexOf(ItemsIAP, CharacterSelected.GetComponent<Item>()) < 0 ? "" : "Character"), textName.text);
+				// Saving under the selected preset's key (CharacterKey) replaces any character already
+				// stored for that preset.
+				PlayerPrefs.SetString(CharacterKey(CharacterSelected.GetComponent<Item>()), textName.text);
 				CharacterCreated cc = new CharacterCreated ();
 				cc.CharacterPrefab = CharacterSelected.GetComponent<Item> ();
 				cc.CharacterName = textName.text;
