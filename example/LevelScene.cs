@@ -300,7 +300,8 @@ public static class LevelScene
         gm.ShootBt = Btn(ui, "Shoot", null).gameObject;
         gm.GrenadeBt = Btn(ui, "Grenade", null, false).gameObject;
         gm.PauseButton = Btn(ui, "Pause", gm.Pause, false).gameObject;
-        var quickMatch = Btn(ui, "Quick match", gm.ExitGame).gameObject;   // leaves the level's game for the quick-match group (below)
+        // Leaves the level's game for the quick-match group (below); a level entered online has none.
+        var quickMatch = GameData.Networked ? null : Btn(ui, "Quick match", gm.ExitGame).gameObject;
 
         // The inventory bar: each slot holds its icon (click opens "Use and drop"), its amount and the panel.
         var bar = Go("Inventory", ui);
@@ -391,7 +392,7 @@ public static class LevelScene
         gm.NickNameInputField = Go("Nickname", gm.MenuGroup.transform).AddComponent<InputField>();
         gm.PlayButton = Btn(gm.MenuGroup.transform, "Play", gm.NickNameEntered).gameObject;
 
-        gm.DesactivateOnPause = new[] { gm.ShootBt, gm.GrenadeBt, gm.PauseButton, quickMatch };
+        gm.DesactivateOnPause = new[] { gm.ShootBt, gm.GrenadeBt, gm.PauseButton, quickMatch }.Where(b => b != null).ToArray();
 
         // The spawner: spawn points (two behind the wall, one in view, one out of reach) and its pool of zombies.
         var spawnerGo = Go("Enemy spawner");

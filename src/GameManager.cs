@@ -581,6 +581,7 @@ public class GameManager : Photon.PunBehaviour
 		else
 		{
 			PauseButton.SetActive(true);
+			foreach (GameObject networkedOnly in ActivateIfNetworked) networkedOnly.SetActive(true); // hidden where the level was entered offline, as a quick match is
 
 			for (int i = 0; i < PlayersNicknameTxt.Length; i++) 
 			{
@@ -1140,9 +1141,14 @@ public class GameManager : Photon.PunBehaviour
 		MenuGroup.SetActive(true);
 		PlayButton.SetActive(true);
 
+		// The next character restores the saved items into the same bar.
+		SaveGame();
+		LocalPlayerInventory.DeleteAll();
+
 		if(connected)
 		{
-			
+			PhotonNetwork.Disconnect();
+			connected = false;
 		}
 		else
 		{

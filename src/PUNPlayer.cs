@@ -268,8 +268,11 @@ public class PUNPlayer : Photon.PunBehaviour
             currentAmmoInCartridge = BulletsAmmount;
             BulletsAmmount = 0;
         }
-        PlayerData.PlayerBulletsAmount = BulletsAmmount;
-        PlayerPrefs.SetInt("PlayerBulletsAmount", PlayerData.PlayerBulletsAmount);
+        if (!GameData.Networked || photonView.isMine) // another player's copy must not spend our saved stock
+        {
+            PlayerData.PlayerBulletsAmount = BulletsAmmount;
+            PlayerPrefs.SetInt("PlayerBulletsAmount", PlayerData.PlayerBulletsAmount);
+        }
         hasReloaded = false;
     }
 

@@ -270,13 +270,14 @@ public class OnlineTests : SceneTests
         EngineHost.Run(2.5f);
         Assert.True(Me.photonView.isMine && Me.photonView.ownerId == PhotonNetwork.player.ID && PhotonNetwork.isMasterClient);
         Assert.Equal(new[] { "Bob" }, Names());
-        var amounts = Text("Slot 0/Amount");
+        Assert.Null(View.Find<Button>("Quick match"));     // a level entered online offers no quick match
+        var (amounts, stock) = (Text("Slot 0/Amount"), PlayerPrefs.GetInt("PlayerBulletsAmount"));
         int n = PhotonServer.Sent.Count;
         var (ann, annGo) = Other("Ann", new Vector3(3, 0, 0));
         Assert.True(Sent("SyncAnimatorValues", n) && Sent("OnSpawnedNewEnemy", n));   // the newcomer learns the zombies' state
         Assert.Equal(new[] { "Bob", "Ann" }, Names());
         Assert.Equal("Ann", Child(annGo, "player name").GetComponent<Text>().text);
-        Assert.Equal(amounts, Text("Slot 0/Amount"));     // his copy leaves our inventory alone
+        Assert.Equal((amounts, stock), (Text("Slot 0/Amount"), PlayerPrefs.GetInt("PlayerBulletsAmount")));     // his copy leaves our inventory and saved bullets alone
         Assert.Equal(2, Gm.Players.Count);
         Assert.Equal(annGo, Gm.OtherPlayers.Single().PlayerInstance);
 
@@ -321,9 +322,14 @@ public class OnlineTests : SceneTests
             Click("Quick match/Play", 2);
             Assert.True(GameData.Networked && Me.photonView.isMine);
             Assert.Equal(("PlayerOldMan", "Bob"), (Me.name, PhotonNetwork.player.NickName));
+            Assert.True(Shown("Players/Name 0") && Text("Players/Name 0") == "Bob");
+            Assert.Equal("1", Text("Slot 0/Amount"));       // the bar holds the items once, not the offline character's too
             return PhotonNetwork.room.Name;
         }
         Assert.Equal("MyMatch", QuickMatch(() => { }));
+        Click("Quick match", 0.1f);                       // connected: leaves MyMatch before the next one
+        Click("Quick match/Play", 2);
+        Assert.Equal(("MyMatch", "1"), (PhotonNetwork.room.Name, Text("Slot 0/Amount")));
         Assert.Equal("Open", QuickMatch(() => PhotonServer.OpenRoom("Open", 4, null, "Ann")));
         Assert.Equal("MyMatch1", QuickMatch(() => { PhotonServer.OpenRoom("MyMatch", 1, null, "Ann"); PhotonServer.OpenRoom("MyMatch0", 1, null, "Cid"); }));
     }

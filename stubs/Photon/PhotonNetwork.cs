@@ -112,6 +112,9 @@ public static class PhotonNetwork
         return true;
     }
 
+    /// <summary>Leaves the room, if in one (its networked objects go with it), and disconnects.</summary>
+    public static void Disconnect() => Drop();
+
     /// <summary>Creates Resources' prefab for everyone, owned by this client, and calls OnPhotonInstantiate.</summary>
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group)
     {

@@ -142,6 +142,15 @@ public static class PhotonServer
         N.local.ID = -1;
     }
 
+    /// <summary>The client leaves its room, if in one, and is disconnected: nothing more it waits for comes.</summary>
+    internal static void Drop()
+    {
+        if (N.room != null) ExitRoom();
+        N.queue.Clear();
+        N.state = ClientState.Disconnected;
+        Callback("OnDisconnectedFromPhoton");
+    }
+
     static void RemovePlayer(Room r, PhotonPlayer p)
     {
         r.players.Remove(p);
@@ -270,12 +279,7 @@ public static class PhotonServer
         {
             var n = N;
             if (!n.reachable && n.state != ClientState.PeerCreated && n.state != ClientState.Disconnected && n.state != ClientState.ConnectingToMasterserver)
-            {
-                if (n.room != null) ExitRoom();
-                n.queue.Clear();
-                n.state = ClientState.Disconnected;
-                Callback("OnDisconnectedFromPhoton");
-            }
+                Drop();
             while (n.queue.Count > 0 && n.queue[0].frame <= Time.frameCount)
             {
                 var act = n.queue[0].act;
