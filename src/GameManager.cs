@@ -581,7 +581,7 @@ public class GameManager : Photon.PunBehaviour
 		else
 		{
 			PauseButton.SetActive(true);
-			foreach (GameObject networkedOnly in ActivateIfNetworked) networkedOnly.SetActive(true); // hidden where the level was entered offline, as a quick match is
+			foreach (GameObject networkedOnly in ActivateIfNetworked) networkedOnly.SetActive(true); // Start shows these only in a level entered online; a quick match joins from one entered offline
 
 			for (int i = 0; i < PlayersNicknameTxt.Length; i++) 
 			{
