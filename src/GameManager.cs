@@ -511,8 +511,9 @@ public class GameManager : Photon.PunBehaviour
 		GameData.EnemiesSpawnedInThisRound = 0;
 		PlayerData.EnemiesKilledInActualRound = 0;
 
-		// A spectating local player is brought back into play at the start of each new round.
-		if(photonView.isMine && isSpecter)
+		// A spectating local player is brought back into play at the start of each new round, on
+		// every client (the scene's view is the master's alone).
+		if(isSpecter)
 		{
 			DesactivateSpecterMode();
 		}
@@ -963,40 +964,37 @@ public class GameManager : Photon.PunBehaviour
 	}
 
 	/// <summary>
-	/// Handled only by the instance that owns the view and only while spectating. When no other
-	/// player is alive, the match ends with the retry button hidden.
+	/// Handled on every client whose player is spectating. When no other player is alive, the
+	/// match ends with the retry button hidden.
 	/// </summary>
 	[PunRPC]
 	void SomePlayerHasDeath()
 	{
-		if(photonView.isMine)
+		if(isSpecter)
 		{
-			if(isSpecter)
+			List<GameObject> playersAlive = new List<GameObject>();
+
+			foreach(ConnectedPlayers cp in OtherPlayers)
 			{
-				List<GameObject> playersAlive = new List<GameObject>();
-
-				foreach(ConnectedPlayers cp in OtherPlayers)
+				if(!cp.PlayerInstance.GetComponent<PUNHealth>().isDead)
 				{
-					if(!cp.PlayerInstance.GetComponent<PUNHealth>().isDead)
-					{
-						playersAlive.Add(cp.PlayerInstance);
-					}
+					playersAlive.Add(cp.PlayerInstance);
 				}
+			}
 
-				if(playersAlive.Count > 0)
-				{
-					NextPlayerToSpect();
-				}
-				else
-				{
-					SpecterUI.DoFadeOut();
+			if(playersAlive.Count > 0)
+			{
+				NextPlayerToSpect();
+			}
+			else
+			{
+				SpecterUI.DoFadeOut();
 
-					GameOver();
+				GameOver();
 
-					GameOverButtonRetry.SetActive(false);
-				}
-			}			
-		}
+				GameOverButtonRetry.SetActive(false);
+			}
+		}			
 	}
 
 	/// <summary>
@@ -1051,13 +1049,13 @@ public class GameManager : Photon.PunBehaviour
 
 	/// <summary>
 	/// The index wraps from the last player back to 0. PreviousPlayerToSpect wraps from -1 to the
-	/// last index.
+	/// last index. Both wrap too when the list shrank below the index.
 	/// </summary>
 	public void NextPlayerToSpect()
 	{
 		indexOfPlayerSpecting++;
 
-		if(indexOfPlayerSpecting == OtherPlayers.ToArray().Length)
+		if(indexOfPlayerSpecting >= OtherPlayers.ToArray().Length)
 		{
 			indexOfPlayerSpecting = 0;
 		}
@@ -1080,7 +1078,7 @@ public class GameManager : Photon.PunBehaviour
 	{
 		indexOfPlayerSpecting--;
 
-		if(indexOfPlayerSpecting == -1)
+		if(indexOfPlayerSpecting == -1 || indexOfPlayerSpecting >= OtherPlayers.ToArray().Length)
 		{
 			indexOfPlayerSpecting = OtherPlayers.ToArray().Length - 1;
 		}

@@ -354,6 +354,14 @@ public class OnlineTests : SceneTests
         Assert.Equal((cidGo, "Cid"), (Me.cameraScript.target, Text("Spected player")));
         Click("Spectating/Previous");
         Assert.Equal((annGo, "Ann"), (Me.cameraScript.target, Text("Spected player")));
+        Click("Spectating/Next");
+        Click("Spectating/Next");                         // past Cid, round to Ann
+        Assert.Equal((annGo, "Ann"), (Me.cameraScript.target, Text("Spected player")));
+        Click("Spectating/Next");
+        PhotonServer.Leave(cid);                          // the one watched leaves, the list shrinks
+        EngineHost.Run(0.5f);
+        Click("Spectating/Next");
+        Assert.Equal((annGo, "Ann"), (Me.cameraScript.target, Text("Spected player")));
         PhotonServer.RPC(Gm.photonView, "NextRound");     // the master's round: back into play
         EngineHost.Run(1);
         Assert.False(Me.GetComponent<PUNHealth>().isDead || Shown("Spectating") || Shown("Respawn/Title"));
@@ -371,6 +379,40 @@ public class OnlineTests : SceneTests
         Click("Respawn/Respawn", 4);                      // G5: respawn for everyone
         Assert.True(Sent("Respawn", n) && !Me.GetComponent<PUNHealth>().isDead);
         Assert.Equal(100, Me.GetComponent<PUNHealth>().currentHealth);
+    }
+
+    [Fact]
+    public void G12_GuestSpectatorComesBackNextRoundStepsPastLeaversAndEndsWithTheLast()
+    {
+        Open();
+        Peer("AnnRoom", 4, "City", 1, "Ann");
+        ConnectAs("Bob");
+        Click("AnnRoom/Select");
+        Click("Lobby/Join", 2);
+        var ann = PhotonNetwork.otherPlayers.Single();
+        var annGo = PhotonServer.Instantiate(ann, "PlayerOldMan", new Vector3(3, 0, 0), Quaternion.identity);
+        var (cid, _) = Other("Cid", new Vector3(-3, 0, 0));
+        var (dan, _) = Other("Dan", new Vector3(0, 0, 3));
+        Assert.False(PhotonNetwork.isMasterClient);
+        Me.GetComponent<PUNHealth>().SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
+        EngineHost.Run(1);
+        PhotonServer.RPC(Gm.photonView, "NextRound");     // Ann's round brings us back here too
+        EngineHost.Run(1);
+        Assert.False(Me.GetComponent<PUNHealth>().isDead || Shown("Spectating"));
+
+        Me.GetComponent<PUNHealth>().SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
+        EngineHost.Run(1);
+        Click("Spectating/Previous");                     // Dan, the last
+        PhotonServer.Leave(cid);
+        PhotonServer.Leave(dan);
+        EngineHost.Run(0.5f);
+        Click("Spectating/Previous");
+        Assert.Equal((annGo, "Ann"), (Me.cameraScript.target, Text("Spected player")));
+        PhotonServer.RPC(annGo.GetComponent<PhotonView>(), "TakeDamage", 1000f, Vector3.zero, Vector3.zero, true, 0);
+        PhotonServer.RPC(Gm.photonView, "SomePlayerHasDeath");
+        EngineHost.Run(2);
+        Assert.True(Shown("Game over/Title") && !Shown("Spectating"));
+        Assert.False(Gm.GameOverButtonRetry.activeSelf);
     }
 
     [Fact]
