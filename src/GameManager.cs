@@ -335,15 +335,16 @@ public class GameManager : Photon.PunBehaviour
 			LoadingAmountText.text = "LOADING " + Mathf.Abs(async.progress * 100) + "%";
 		}
 
-		// Reachability is polled every 2 seconds. One failed poll only starts a second check 5
-		// seconds later; the game leaves for the menu only if both checks fail.
+		// Reachability is polled every 2 seconds in a networked game (offline play needs none). One
+		// failed poll only starts a second check 5 seconds later; the game leaves for the menu only
+		// if both checks fail.
 		checkInternetConnectionTimer += Time.deltaTime;
 
 		if(checkInternetConnectionTimer >= 2f)
 		{
 			checkInternetConnectionTimer = 0;
 
-			if(Application.internetReachability == NetworkReachability.NotReachable)
+			if(GameData.Networked && Application.internetReachability == NetworkReachability.NotReachable)
 			{
 				StartCoroutine(CheckNoInternet(5));
 			}
@@ -1322,7 +1323,8 @@ public class GameManager : Photon.PunBehaviour
 	{
 		yield return new WaitForSeconds(duringTime);
 		
-		if(Application.internetReachability == NetworkReachability.NotReachable)
+		// A check started 2 seconds after another finds the menu already loading (async set).
+		if(Application.internetReachability == NetworkReachability.NotReachable && async == null)
 		{	
 			Debug.Log("NO INTERNET = DISCONECT");
 

@@ -392,6 +392,13 @@ public class LevelTests : SceneTests
         Play("Ann");
         Spawner.MaxEnemies = 0;
         Application.internetReachability = NetworkReachability.NotReachable;
+        EngineHost.Run(7.2f);
+        Assert.Equal("City", SceneManager.GetActiveScene().name);   // played offline: no internet needed
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Click("Quick match");
+        Tap("Quick match/Play");
+        Assert.True(GameData.Networked);
+        Application.internetReachability = NetworkReachability.NotReachable;
         EngineHost.Run(2);
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         EngineHost.Run(6);
