@@ -88,6 +88,7 @@ public class CarImpact : MonoBehaviour
                             GameManager.current.ExitCarBtImage.gameObject.SetActive(false);
                             GameManager.current.PlayerCar.GetComponent<RCC_EnterExitCar>().ExitCar();
                             GameManager.current.PlayerCar = null;
+                            NotificationCenter.DefaultCenter.PostNotification(this, "DesactivateChilds");
 
                             if (GameData.Networked && GameManager.current.Player.photonView.isMine)
                             {

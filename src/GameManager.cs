@@ -110,7 +110,7 @@ public class GameManager : Photon.PunBehaviour
 	bool connected = false;
 
 	public float SaveEachSeconds = 30f;
-	Transform startCameraTransform;
+	Vector3 startCameraPosition;
 
 	AsyncOperation async;
 
@@ -133,7 +133,7 @@ public class GameManager : Photon.PunBehaviour
 			GameManager.current = this;
 		}
 
-		startCameraTransform = Camera.main.transform;
+		startCameraPosition = Camera.main.transform.position;
 
 		MusicAudioSource.volume = GameData.MusicVolume;
 	}
@@ -284,6 +284,7 @@ public class GameManager : Photon.PunBehaviour
 						car.SetActive(true);
 
 						carsDesactivated.Remove(car);
+						i--; // the next car has moved into this index
 					}
 				}
 			}		
@@ -1174,7 +1175,7 @@ public class GameManager : Photon.PunBehaviour
 
 		PUNEnemySpawner.current.currentEnemies = 0;
 
-		Camera.main.transform.position = startCameraTransform.position;
+		Camera.main.transform.position = startCameraPosition;
 	}
 
 	public override void OnDisconnectedFromPhoton()
