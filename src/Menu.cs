@@ -327,10 +327,12 @@ public class Menu : Photon.PunBehaviour
     public void JoinToSelectedRoom()
     {
         RoomInfo[] rooms = PhotonNetwork.GetRoomList();
+        roomSelectedInfo = null;
 
-        for (int i = 0; i < rooms.Length; i++)            {
+        // A selected row whose room is gone was destroyed with it, so nothing is read from it.
+        for (int i = 0; i < rooms.Length && roomSelected; i++)            {
             // The name is read from the "Room name" child of the selected row's parent. If no
-            // listed room matches, roomSelectedInfo keeps its previous value.
+            // listed room matches, roomSelectedInfo stays null and nothing is joined.
             string roomName = roomSelected.transform.parent.FindChild("Room name").GetComponent<Text>().text;
 
             if (rooms[i].Name == roomName)
@@ -339,8 +341,8 @@ public class Menu : Photon.PunBehaviour
             }
         }
 
-        // A full room is ignored without any message.
-        if (roomSelectedInfo.PlayerCount < roomSelectedInfo.MaxPlayers)
+        // A full room, or one no longer listed, is ignored without any message.
+        if (roomSelectedInfo != null && roomSelectedInfo.PlayerCount < roomSelectedInfo.MaxPlayers)
         {
             isJoiningBySelection = true;
             GameData.Networked = true;
@@ -514,6 +516,14 @@ public class Menu : Photon.PunBehaviour
                     {
                         RoomsInstantiated.Remove(_room);
                         Destroy(_room);
+                    }
+                    // The rows left move up to their new indices, so a row added later by its
+                    // index does not land on one of them.
+                    for (int i = 0; i < RoomsInstantiated.Count; i++)
+                    {
+                        Vector3 temp = RoomToInstantiate.transform.localPosition;
+                        temp.y -= 65 * i;
+                        RoomsInstantiated[i].transform.localPosition = temp;
                     }
                 }
             }

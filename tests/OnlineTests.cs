@@ -87,12 +87,19 @@ public class OnlineTests : SceneTests
         Open();
         Peer("Alpha", 4, "Road", 1, "Ann", "Fay");
         Peer("Beta", 3, "City", 1, "Cid");
+        Peer("Gamma", 4, "City", 1, "Dan");
         ConnectAs("Bob");
-        Assert.Equal(2, Rows().Length);
+        Assert.Equal(3, Rows().Length);
+        Click("Beta/Select");
         PhotonServer.Leave(PhotonServer.Rooms[1].Players[0]);
         EngineHost.Run(1);
-        Assert.Equal(new[] { "Alpha|2 / 4|Road|1" }, Rows().Select(Row));
-        foreach (var p in PhotonServer.Rooms[0].Players) PhotonServer.Leave(p);
+        Assert.Equal(new[] { "Alpha|2 / 4|Road|1", "Gamma|1 / 4|City|1" }, Rows().Select(Row));
+        Click("Lobby/Join");                       // the selected room is gone: nothing is joined
+        Assert.True(Shown("Lobby") && PhotonNetwork.room == null);
+        Peer("Delta", 4, "Road", 1, "Eve");
+        EngineHost.Run(1);
+        Assert.Equal(new[] { 0f, -65f, -130f }, Rows().Select(r => r.localPosition.y - Rows()[0].localPosition.y));
+        foreach (var p in PhotonServer.Rooms.SelectMany(r => r.Players).ToArray()) PhotonServer.Leave(p);
         EngineHost.Run(1);
         Assert.Empty(Rows());                      // the last room gone leaves no row
         Assert.DoesNotContain(EngineHost.Objects, g => g.name == "RoomRow(Clone)");
