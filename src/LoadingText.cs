@@ -6,6 +6,7 @@ public class LoadingText : MonoBehaviour {
 	public bool FadeInFadeOut;
 	private Text loadingText;
 	private float timer;
+	private float fadeTimer;
 	private int index = 1;
 	private UIEffects uiEffects;
 
@@ -44,19 +45,19 @@ public class LoadingText : MonoBehaviour {
 
 		if(FadeInFadeOut)
 		{
-			// When both modes are on, timer advances twice per frame and the cycles run at double
-			// speed.
-			timer += Time.deltaTime;
-			if(timer >= 1 && timer <= 2)
+			// The fade keeps its own timer, so with both modes on the dots' reset at 1.5 s does
+			// not stop it reaching 2.
+			fadeTimer += Time.deltaTime;
+			if(fadeTimer >= 1 && fadeTimer <= 2)
 			{
-				// DoFadeIn is called on every frame while timer is between 1 and 2.
+				// DoFadeIn is called on every frame while fadeTimer is between 1 and 2.
 				uiEffects.DoFadeIn();
 			}
 
-			if(timer >= 2)
+			if(fadeTimer >= 2)
 			{
 				uiEffects.DoFadeOut();
-				timer = 0;
+				fadeTimer = 0;
 			}
 		}
 	}

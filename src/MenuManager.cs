@@ -642,14 +642,19 @@ public class MenuManager : Photon.PunBehaviour {
 				}
 			}
 
+			// A preset keeps one character under its key, so a second one would overwrite the first.
+			if (!flagExist && PlayerPrefs.HasKey (CharacterKey (CharacterSelected.GetComponent<Item> ()))) {
+				flagExist = true;
+				_CharacterCreatorCanvas.ErrorInfo.text = "There's already a character of that type";
+			}
+
 			if (!flagExist) {
 				_CharacterCreatorCanvas.ErrorInfo.color = Color.white;
 				_CharacterCreatorCanvas.ErrorInfo.text = "Name";
 				OpenPanelByName("LoadCharacter");
 				ClosePanelByName("NewCharacter");
 
-				// Saving under the selected preset's key (CharacterKey) replaces any character already
-				// stored for that preset.
+				// Saved under the selected preset's key (CharacterKey), free as checked above.
 				PlayerPrefs.SetString(CharacterKey(CharacterSelected.GetComponent<Item>()), textName.text);
 				CharacterCreated cc = new CharacterCreated ();
 				cc.CharacterPrefab = CharacterSelected.GetComponent<Item> ();

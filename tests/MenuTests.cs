@@ -203,6 +203,11 @@ public class MenuTests : SceneTests
         Click("NewCharacter/Create");
         Assert.Equal("There's already a character with that name", Text("NewCharacter/Error"));
         Assert.False(PlayerPrefs.HasKey("PlayerOldMan"));
+        Click("NewCharacter/Back");
+        Click("Hazard");                           // a second character on a preset would overwrite Bob
+        Find<Text>("NewCharacter/Name/Text").text = "Ann";
+        Click("NewCharacter/Create");
+        Assert.Equal(("There's already a character of that type", "Bob"), (Text("NewCharacter/Error"), PlayerPrefs.GetString("PlayerHazard")));
     }
 
     [Fact]
@@ -323,7 +328,7 @@ public class MenuTests : SceneTests
     public void K6_LoadingTextDotsAndBlinks()
     {
         EngineHost.Reset();
-        Text dots = null, blink = null;
+        Text dots = null, blink = null, both = null;
         EngineHost.Build(() =>
         {
             dots = new GameObject("Dots").AddComponent<Text>();
@@ -333,6 +338,10 @@ public class MenuTests : SceneTests
             blink.gameObject.AddComponent<UIEffects>();
             var lt = blink.gameObject.AddComponent<LoadingText>();
             lt.ProgressiveDots = false; lt.FadeInFadeOut = true;
+            both = new GameObject("Both").AddComponent<Text>();
+            both.gameObject.AddComponent<CanvasGroup>().alpha = 0;
+            both.gameObject.AddComponent<UIEffects>();
+            both.gameObject.AddComponent<LoadingText>().FadeInFadeOut = true;
         });
         var alpha = blink.GetComponent<CanvasGroup>();
         EngineHost.Run(0.2f);
@@ -347,6 +356,7 @@ public class MenuTests : SceneTests
         EngineHost.Run(0.6f);
         Assert.InRange(alpha.alpha, 0.2f, 0.6f);
         Assert.Equal("", blink.text);
+        Assert.Equal((dots.text, alpha.alpha), (both.text, both.GetComponent<CanvasGroup>().alpha));   // both modes on: dots and fades as each alone
     }
 
     [Fact]
