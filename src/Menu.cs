@@ -662,6 +662,8 @@ public class Menu : Photon.PunBehaviour
     public void CreateRoom()
     {
         bool exists = false;
+        // Text that is no number (a lone "-" or a space) reads as 0, which the 2-8 check refuses.
+        int maxPlayers; int.TryParse(NewRoomMaxPlayers.text, out maxPlayers);
         NewRoomNameError.text = string.Empty;
         NewRoomMaxPlayersError.text = string.Empty;
 
@@ -675,8 +677,7 @@ public class Menu : Photon.PunBehaviour
         }
 
         // A room is valid when it has a non-empty, unused name and a max-player count from 2 to 8.
-        // int.Parse throws on text that is not a number.
-        if (NewRoomName.text != string.Empty && NewRoomMaxPlayers.text != string.Empty && int.Parse(NewRoomMaxPlayers.text) < 9 && int.Parse(NewRoomMaxPlayers.text) > 1 && !exists)
+        if (NewRoomName.text != string.Empty && NewRoomMaxPlayers.text != string.Empty && maxPlayers < 9 && maxPlayers > 1 && !exists)
         {
 
             RoomOptions roomOptions = new RoomOptions();
@@ -708,7 +709,7 @@ public class Menu : Photon.PunBehaviour
         {
             NewRoomMaxPlayersError.text = "Enter the Max players (between 2-8)";
         }
-        else if (int.Parse(NewRoomMaxPlayers.text) > 8 || int.Parse(NewRoomMaxPlayers.text) < 2)
+        else if (maxPlayers > 8 || maxPlayers < 2)
         {
             NewRoomMaxPlayersError.text = "Max players must be between 2-8)";
         }

@@ -78,6 +78,7 @@ public class MenuManager : Photon.PunBehaviour {
 
 	private bool isJoiningLobby;
 	private bool isJoiningRoom;
+	private Coroutine timeoutCheck;
 
 	[HideInInspector]
 	public List<GUIItemPreset> ItemsIAPPurchased = new List<GUIItemPreset>();
@@ -126,7 +127,7 @@ public class MenuManager : Photon.PunBehaviour {
 				if (PlayerPrefs.HasKey (ItemsIAP [i].gameObject.name)) {
 					boughtClones = true;
 				}
-				if (PlayerPrefs.HasKey (CharacterKey (ItemsIAP [i]))) {
+				if (PlayerPrefs.HasKey (CharacterKey (ItemsIAP [i])) && !CharactersCreated.Exists (c => c.CharacterPrefab == ItemsIAP [i])) {
 					CharactersCreated.Add (new CharacterCreated { CharacterName = PlayerPrefs.GetString (CharacterKey (ItemsIAP [i])), CharacterPrefab = ItemsIAP [i] });
 				}
 			}
@@ -140,14 +141,13 @@ public class MenuManager : Photon.PunBehaviour {
         for (int i = 0; i < CharacterPresets.Length; i++)
         {
             // Created characters are keyed by preset object name, so each preset holds at most one
-            // saved character and its value is the character name.
-            if (PlayerPrefs.HasKey(CharacterPresets[i].gameObject.name))
+            // saved character and its value is the character name. A preset listed already (an
+            // earlier call, or created since) is not added again.
+            if (PlayerPrefs.HasKey(CharacterPresets[i].gameObject.name) && !CharactersCreated.Exists(c => c.CharacterPrefab == CharacterPresets[i]))
             {
                 CharacterCreated cc1 = new CharacterCreated();
 				cc1.CharacterName = PlayerPrefs.GetString(CharacterPresets[i].gameObject.name);
                 cc1.CharacterPrefab = CharacterPresets[i];
-                // Repeated calls append the same presets again; DrawLoadedCharacters skips names
-                // that already have a badge, but the list itself can hold duplicates.
                 CharactersCreated.Add(cc1);
             }
         }
@@ -272,7 +272,7 @@ public class MenuManager : Photon.PunBehaviour {
 			ClosePanelByName ("Welcome");
             // After 7 s without a connection, CheckTimeout reports failure and goes back to
             // Welcome.
-            StartCoroutine(CheckTimeout(7));
+            timeoutCheck = StartCoroutine(CheckTimeout(7));
         }
         else
         {
@@ -310,7 +310,7 @@ public class MenuManager : Photon.PunBehaviour {
             roomOptions.CustomRoomPropertiesForLobby = roomPropsInLobby;
 
             PhotonNetwork.CreateRoom(NewRoomName.text, roomOptions, TypedLobby.Default);
-            StartCoroutine(CheckTimeout(7));
+            timeoutCheck = StartCoroutine(CheckTimeout(7));
         }
         else if(NewRoomName.text == string.Empty)
         {
@@ -432,10 +432,8 @@ public class MenuManager : Photon.PunBehaviour {
         base.OnPhotonJoinRoomFailed(codeAndMsg);
         isJoiningRoom = false;
 
-        // StopCoroutine with a string only stops coroutines started with the string overload,
-        // while CheckTimeout is started with StartCoroutine(IEnumerator), so the pending timeout
-        // keeps running.
-        StopCoroutine("CheckTimeout");
+        // The pending timeout is stopped through the Coroutine it was started as.
+        if (timeoutCheck != null) StopCoroutine(timeoutCheck);
 
 
 		OpenPanelByName ("PopUp");
@@ -468,9 +466,8 @@ public class MenuManager : Photon.PunBehaviour {
 
 		isJoiningLobby = false;
 
-        // Stopping by name here does not cancel the CheckTimeout started in ConnectMultiplayer; it
-        // still runs out, but shows no popup because connectedAndReady is true by then.
-        StopCoroutine("CheckTimeout");
+        // The CheckTimeout started in ConnectMultiplayer is stopped, so it cannot fire later.
+        if (timeoutCheck != null) StopCoroutine(timeoutCheck);
 
         // Open List Room panel
 
@@ -583,8 +580,8 @@ public class MenuManager : Photon.PunBehaviour {
 
         foreach (CharacterCreated cc in CharactersCreated)
         {
-            // Every entry with the same prefab and name goes, the duplicates that repeated
-            // LoadCharacters calls append included. The loop breaks straight after the change.
+            // Every entry with the same prefab and name goes. The loop breaks straight after the
+            // change.
             if (cc.CharacterPrefab == character.CharacterPrefab && cc.CharacterName == character.CharacterName)
             {
 				CharactersCreated.RemoveAll (c => c.CharacterPrefab == character.CharacterPrefab && c.CharacterName == character.CharacterName);
