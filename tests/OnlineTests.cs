@@ -182,6 +182,10 @@ public class OnlineTests : SceneTests
         var rows = Object.FindObjectsOfType<GUIGameRoom>();
         Assert.Equal(new[] { "Alpha" }, rows.Select(r => r.RoomName.text));
         Assert.Equal(Mm._Network.Canvas, rows[0].transform.parent);
+        PhotonServer.Leave(PhotonServer.Rooms[0].Players[0]);
+        EngineHost.Run(1);
+        Assert.Empty(Object.FindObjectsOfType<GUIGameRoom>());   // the last room gone leaves no row
+        Peer("Alpha", 4, "Road", 1, "Ann");
 
         Click("Network/Create");
         Assert.Equal("Enter a Room Name", Text("Network/Error"));
@@ -214,7 +218,7 @@ public class OnlineTests : SceneTests
         PhotonServer.Reachable = false;
         Click("MainMenu/Characters");
         Click("Welcome/Online", 8);
-        Assert.True(Panel("PopUp") && !Panel("Connecting"));
+        Assert.True(Panel("PopUp") && Panel("Welcome") && !Panel("Connecting"));
         Assert.Equal("Failed to connect", Text("PopUp/Text"));
 
         Open();
