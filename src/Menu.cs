@@ -327,10 +327,12 @@ public class Menu : Photon.PunBehaviour
     public void JoinToSelectedRoom()
     {
         RoomInfo[] rooms = PhotonNetwork.GetRoomList();
+        roomSelectedInfo = null;
 
-        for (int i = 0; i < rooms.Length; i++)            {
+        // A selected row whose room is gone was destroyed with it, so nothing is read from it.
+        for (int i = 0; i < rooms.Length && roomSelected; i++)            {
             // The name is read from the "Room name" child of the selected row's parent. If no
-            // listed room matches, roomSelectedInfo keeps its previous value.
+            // listed room matches, roomSelectedInfo stays null and nothing is joined.
             string roomName = roomSelected.transform.parent.FindChild("Room name").GetComponent<Text>().text;
 
             if (rooms[i].Name == roomName)
@@ -339,8 +341,8 @@ public class Menu : Photon.PunBehaviour
             }
         }
 
-        // A full room is ignored without any message.
-        if (roomSelectedInfo.PlayerCount < roomSelectedInfo.MaxPlayers)
+        // A full room, or one no longer listed, is ignored without any message.
+        if (roomSelectedInfo != null && roomSelectedInfo.PlayerCount < roomSelectedInfo.MaxPlayers)
         {
             isJoiningBySelection = true;
             GameData.Networked = true;
@@ -515,6 +517,14 @@ public class Menu : Photon.PunBehaviour
                         RoomsInstantiated.Remove(_room);
                         Destroy(_room);
                     }
+                    // The rows left move up to their new indices, so a row added later by its
+                    // index does not land on one of them.
+                    for (int i = 0; i < RoomsInstantiated.Count; i++)
+                    {
+                        Vector3 temp = RoomToInstantiate.transform.localPosition;
+                        temp.y -= 65 * i;
+                        RoomsInstantiated[i].transform.localPosition = temp;
+                    }
                 }
             }
 
@@ -652,6 +662,8 @@ public class Menu : Photon.PunBehaviour
     public void CreateRoom()
     {
         bool exists = false;
+        // Text that is no number (a lone "-" or a space) reads as 0, which the 2-8 check refuses.
+        int maxPlayers; int.TryParse(NewRoomMaxPlayers.text, out maxPlayers);
         NewRoomNameError.text = string.Empty;
         NewRoomMaxPlayersError.text = string.Empty;
 
@@ -665,8 +677,7 @@ public class Menu : Photon.PunBehaviour
         }
 
         // A room is valid when it has a non-empty, unused name and a max-player count from 2 to 8.
-        // int.Parse throws on text that is not a number.
-        if (NewRoomName.text != string.Empty && NewRoomMaxPlayers.text != string.Empty && int.Parse(NewRoomMaxPlayers.text) < 9 && int.Parse(NewRoomMaxPlayers.text) > 1 && !exists)
+        if (NewRoomName.text != string.Empty && NewRoomMaxPlayers.text != string.Empty && maxPlayers < 9 && maxPlayers > 1 && !exists)
         {
 
             RoomOptions roomOptions = new RoomOptions();
@@ -698,7 +709,7 @@ public class Menu : Photon.PunBehaviour
         {
             NewRoomMaxPlayersError.text = "Enter the Max players (between 2-8)";
         }
-        else if (int.Parse(NewRoomMaxPlayers.text) > 8 || int.Parse(NewRoomMaxPlayers.text) < 2)
+        else if (maxPlayers > 8 || maxPlayers < 2)
         {
             NewRoomMaxPlayersError.text = "Max players must be between 2-8)";
         }
