@@ -51,7 +51,8 @@ public class GUIGameRoom : Photon.PunBehaviour
                 menu.Panels[i].GetComponentInChildren<Text>().text = "Failed to join to room";
             }
         }
-        menu.OpenPanelByName("Welcome");
+        // Welcome opens without closing the popup, as in MenuManager.OnPhotonJoinRoomFailed.
+        menu.OpenPanelByNameNoCloseOthers("Welcome");
         menu.ClosePanelByName("Connecting");
     }
     /// <summary>
