@@ -159,7 +159,7 @@ public class Grenade : Photon.PunBehaviour{
 	}
 	public IEnumerator Throw(){
 		if(thrower.GetComponent<PUNPlayer>() && !thrower.GetComponent<PUNPlayer>().GrenadeHasBeenThrowed)
-			StopCoroutine("Throw");
+			yield break;
 
 		IsActive = true;
 		grenadeList.Remove(this);
