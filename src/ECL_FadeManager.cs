@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Fades the renderer's material alpha in or out each frame. isVisible becomes true only once alpha
-/// reaches 1 and false only once alpha reaches 0.
+/// reaches 1 and false once alpha reaches 0 or the renderer was switched off during the fade-out.
 /// </summary>
 public class ECL_FadeManager : MonoBehaviour
 {
@@ -37,7 +37,7 @@ public class ECL_FadeManager : MonoBehaviour
 
     void Disappear()
     {
-        // An already disabled renderer is not faded, and the fade-out flag stays set.
+        // A renderer already switched off (SetInvisibleImmediately) ends the fade-out at once.
         if (thisRenderer.enabled)
         {
             Color c = thisRenderer.material.color;
@@ -51,6 +51,11 @@ public class ECL_FadeManager : MonoBehaviour
                 inProgressFO = false;
                 isVisible = false;
             }
+        }
+        else
+        {
+            inProgressFO = false;
+            isVisible = false;
         }
     }
 

@@ -291,6 +291,14 @@ public class EngineTests
         Assert.False(r.enabled);
         Assert.False(fader.IsObjectVisible());
         Assert.InRange(go.transform.position.x, -1.7f, -1.66f);
+        // Switched off at once during a fade-out, it still fades in again.
+        fader.SetVisible();
+        EngineHost.Run(0.6f);
+        fader.SetInvisible();
+        fader.SetInvisibleImmediately();
+        EngineHost.Frame();
+        fader.SetVisible();
+        Assert.True(r.enabled);
     }
 
     [Fact]
