@@ -2,8 +2,8 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Culls sprites under a root transform by their x position against cullingRadius, fading or
-/// disabling them through ECL_FadeManager. Must sit on a camera.
+/// Culls sprites under a root transform by their x distance from the camera against cullingRadius,
+/// fading or disabling them through ECL_FadeManager. Must sit on a camera.
 /// </summary>
 public class ECL_CullingBox2D : MonoBehaviour
 {
@@ -110,8 +110,9 @@ public class ECL_CullingBox2D : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows an object when its world x is less than cullingRadius, with a radius of 30, x = 29
-    /// shows and x = 30 hides. The offset vector is never used.
+    /// Shows an object when its x is less than cullingRadius from the camera's, either side: with a
+    /// radius of 30 and the camera at x = 0, x = 29 or -29 shows and x = 30 or -30 hides. The offset
+    /// vector is never used.
     /// </summary>
     void UpdateCull()
     {
@@ -125,7 +126,7 @@ public class ECL_CullingBox2D : MonoBehaviour
                 // registration went through that path.
                 ECL_FadeManager fader = r.GetComponent<ECL_FadeManager>();
                 //if the renderer is within the camera field of view, turn it on, otherwise turn it off
-                if (cullingRadius > r.transform.position.x)
+                if (cullingRadius > Mathf.Abs(r.transform.position.x - thisTransform.position.x))
                 {
                     // The object is reactivated before the fade starts, because a fader on an
                     // inactive object gets no Update calls.

@@ -179,13 +179,14 @@ public class EngineTests
     [Fact]
     public void K2_2DCullingHidesSpritesOutOfRangeAndShowsThemWhenTheyComeBack()
     {
-        GameObject cam = null, mover = null, side = null, ahead = null, behind = null, aside = null, bird = null;
+        GameObject cam = null, mover = null, side = null, left = null, ahead = null, behind = null, aside = null, bird = null;
         EngineHost.Build(() =>
         {
             cam = MainCamera(new Vector3(0, 0, -10));
             var box = cam.AddComponent<ECL_CullingBox2D>();
             box.parentRootTransform = new GameObject("_Side").transform;
             side = Shape<SpriteRenderer>("Near", new Vector3(10, 0, 0), box.parentRootTransform);
+            left = Shape<SpriteRenderer>("Left", new Vector3(-40, 0, 0), box.parentRootTransform);
             mover = Shape<SpriteRenderer>("Far", new Vector3(40, 0, 0), box.parentRootTransform);
             mover.AddComponent<ECL_MoveObject>();
             var circle = cam.AddComponent<ECL_CullingSphere2D>();
@@ -201,6 +202,7 @@ public class EngineTests
         EngineHost.Run(0.5f);
         Assert.True(Shown(side));
         Assert.False(Shown(mover), "faded out beyond the box");
+        Assert.False(Shown(left), "beyond the box on the camera's left");
         Assert.True(Shown(ahead));
         Assert.False(Shown(behind));
         Assert.False(Shown(aside));
