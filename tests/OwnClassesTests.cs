@@ -112,7 +112,7 @@ public class OwnClassesTests
         var changes = new List<object>();
         heard.m_OnVariableChange = done.m_OnVariableChange = changes.Add;
         var vars = new List<FsmVariable> { target, heard };
-        int sent = 0, looped = 0, held = 0;
+        int sent = 0, looped = 0, held = 0, tuned = 0;
         GameObject agent = null, player = null, watcher = null;
         AudioSource voice = null;
         CanSeeNode blind = null; CanHearNode ear = null, quiet = null; OnCollisionEnterNode bump = null; EmptyNode end = null;
@@ -163,6 +163,13 @@ public class OwnClassesTests
             Node<SmoothLookAtNode>(look, Node<StartAINode>(look))._target = player;
             watcher = Body("Watcher", new Vector3(-60, 0, 0));
             watcher.AddComponent<EasyAIFSM>().nodes = look;
+            // Start -> Can Hear with the tag "Finish" -> Send: the radio so tagged beside it is heard, not the far player in slot 0.
+            var tune = new List<Node>();
+            var dial = Node<CanHearNode>(tune, Node<StartAINode>(tune)); dial.targetTag = "Finish"; dial.fsmVariables = vars;
+            Node<SendEventNode>(tune, dial).Actions = Act(() => tuned++);
+            var radio = Body("Radio", new Vector3(70, 0, 1), "Finish").AddComponent<AudioSource>();
+            radio.clip = voice.clip; radio.loop = true; radio.Play();
+            Body("Listener", new Vector3(70, 0, 0)).AddComponent<EasyAIFSM>().nodes = tune;
         });
         Animator animator = agent.GetComponent<Animator>();
         void Walk(float z) { player.transform.position = new Vector3(0, 0, z); EngineHost.Run(0.06f); }
@@ -197,7 +204,7 @@ public class OwnClassesTests
         Assert.True(end.isRunning);
         EngineHost.Run(0.5f);
         Assert.True(looped >= 3, "looped " + looped);
-        Assert.Equal(0, held);
+        Assert.Equal((0, 1), (held, tuned));
         Assert.InRange(Vector3.Angle(watcher.transform.forward, player.transform.position - watcher.transform.position), 0f, 3f);
     }
 

@@ -115,12 +115,12 @@ namespace DordeVo
                     taggedObject = targetObject;
                 }
 
-                // The target is only tested while it is strictly closer than hearingRadius; beyond
-                // it nothing is heard.
+                // The tagged object (else the target) is only tested while it is strictly closer than
+                // hearingRadius; beyond it nothing is heard.
                 returnedObject = null;
-                if (Vector3.Distance(targetObject.transform.position, self.transform.position) < hearingRadius)
+                if (Vector3.Distance(taggedObject.transform.position, self.transform.position) < hearingRadius)
                 {
-                    returnedObject = MovementUtility.WithinHearingRange(self.transform, offset, audibilityThreshold, targetObject);
+                    returnedObject = MovementUtility.WithinHearingRange(self.transform, offset, audibilityThreshold, taggedObject);
                 }
             }
             if (returnedObject != null)
