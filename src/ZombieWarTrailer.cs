@@ -360,7 +360,7 @@ public class ZombieWarTrailer : MonoBehaviour
             {
                 desiredRotation = Quaternion.LookRotation(targetDirection, Vector3.up);
             }
-            lastRotation = Quaternion.Slerp(lastRotation, desiredRotation, RotationSpeed * Time.deltaTime);
+            lastRotation = Quaternion.Slerp(transform.rotation, desiredRotation, RotationSpeed * Time.deltaTime);
             transform.rotation = lastRotation;
 
             Vector3 forward = target.transform.position - transform.position;

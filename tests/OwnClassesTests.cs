@@ -283,7 +283,7 @@ public class OwnClassesTests
     [Fact]
     public void K5_TrailerActorsFindPursueAndHitTheirTargets()
     {
-        PUNHealth survivor = null, zombie = null, far = null, near = null, survivor2 = null, eater = null, dead = null;
+        PUNHealth survivor = null, zombie = null, far = null, near = null, survivor2 = null, eater = null, dead = null, bait = null, prey = null, turner = null;
         UnityEngine.UI.Slider bar = null;
         EngineHost.Build(() =>
         {
@@ -304,6 +304,8 @@ public class OwnClassesTests
             survivor2 = Actor("Survivor2", new Vector3(-40, 0, 0));
             new GameObject("bar 2").AddComponent<UnityEngine.UI.Slider>();
             Trailer(survivor2, ZombieWarTrailer.Takes.Take2, ZombieWarTrailer.Actors.SurvivorBeenAttacked, zombie).HealthBarName = "bar 2";
+            (bait, prey, turner) = (Actor("Bait", new Vector3(60, 0, 1)), Actor("Prey", new Vector3(60, 0, -10)), Actor("Turner", new Vector3(60, 0, 0)));
+            Trailer(turner, ZombieWarTrailer.Takes.Take1, ZombieWarTrailer.Actors.Zombie, bait, prey);
         });
 
         EngineHost.Run(0.5f);
@@ -325,5 +327,11 @@ public class OwnClassesTests
         Assert.True(survivor.currentHealth < 100f);
         // The survivor's 3D bar shows its health.
         Assert.InRange(bar.value, survivor.currentHealth / 100f - 0.001f, 0.99f);
+        // A zombie that faced its first target runs to the next one, behind it, and arrives still facing it.
+        bait.TakeDamage(1000, Vector3.zero, Vector3.zero, true, 0);
+        EngineHost.Run(0.1f);
+        while (turner.GetComponent<SetDestination>().fsm.State != SetDestination.States.ArrivedEvent) EngineHost.Frame();
+        EngineHost.Run(0.06f);
+        Assert.InRange(Vector3.Angle(turner.transform.forward, prey.transform.position - turner.transform.position), 0f, 5f);
     }
 }
