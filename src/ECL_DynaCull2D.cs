@@ -9,6 +9,7 @@ public class ECL_DynaCull2D : MonoBehaviour
 
     SpriteRenderer[] spr2D;
     ECL_CullingBox2D cullingBox2D;
+    bool registered;
 
     void Awake()
     {
@@ -22,6 +23,7 @@ public class ECL_DynaCull2D : MonoBehaviour
             {
                 cullingBox2D.RegisterObject(sr);
             }
+            registered = true;
 
         }
 
@@ -29,9 +31,8 @@ public class ECL_DynaCull2D : MonoBehaviour
 
     void OnDestroy()
     {
-        // Skips unregistering when the culling box is disabled, so entries registered earlier stay
-        // in the set.
-        if (cullingBox2D && cullingBox2D.enabled)
+        // Unregisters what Awake registered, even while the culling box is disabled.
+        if (registered && cullingBox2D)
         {
             foreach (SpriteRenderer sr in spr2D)
             {

@@ -223,6 +223,14 @@ public class EngineTests
         EngineHost.Run(0.5f);
         Assert.True(Shown(spawned));
         Assert.False(Shown(far), "registered by ECL_DynaCull2D with the box and culled");
+        // Its ECL_DynaCull2D destroyed while the box is off, the sprite is the box's no more.
+        cam.GetComponent<ECL_CullingBox2D>().enabled = false;
+        Object.Destroy(far.GetComponent<ECL_DynaCull2D>());
+        EngineHost.Frame();
+        cam.GetComponent<ECL_CullingBox2D>().enabled = true;
+        far.transform.position = Vector3.zero;
+        EngineHost.Run(0.5f);
+        Assert.False(Shown(far), "left alone");
         Object.Destroy(far);
         EngineHost.Run(5f);
         Assert.True(spawned == null, "auto-destroyed after 5 s");
