@@ -214,11 +214,10 @@ public class ECL_CullingSphere : MonoBehaviour
                     }
 
                     // While a fade-out is still running the object stays active. It is deactivated
-                    // once the fader reports invisible. Without fading, the object is never
-                    // deactivated here.
-                    if (disableGameObject && enableFading)
+                    // once the fader reports invisible, or at once without fading.
+                    if (disableGameObject)
                     {
-                        if (!fader.isVisible) //so fadings still works without being culled
+                        if (!enableFading || !fader.isVisible) //so fadings still works without being culled
                         {
                             obj.gameObject.SetActive(false);
                         }
