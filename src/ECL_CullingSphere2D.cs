@@ -69,6 +69,7 @@ public class ECL_CullingSphere2D : MonoBehaviour
         {
             Debug.LogError("You need to add this script to your 2D PLAYER/SPRITE (NOT MAIN CAMERA)! \nIf you are not sure on how to set this up, pleaser refer to the manual!", this);
             ForceQuit();
+            return; // Quit does nothing in the editor: no culling runs without the camera
         }
 
         //we need to find the parent root transform for register
