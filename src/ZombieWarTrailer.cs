@@ -406,7 +406,7 @@ public class ZombieWarTrailer : MonoBehaviour
             {
                 // Anything hit on TargetMask within 100 units must carry a PUNHealth.
                 PUNHealth _punHealth = hit.transform.GetComponent<PUNHealth>();
-                _punHealth.TakeDamage(Damage, hit.point, hit.point, true, 0);
+                _punHealth.TakeDamage(Damage, hit.point, hit.normal, true, 0);
             }
         }
     }
