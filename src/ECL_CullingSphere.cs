@@ -98,6 +98,7 @@ public class ECL_CullingSphere : MonoBehaviour
             {
                 Debug.LogError("You need to create an orthogonal camera and make it first child of MAIN CAMERA! \nIf you are not sure on how to set this up, pleaser refer to the manual!", this);
                 ForceQuit();
+                return; // Quit does nothing in the editor: no culling runs without the camera
             }
         }
 
