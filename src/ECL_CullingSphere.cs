@@ -98,6 +98,7 @@ public class ECL_CullingSphere : MonoBehaviour
             {
                 Debug.LogError("You need to create an orthogonal camera and make it first child of MAIN CAMERA! \nIf you are not sure on how to set this up, pleaser refer to the manual!", this);
                 ForceQuit();
+                return; // Quit does nothing in the editor: no culling runs without the camera
             }
         }
 
@@ -214,11 +215,10 @@ public class ECL_CullingSphere : MonoBehaviour
                     }
 
                     // While a fade-out is still running the object stays active. It is deactivated
-                    // once the fader reports invisible. Without fading, the object is never
-                    // deactivated here.
-                    if (disableGameObject && enableFading)
+                    // once the fader reports invisible, or at once without fading.
+                    if (disableGameObject)
                     {
-                        if (!fader.isVisible) //so fadings still works without being culled
+                        if (!enableFading || !fader.isVisible) //so fadings still works without being culled
                         {
                             obj.gameObject.SetActive(false);
                         }

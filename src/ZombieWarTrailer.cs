@@ -360,7 +360,7 @@ public class ZombieWarTrailer : MonoBehaviour
             {
                 desiredRotation = Quaternion.LookRotation(targetDirection, Vector3.up);
             }
-            lastRotation = Quaternion.Slerp(lastRotation, desiredRotation, RotationSpeed * Time.deltaTime);
+            lastRotation = Quaternion.Slerp(transform.rotation, desiredRotation, RotationSpeed * Time.deltaTime);
             transform.rotation = lastRotation;
 
             Vector3 forward = target.transform.position - transform.position;
@@ -406,7 +406,7 @@ public class ZombieWarTrailer : MonoBehaviour
             {
                 // Anything hit on TargetMask within 100 units must carry a PUNHealth.
                 PUNHealth _punHealth = hit.transform.GetComponent<PUNHealth>();
-                _punHealth.TakeDamage(Damage, hit.point, hit.point, true, 0);
+                _punHealth.TakeDamage(Damage, hit.point, hit.normal, true, 0);
             }
         }
     }
