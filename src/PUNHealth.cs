@@ -45,7 +45,7 @@ public class PUNHealth : Photon.PunBehaviour {
 			photonView.RPC("NetworkedBlood", PhotonTargets.All, hitPoint, hitNormal, bigBlood);
 			currentHealth -= damage;
 			if (currentHealth <= 0 && !isDead) {
-				Die(0);
+				Die(playerKillerID);
 			}
 		} else {
 			GameObject blood = null;
@@ -72,7 +72,7 @@ public class PUNHealth : Photon.PunBehaviour {
 			}
 			currentHealth -= damage;
 			if (currentHealth <= 0 && !isDead) {
-				Die(0);
+				Die(playerKillerID);
 			}
 		}
 	}

@@ -792,7 +792,7 @@ public class PUNPlayer : Photon.PunBehaviour
 
                     // Damage goes through an RPC in online play, so every client applies it.
                     // Offline, TakeDamage is called directly instead.
-                    hitHealth.SendTakeDamageRPC(Damage, hit.point, hit.normal, this, 0);
+                    hitHealth.SendTakeDamageRPC(Damage, hit.point, hit.normal, this, PhotonNetwork.player.ID);
                     PhotonNetwork.player.AddScore(hitZombie.ScoreByHit);
                     GameManager.current.SendRPCSetPlayerScore();
                     // This reads the health right after the damage is sent. Online, the value may

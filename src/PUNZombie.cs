@@ -721,7 +721,7 @@ public class PUNZombie : Photon.PunBehaviour
     }
 
     /// <summary>
-    /// Online, the kill goes to the last matching player in the list, not to playerKillerID.
+    /// Online, the kill goes to the player whose ID is playerKillerID (none when no player killed it).
     /// </summary>
     public void OnDie(int playerKillerID)
     {
@@ -737,7 +737,7 @@ public class PUNZombie : Photon.PunBehaviour
             {
                 foreach (var conectplayer in GameManager.current.Players)
                 {
-                    if (conectplayer.ID == playerConnected.ID)
+                    if (conectplayer.ID == playerConnected.ID && conectplayer.ID == playerKillerID && conectplayer.PlayerInstance != null)
                     {
                         player = conectplayer.PlayerInstance.GetComponent<PUNPlayer>();
                     }

@@ -290,6 +290,8 @@ public class OnlineTests : SceneTests
         Mouse(0, 0.1f);
         Assert.True(PhotonNetwork.player.GetScore() > 0);
         Assert.Equal(PhotonNetwork.player.GetScore().ToString(), Text("Players/Score 0"));
+        while (!target.GetComponent<PUNHealth>().isDead) Mouse(0, 0.3f);
+        Assert.Equal((1, 0), (Me.EnemiesKilled, annGo.GetComponent<PUNPlayer>().EnemiesKilled));   // the shooter's kill, not the last listed player's
         for (int i = 0; i < 400 && Gm.RoundTxt.text == "1"; i++)
         {
             foreach (var z in Object.FindObjectsOfType<PUNHealth>().Where(h => h.GetComponent<PUNZombie>() && !h.isDead)) z.SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
@@ -298,7 +300,7 @@ public class OnlineTests : SceneTests
         Assert.Equal("2", Gm.RoundTxt.text);
         Assert.Equal(2, PhotonNetwork.room.CustomProperties["r"]);
         Assert.True(PlayerData.EnemiesKilled >= 12);
-        Assert.Equal(120, PlayerPrefs.GetInt("ZombiesKilled"));
+        Assert.Equal(121, PlayerPrefs.GetInt("ZombiesKilled"));     // 120 saved and the one shot kill
 
         PhotonServer.Leave(ann);
         EngineHost.Run(0.5f);
