@@ -35,6 +35,7 @@ public class PUNHealth : Photon.PunBehaviour {
 		if (isDead)
 			return;
 
+		// buffered as the respawns are, so a player joining later replays the deaths and the respawns in order
 		photonView.RPC("TakeDamage", PhotonTargets.AllBuffered, damage, hitPoint, hitNormal, bigBlood, playerKillerID);
 	}
 
@@ -191,11 +192,11 @@ public class PUNHealth : Photon.PunBehaviour {
 	}
 	
 	public void SendRPCRespawnInstantly() {
-		photonView.RPC("RespawnInstantly", PhotonTargets.All);
+		photonView.RPC("RespawnInstantly", PhotonTargets.AllBuffered);
 	}
 
 	public void SendRPCRespawn() {
-		photonView.RPC("Respawn", PhotonTargets.All);
+		photonView.RPC("Respawn", PhotonTargets.AllBuffered);
 	}
 
 	[PunRPC]

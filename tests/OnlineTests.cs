@@ -366,6 +366,7 @@ public class OnlineTests : SceneTests
         Click("Spectating/Watch video to spawn");         // the ad is watched to the end
         Assert.False(Me.GetComponent<PUNHealth>().isDead || Shown("Spectating") || Shown("Respawn/Title"));
         Assert.True(Me.model.activeSelf && !Me.ragdollCopy.activeSelf);
+        Assert.Contains(PhotonServer.Sent, s => s.method == "RespawnInstantly" && s.target == PhotonTargets.AllBuffered);   // replayed after the buffered death
 
         Me.GetComponent<PUNHealth>().SendTakeDamageRPC(1000, Vector3.zero, Vector3.zero);
         EngineHost.Run(1);

@@ -311,7 +311,7 @@ public class ServicesTests : SceneTests
         Click("Respawn/Watch ads to respawn with items");
         EngineHost.Run(3);
         Assert.False(health.isDead);
-        Assert.Contains(PhotonServer.Sent, r => r.view == health.photonView && r.method == "Respawn" && r.target == PhotonTargets.All);
+        Assert.Contains(PhotonServer.Sent, r => r.view == health.photonView && r.method == "Respawn" && r.target == PhotonTargets.AllBuffered);   // kept for players who join later, after the buffered damage
     }
 
     [Fact]
