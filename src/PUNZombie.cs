@@ -113,8 +113,8 @@ public class PUNZombie : Photon.PunBehaviour
             fsm.ChangeState(States.Pursue);
         }
 
-        // Removed again in SetActiveToFalse, so every registration is paired with one removal
-        // after death.
+        // Removed again in SetActiveToFalse after death; OnEnable lists a reused enemy again (game
+        // over and replay deactivate enemies that stay listed).
         GameManager.current.Enemies.Add(this);
 
         for (int i = 0; i < StartGrenades.Count; i++)
@@ -797,6 +797,7 @@ public class PUNZombie : Photon.PunBehaviour
         if (GetComponent<PUNHealth>().startCurrentHealth != 0)
         {
             GetComponent<PUNHealth>().ResetAll();
+            if (!GameManager.current.Enemies.Contains(this)) GameManager.current.Enemies.Add(this);
             attackTimer = 0f;
             hasFinishOfThrowingGrenade = true;
             currentAmmoInCartridge = AmmoInCartridge;

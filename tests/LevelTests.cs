@@ -237,6 +237,7 @@ public class LevelTests : SceneTests
         EngineHost.Frame();
         Assert.Equal(100, health.currentHealth);
         Assert.True(zombie.GetComponent<Animator>().enabled && !health.isDead);
+        Assert.Contains(zombie.GetComponent<PUNZombie>(), Gm.Enemies);   // listed again, so game over and exit reach it
     }
 
     [Fact]
