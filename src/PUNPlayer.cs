@@ -234,13 +234,13 @@ public class PUNPlayer : Photon.PunBehaviour
         foreach (var item in GameData.SelectedItems)
         {
             // Activates each selected skin item found as a direct child. Before that, it hides
-            // every active child Item so that only one item from that group stays visible.
+            // every active child Item that is not selected, so all selected items stay visible.
             Transform skin = transform.FindChild(item);
             if (skin != null)
             {
                 foreach (Transform child in this.transform)
                 {
-                    if (child.parent == this.transform && child.gameObject.activeInHierarchy && child.GetComponent<Item>())
+                    if (child.parent == this.transform && child.gameObject.activeInHierarchy && child.GetComponent<Item>() && !GameData.SelectedItems.Contains(child.name))
                     {
                         child.gameObject.SetActive(false);
                     }
