@@ -43,7 +43,9 @@ public class PUNHealth : Photon.PunBehaviour {
 	public void TakeDamage(float damage, Vector3 hitPoint, Vector3 hitNormal, bool bigBlood = true, int playerKillerID = 0) {
 
 		if (GameData.Networked) {
-			photonView.RPC("NetworkedBlood", PhotonTargets.All, hitPoint, hitNormal, bigBlood);
+			// every client runs this call, so only the owner sends the blood to all
+			if (photonView.isMine)
+				photonView.RPC("NetworkedBlood", PhotonTargets.All, hitPoint, hitNormal, bigBlood);
 			currentHealth -= damage;
 			if (currentHealth <= 0 && !isDead) {
 				Die(playerKillerID);
