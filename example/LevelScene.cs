@@ -129,7 +129,7 @@ public static class LevelScene
         return item;
     }
 
-    /// <summary>A zombie: melee (Attack1 calls SendDamageToPlayer) or a shooter that reloads and throws grenades.</summary>
+    /// <summary>A zombie: melee (Attack1 and Attack2 call SendDamageToPlayer) or a shooter that reloads and throws grenades.</summary>
     static GameObject Zombie(string name, bool shooter, Transform parent, bool asset)
     {
         var z = asset ? Asset(name) : Go(name, parent, default, false);
@@ -141,6 +141,7 @@ public static class LevelScene
         z.AddComponent<NavMeshAgent>();
         var animator = Clips(z, ("Run", 0.8f, "Run", Events()),
             ("Attack", 1f, "Attack1", Events((0.5f, "SendDamageToPlayer"))),
+            ("Attack 2", 1f, "Attack2", Events((0.5f, "SendDamageToPlayer"))),
             ("Reload", 1.5f, "Reload", Events((1.4f, "WeaponReloaded"))),
             ("Throw", 1f, "Grenade", Events((0.4f, "GrenadeThrowed"), (0.9f, "FinishThrowingGrenade"))));
         var health = z.AddComponent<PUNHealth>();

@@ -824,9 +824,9 @@ public class PUNZombie : Photon.PunBehaviour
     [PunRPC]
     void AttackMt()
     {
-        // The maximum of Random.Range with ints is exclusive, so AttackAnimations 2 always picks
-        // Attack1.
-        int animation = UnityEngine.Random.Range(1, AttackAnimations);
+        // The maximum of Random.Range with ints is exclusive, so AttackAnimations 2 picks Attack1
+        // or Attack2.
+        int animation = UnityEngine.Random.Range(1, AttackAnimations + 1);
         animator.Rebind();
         animator.SetTrigger("Attack" + animation);
     }
