@@ -226,9 +226,9 @@ public class PUNZombie : Photon.PunBehaviour
 
         if (GameData.Networked)
         {
-            // hasReloaded makes an empty cartridge start one reload; WeaponReloaded refills the
-            // ammo and clears the flag.
-            if (currentAmmoInCartridge == 0 && !hasReloaded)
+            // hasReloaded makes an empty cartridge start one reload, sent by the owner, which
+            // shoots; WeaponReloaded refills the ammo and clears the flag.
+            if (photonView.isMine && currentAmmoInCartridge == 0 && !hasReloaded)
             {
                 photonView.RPC("PUNReload", PhotonTargets.All);
                 hasReloaded = true;
