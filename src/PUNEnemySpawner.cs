@@ -65,8 +65,10 @@ public class PUNEnemySpawner : Photon.PunBehaviour {
 										// foreach player
 										foreach(ConnectedPlayers p in GameManager.current.Players) {
 											// if within distance, add the spawn point to the array of possibilities
-											if (Vector3.Distance(SpawnPoints[i].transform.position, p.PlayerInstance.transform.position) < MaxDistanceBetweenSpawnPointAndPlayer)
+											if (Vector3.Distance(SpawnPoints[i].transform.position, p.PlayerInstance.transform.position) < MaxDistanceBetweenSpawnPointAndPlayer) {
 												spawnPointsCanReceiveEnemies.Add(SpawnPoints[i].gameObject);
+												break;
+											}
 										}
 									}
 								}
@@ -126,8 +128,10 @@ public class PUNEnemySpawner : Photon.PunBehaviour {
 										// foreach player
 										foreach(ConnectedPlayers p in GameManager.current.Players) {
 											// if within distance, add the spawn point to the array of possibilities
-											if (Vector3.Distance(SpawnPoints[i].transform.position, p.PlayerInstance.transform.position) < MaxDistanceBetweenSpawnPointAndPlayer)
+											if (Vector3.Distance(SpawnPoints[i].transform.position, p.PlayerInstance.transform.position) < MaxDistanceBetweenSpawnPointAndPlayer) {
 												spawnPointsCanReceiveEnemies.Add(SpawnPoints[i].gameObject);
+												break;
+											}
 										}
 									}
 								}
