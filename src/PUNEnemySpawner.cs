@@ -79,10 +79,10 @@ public class PUNEnemySpawner : Photon.PunBehaviour {
 
 									// instantiate an enemy on that spawn point randomly by the available array of spawnpoints
 									PhotonNetwork.InstantiateSceneObject(EnemyPrefabs[rangeEnemyIndex].name, spawnPointsCanReceiveEnemies[rangeSpawnPoint].gameObject.transform.position, Quaternion.identity, 0, null);
-									photonView.RPC("OnSpawnedNewEnemy", PhotonTargets.Others, GameData.EnemiesSpawnedInThisRound, currentEnemies);
 									
 									currentEnemies++;
 									GameData.EnemiesSpawnedInThisRound++;
+									photonView.RPC("OnSpawnedNewEnemy", PhotonTargets.Others, GameData.EnemiesSpawnedInThisRound, currentEnemies);
 								}
 							}
 						}
