@@ -65,8 +65,10 @@ public class PUNEnemySpawner : Photon.PunBehaviour {
 										// foreach player
 										foreach(ConnectedPlayers p in GameManager.current.Players) {
 											// if within distance, add the spawn point to the array of possibilities
-											if (Vector3.Distance(SpawnPoints[i].transform.position, p.PlayerInstance.transform.position) < MaxDistanceBetweenSpawnPointAndPlayer)
+											if (Vector3.Distance(SpawnPoints[i].transform.position, p.PlayerInstance.transform.position) < MaxDistanceBetweenSpawnPointAndPlayer) {
 												spawnPointsCanReceiveEnemies.Add(SpawnPoints[i].gameObject);
+												break;
+											}
 										}
 									}
 								}
@@ -77,10 +79,10 @@ public class PUNEnemySpawner : Photon.PunBehaviour {
 
 									// instantiate an enemy on that spawn point randomly by the available array of spawnpoints
 									PhotonNetwork.InstantiateSceneObject(EnemyPrefabs[rangeEnemyIndex].name, spawnPointsCanReceiveEnemies[rangeSpawnPoint].gameObject.transform.position, Quaternion.identity, 0, null);
-									photonView.RPC("OnSpawnedNewEnemy", PhotonTargets.Others, GameData.EnemiesSpawnedInThisRound, currentEnemies);
 									
 									currentEnemies++;
 									GameData.EnemiesSpawnedInThisRound++;
+									photonView.RPC("OnSpawnedNewEnemy", PhotonTargets.Others, GameData.EnemiesSpawnedInThisRound, currentEnemies);
 								}
 							}
 						}
@@ -126,8 +128,10 @@ public class PUNEnemySpawner : Photon.PunBehaviour {
 										// foreach player
 										foreach(ConnectedPlayers p in GameManager.current.Players) {
 											// if within distance, add the spawn point to the array of possibilities
-											if (Vector3.Distance(SpawnPoints[i].transform.position, p.PlayerInstance.transform.position) < MaxDistanceBetweenSpawnPointAndPlayer)
+											if (Vector3.Distance(SpawnPoints[i].transform.position, p.PlayerInstance.transform.position) < MaxDistanceBetweenSpawnPointAndPlayer) {
 												spawnPointsCanReceiveEnemies.Add(SpawnPoints[i].gameObject);
+												break;
+											}
 										}
 									}
 								}

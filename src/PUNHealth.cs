@@ -35,6 +35,7 @@ public class PUNHealth : Photon.PunBehaviour {
 		if (isDead)
 			return;
 
+		// buffered as the respawns are, so a player joining later replays the deaths and the respawns in order
 		photonView.RPC("TakeDamage", PhotonTargets.AllBuffered, damage, hitPoint, hitNormal, bigBlood, playerKillerID);
 	}
 
@@ -42,10 +43,12 @@ public class PUNHealth : Photon.PunBehaviour {
 	public void TakeDamage(float damage, Vector3 hitPoint, Vector3 hitNormal, bool bigBlood = true, int playerKillerID = 0) {
 
 		if (GameData.Networked) {
-			photonView.RPC("NetworkedBlood", PhotonTargets.All, hitPoint, hitNormal, bigBlood);
+			// every client runs this call, so only the owner sends the blood to all
+			if (photonView.isMine)
+				photonView.RPC("NetworkedBlood", PhotonTargets.All, hitPoint, hitNormal, bigBlood);
 			currentHealth -= damage;
 			if (currentHealth <= 0 && !isDead) {
-				Die(0);
+				Die(playerKillerID);
 			}
 		} else {
 			GameObject blood = null;
@@ -72,7 +75,7 @@ public class PUNHealth : Photon.PunBehaviour {
 			}
 			currentHealth -= damage;
 			if (currentHealth <= 0 && !isDead) {
-				Die(0);
+				Die(playerKillerID);
 			}
 		}
 	}
@@ -191,11 +194,11 @@ public class PUNHealth : Photon.PunBehaviour {
 	}
 	
 	public void SendRPCRespawnInstantly() {
-		photonView.RPC("RespawnInstantly", PhotonTargets.All);
+		photonView.RPC("RespawnInstantly", PhotonTargets.AllBuffered);
 	}
 
 	public void SendRPCRespawn() {
-		photonView.RPC("Respawn", PhotonTargets.All);
+		photonView.RPC("Respawn", PhotonTargets.AllBuffered);
 	}
 
 	[PunRPC]

@@ -234,13 +234,13 @@ public class PUNPlayer : Photon.PunBehaviour
         foreach (var item in GameData.SelectedItems)
         {
             // Activates each selected skin item found as a direct child. Before that, it hides
-            // every active child Item so that only one item from that group stays visible.
+            // every active child Item that is not selected, so all selected items stay visible.
             Transform skin = transform.FindChild(item);
             if (skin != null)
             {
                 foreach (Transform child in this.transform)
                 {
-                    if (child.parent == this.transform && child.gameObject.activeInHierarchy && child.GetComponent<Item>())
+                    if (child.parent == this.transform && child.gameObject.activeInHierarchy && child.GetComponent<Item>() && !GameData.SelectedItems.Contains(child.name))
                     {
                         child.gameObject.SetActive(false);
                     }
@@ -792,7 +792,7 @@ public class PUNPlayer : Photon.PunBehaviour
 
                     // Damage goes through an RPC in online play, so every client applies it.
                     // Offline, TakeDamage is called directly instead.
-                    hitHealth.SendTakeDamageRPC(Damage, hit.point, hit.normal, this, 0);
+                    hitHealth.SendTakeDamageRPC(Damage, hit.point, hit.normal, this, PhotonNetwork.player.ID);
                     PhotonNetwork.player.AddScore(hitZombie.ScoreByHit);
                     GameManager.current.SendRPCSetPlayerScore();
                     // This reads the health right after the damage is sent. Online, the value may

@@ -113,8 +113,8 @@ public class PUNZombie : Photon.PunBehaviour
             fsm.ChangeState(States.Pursue);
         }
 
-        // Removed again in SetActiveToFalse, so every registration is paired with one removal
-        // after death.
+        // Removed again in SetActiveToFalse after death; OnEnable lists a reused enemy again (game
+        // over and replay deactivate enemies that stay listed).
         GameManager.current.Enemies.Add(this);
 
         for (int i = 0; i < StartGrenades.Count; i++)
@@ -226,9 +226,9 @@ public class PUNZombie : Photon.PunBehaviour
 
         if (GameData.Networked)
         {
-            // hasReloaded makes an empty cartridge start one reload; WeaponReloaded refills the
-            // ammo and clears the flag.
-            if (currentAmmoInCartridge == 0 && !hasReloaded)
+            // hasReloaded makes an empty cartridge start one reload, sent by the owner, which
+            // shoots; WeaponReloaded refills the ammo and clears the flag.
+            if (photonView.isMine && currentAmmoInCartridge == 0 && !hasReloaded)
             {
                 photonView.RPC("PUNReload", PhotonTargets.All);
                 hasReloaded = true;
@@ -721,7 +721,7 @@ public class PUNZombie : Photon.PunBehaviour
     }
 
     /// <summary>
-    /// Online, the kill goes to the last matching player in the list, not to playerKillerID.
+    /// Online, the kill goes to the player whose ID is playerKillerID (none when no player killed it).
     /// </summary>
     public void OnDie(int playerKillerID)
     {
@@ -737,7 +737,7 @@ public class PUNZombie : Photon.PunBehaviour
             {
                 foreach (var conectplayer in GameManager.current.Players)
                 {
-                    if (conectplayer.ID == playerConnected.ID)
+                    if (conectplayer.ID == playerConnected.ID && conectplayer.ID == playerKillerID && conectplayer.PlayerInstance != null)
                     {
                         player = conectplayer.PlayerInstance.GetComponent<PUNPlayer>();
                     }
@@ -797,6 +797,7 @@ public class PUNZombie : Photon.PunBehaviour
         if (GetComponent<PUNHealth>().startCurrentHealth != 0)
         {
             GetComponent<PUNHealth>().ResetAll();
+            if (!GameManager.current.Enemies.Contains(this)) GameManager.current.Enemies.Add(this);
             attackTimer = 0f;
             hasFinishOfThrowingGrenade = true;
             currentAmmoInCartridge = AmmoInCartridge;
@@ -823,9 +824,9 @@ public class PUNZombie : Photon.PunBehaviour
     [PunRPC]
     void AttackMt()
     {
-        // The maximum of Random.Range with ints is exclusive, so AttackAnimations 2 always picks
-        // Attack1.
-        int animation = UnityEngine.Random.Range(1, AttackAnimations);
+        // The maximum of Random.Range with ints is exclusive, so AttackAnimations 2 picks Attack1
+        // or Attack2.
+        int animation = UnityEngine.Random.Range(1, AttackAnimations + 1);
         animator.Rebind();
         animator.SetTrigger("Attack" + animation);
     }
