@@ -13,12 +13,14 @@ public class DraggableItem : MonoBehaviour, IDropHandler {
 												ItemInInventory currentSlot = null;
 												// Matches the inventory entry by its image object
 												// being the dropped collector's icon; if several
-												// match, the last wins.
+												// match, the last wins; if none does (an empty slot),
+												// the drop is ignored.
 												foreach (ItemInInventory slotInInventory in GameManager.current.LocalPlayerInventory.ItemsInInventory)
 												{
 							if(slotInInventory.Image.gameObject == slot.Icon.gameObject)
 															currentSlot = slotInInventory;
 												}
+												if (currentSlot == null) { return; }
 												// The item placed comes from the collector on this
 												// object's parent, not from the dragged object.
 												currentSlot.Item = transform.parent.GetComponent<GUIItemCollector>().Item;

@@ -162,10 +162,13 @@ public class ItemsTests : SceneTests
         Assert.True(dragged == null);
         Assert.Equal(("Rifle", "Pistol"), (Inventory.GetItemByShortCutIndex(1).name, Inventory.GetItemByShortCutIndex(2).name));
 
-        // A slot dropped on a cell of the large inventory takes the cell's item.
+        // A slot dropped on a cell of the large inventory takes the cell's item; an empty slot is ignored.
         var cell = Inventory.AddItemToRaw(Prefab("Medkit"));
         View.Drag(slot0, cell.gameObject);
         Assert.Equal(("Medkit", "Medkit"), (Inventory.ItemsInInventory[0].Item.name, Icon(0)));
+        Drop(3);
+        View.Drag(View.Find<Transform>("Slot 3").gameObject, cell.gameObject);
+        Assert.Equal(("Empty slot", 5), (Icon(3), Inventory.ItemsInInventory.Count));
     }
 
     [Fact]
