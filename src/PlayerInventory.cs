@@ -343,8 +343,8 @@ public class PlayerInventory : Photon.PunBehaviour {
 			textComponentAmount.text = value.ToString();
 
 			//En caso de que el item se pone en la vieta de un item que se había removido (tenía amount == 0), volvale a añadir el item collector nuevamente
-			item.Image.GetComponent<GUIItemCollector>().Item = _item;
-			item.Image.GetComponent<GUIItemCollector>().Icon = item.Image;
+			item.Image.transform.parent.GetComponent<GUIItemCollector>().Item = _item;
+			item.Image.transform.parent.GetComponent<GUIItemCollector>().Icon = item.Image;
 
 			item.Item = _item;
 			_item.IsShortcut = true;

@@ -127,6 +127,9 @@ public class ItemsTests : SceneTests
         EngineHost.Frame();
         Assert.True(held == null);
         Assert.Equal(("0 0 0 0 0", "Empty slot"), (Slots(), Icon(0)));
+        Inventory.AddItemInIndexByItemData(Prefab("Medkit"), 2);
+        Assert.Equal(("0 0 1 0 0", "Medkit"), (Slots(), Icon(2)));
+        Assert.Same(Inventory.ItemsInInventory.Single().Item, View.Find<GUIItemCollector>("Slot 2").Item);
     }
 
     [Fact]
