@@ -590,7 +590,9 @@ public class PlayerInventory : Photon.PunBehaviour {
 			GameObject GM = (GameObject) Instantiate(mItem.gameObject);
 			GM.name = GM.name.Remove(GM.name.IndexOf("(Clone)"));
 			Item GMI = GM.GetComponent<Item>();
-			GMI.gameObject.GetComponentInChildren<ParticleSystem>().gameObject.SetActive (false);
+			if(GMI.gameObject.GetComponentInChildren<ParticleSystem>()) {
+				GMI.gameObject.GetComponentInChildren<ParticleSystem>().gameObject.SetActive (false);
+			}
 			GMI.gameObject.GetComponent<Pickup>().enabled = false;
 			GMI.gameObject.SetActive(false);
 			AddItem(GMI);
@@ -625,7 +627,9 @@ public class PlayerInventory : Photon.PunBehaviour {
 				textComponentAmount.text = ItemAmountInList(mItem, StartItems).ToString();
 			item.Item = GMI;
 			ItemsInInventory.Add(item);
-			GMI.gameObject.GetComponentInChildren<ParticleSystem>().gameObject.SetActive (false);
+			if(GMI.gameObject.GetComponentInChildren<ParticleSystem>()) {
+				GMI.gameObject.GetComponentInChildren<ParticleSystem>().gameObject.SetActive (false);
+			}
 			GMI.gameObject.GetComponent<Pickup>().enabled = false;
 			GMI.gameObject.SetActive(false);
 			i++;

@@ -128,7 +128,9 @@ public class LevelTests : SceneTests
     [Fact]
     public void G1_LevelGivesTheStartItemsThenRestoresTheCharactersItemsPositionAndAmmunition()
     {
-        Play("Ann");
+        // The grenade's prefab here has no particle system, which an item needs not have.
+        Action noGlow = () => Object.DestroyImmediate(((GameObject)Resources.Load("Grenade")).GetComponentInChildren<ParticleSystem>(true).gameObject);
+        Play("Ann", noGlow);
         Assert.Same(Player, PlayerData.PUNPlayerScript);
         Assert.True(Gm.PauseButton.activeSelf);
         Assert.Equal(new[] { "Pistol", "Rifle", "Grenade", "Medkit" }, Gm.LocalPlayerInventory.ItemsInInventory.Select(i => i.Item.name));
@@ -137,6 +139,7 @@ public class LevelTests : SceneTests
 
         Play("Ann", () =>
         {
+            noGlow();
             PlayerPrefs.DeleteAll();
             PlayerPrefs.SetInt("PlayerBulletsAmount", 300);
             PlayerPrefs.SetString("AnnGrenade", "true");
