@@ -25,9 +25,9 @@ public class DropSwapItem : MonoBehaviour, IDropHandler, IPointerEnterHandler, I
             if(dropped != null && dropped.Item != null)
             {
                 var copy = new Item();
-                GUIItem.currentInventory.CopyCollector(copy, GUIItem.Item);
+                GUIItem.currentInventory.CopyCollector(ref copy, GUIItem.Item);
                 // The swap is left to the owning inventory.
-                GUIItem.currentInventory.SwarpCollector(GUIItem.Item, dropped.Item);
+                GUIItem.currentInventory.SwarpCollector(ref GUIItem.Item, ref dropped.Item);
             }
         }
     }

@@ -319,17 +319,17 @@ public class PlayerInventory : Photon.PunBehaviour {
 		}
 		return null;
 	}
-	public void CopyCollector(Item item, Item source) {
+	public void CopyCollector(ref Item item, Item source) {
 		int tempShortcut = source.Shortcut;
 		item = source;
 		item.Shortcut = tempShortcut;
 	}
-	public void SwarpCollector(Item item1, Item item2) {
+	public void SwarpCollector(ref Item item1, ref Item item2) {
 		Item TEMP = new Item();
 		
-		CopyCollector(TEMP, item1);
-		CopyCollector(item1, item2);
-		CopyCollector(item2, TEMP);
+		CopyCollector(ref TEMP, item1);
+		CopyCollector(ref item1, item2);
+		CopyCollector(ref item2, TEMP);
 	}
 	//Añadir en la inventario rápido de las laptop (shorcuts)
 	public void AddItemInIndex(Item _item, int index) {

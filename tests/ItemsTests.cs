@@ -172,6 +172,15 @@ public class ItemsTests : SceneTests
         Drop(3);
         View.Drag(View.Find<Transform>("Slot 3").gameObject, cell.gameObject);
         Assert.Equal(("Empty slot", 5), (Icon(3), Inventory.ItemsInInventory.Count));
+
+        // Dropped on the cell itself (the large inventory shown), the slot and the cell swap their items.
+        var collector = cell.transform.parent.GetComponent<GUIItemCollector>();
+        Gm.LargeInventoryContent.parent.gameObject.SetActive(true);
+        EngineHost.Frame();
+        var (mine, its) = (slot0.GetComponent<GUIItemCollector>().Item, collector.Item);
+        View.Drag(slot0, collector.gameObject);
+        EngineHost.Frame();
+        Assert.Equal((its, mine), (slot0.GetComponent<GUIItemCollector>().Item, collector.Item));
     }
 
     [Fact]
