@@ -23,17 +23,17 @@ public class GUIItemCollector : MonoBehaviour
     }
     void FixedUpdate ()
     {
-        if (UpdateEnabled == Num)
+        if (!UpdateEnabled)
         {
             return;
         }
-        if(Item != null && Num != null && Icon != Num)
+        if(Item != null && Num != null && Icon != null)
         {
             Icon.enabled = true;
             Num.enabled = true;
             Icon.sprite = Item.Icon;
         }
-        if (Num != null)
+        else if (Num != null)
         {
             Num.enabled = false;
         }

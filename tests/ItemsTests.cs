@@ -173,14 +173,17 @@ public class ItemsTests : SceneTests
         View.Drag(View.Find<Transform>("Slot 3").gameObject, cell.gameObject);
         Assert.Equal(("Empty slot", 5), (Icon(3), Inventory.ItemsInInventory.Count));
 
-        // Dropped on the cell itself (the large inventory shown), the slot and the cell swap their items.
+        // Dropped on the cell itself, the slot and the cell swap their items; the large inventory shown, a cell that
+        // updates itself shows its new item and its count.
         var collector = cell.transform.parent.GetComponent<GUIItemCollector>();
+        (collector.Num, collector.UpdateEnabled) = (new GameObject("Num").AddComponent<Text>(), true);
         Gm.LargeInventoryContent.parent.gameObject.SetActive(true);
         EngineHost.Frame();
         var (mine, its) = (slot0.GetComponent<GUIItemCollector>().Item, collector.Item);
         View.Drag(slot0, collector.gameObject);
         EngineHost.Frame();
         Assert.Equal((its, mine), (slot0.GetComponent<GUIItemCollector>().Item, collector.Item));
+        Assert.Equal(("Pistol", true), (cell.sprite.name, collector.Num.enabled));
     }
 
     [Fact]
