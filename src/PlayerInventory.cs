@@ -542,6 +542,8 @@ public class PlayerInventory : Photon.PunBehaviour {
 		for (int i = 0; i < mPlayer.Items.Length; i++) {
 			if(i == itemIndex) {
 				//gameObject with Item
+				// Off first: ItemToLevel added to a shown item would wake before its player is set, and stay.
+				mPlayer.Items[i].gameObject.SetActive(false);
 				mPlayer.Items[i].gameObject.AddComponent<ItemToLevel>();
 				foreach (ConnectedPlayers connectedPlayerI in GameManager.current.Players) {
 					if(connectedPlayerI.ID == playerOwnerID) {

@@ -435,6 +435,9 @@ public class OnlineTests : SceneTests
     {
         Host();
         Equip(0);
+        Gm.LocalPlayerInventory.AddItemByItemData(Gm.Items.First(i => i.name == "Pistol"), 1);
+        Equip(0);                                          // a second pistol, taken while the first is shown: its ItemToLevel runs and goes
+        Assert.Empty(Me.Items[0].GetComponents<ItemToLevel>());
         var z = ZombieAhead(4);
         Assert.True(z.GetComponent<PhotonView>().isMine && z.GetComponent<PUNAgent>());
         int n = PhotonServer.Sent.Count;
