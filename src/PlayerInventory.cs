@@ -319,17 +319,17 @@ public class PlayerInventory : Photon.PunBehaviour {
 		}
 		return null;
 	}
-	public void CopyCollector(Item item, Item source) {
+	public void CopyCollector(ref Item item, Item source) {
 		int tempShortcut = source.Shortcut;
 		item = source;
 		item.Shortcut = tempShortcut;
 	}
-	public void SwarpCollector(Item item1, Item item2) {
+	public void SwarpCollector(ref Item item1, ref Item item2) {
 		Item TEMP = new Item();
 		
-		CopyCollector(TEMP, item1);
-		CopyCollector(item1, item2);
-		CopyCollector(item2, TEMP);
+		CopyCollector(ref TEMP, item1);
+		CopyCollector(ref item1, item2);
+		CopyCollector(ref item2, TEMP);
 	}
 	//Añadir en la inventario rápido de las laptop (shorcuts)
 	public void AddItemInIndex(Item _item, int index) {
@@ -343,8 +343,8 @@ public class PlayerInventory : Photon.PunBehaviour {
 			textComponentAmount.text = value.ToString();
 
 			//En caso de que el item se pone en la vieta de un item que se había removido (tenía amount == 0), volvale a añadir el item collector nuevamente
-			item.Image.GetComponent<GUIItemCollector>().Item = _item;
-			item.Image.GetComponent<GUIItemCollector>().Icon = item.Image;
+			item.Image.transform.parent.GetComponent<GUIItemCollector>().Item = _item;
+			item.Image.transform.parent.GetComponent<GUIItemCollector>().Icon = item.Image;
 
 			item.Item = _item;
 			_item.IsShortcut = true;
@@ -542,6 +542,8 @@ public class PlayerInventory : Photon.PunBehaviour {
 		for (int i = 0; i < mPlayer.Items.Length; i++) {
 			if(i == itemIndex) {
 				//gameObject with Item
+				// Off first: ItemToLevel added to a shown item would wake before its player is set, and stay.
+				mPlayer.Items[i].gameObject.SetActive(false);
 				mPlayer.Items[i].gameObject.AddComponent<ItemToLevel>();
 				foreach (ConnectedPlayers connectedPlayerI in GameManager.current.Players) {
 					if(connectedPlayerI.ID == playerOwnerID) {
@@ -590,7 +592,9 @@ public class PlayerInventory : Photon.PunBehaviour {
 			GameObject GM = (GameObject) Instantiate(mItem.gameObject);
 			GM.name = GM.name.Remove(GM.name.IndexOf("(Clone)"));
 			Item GMI = GM.GetComponent<Item>();
-			GMI.gameObject.GetComponentInChildren<ParticleSystem>().gameObject.SetActive (false);
+			if(GMI.gameObject.GetComponentInChildren<ParticleSystem>()) {
+				GMI.gameObject.GetComponentInChildren<ParticleSystem>().gameObject.SetActive (false);
+			}
 			GMI.gameObject.GetComponent<Pickup>().enabled = false;
 			GMI.gameObject.SetActive(false);
 			AddItem(GMI);
@@ -625,7 +629,9 @@ public class PlayerInventory : Photon.PunBehaviour {
 				textComponentAmount.text = ItemAmountInList(mItem, StartItems).ToString();
 			item.Item = GMI;
 			ItemsInInventory.Add(item);
-			GMI.gameObject.GetComponentInChildren<ParticleSystem>().gameObject.SetActive (false);
+			if(GMI.gameObject.GetComponentInChildren<ParticleSystem>()) {
+				GMI.gameObject.GetComponentInChildren<ParticleSystem>().gameObject.SetActive (false);
+			}
 			GMI.gameObject.GetComponent<Pickup>().enabled = false;
 			GMI.gameObject.SetActive(false);
 			i++;

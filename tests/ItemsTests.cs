@@ -127,6 +127,9 @@ public class ItemsTests : SceneTests
         EngineHost.Frame();
         Assert.True(held == null);
         Assert.Equal(("0 0 0 0 0", "Empty slot"), (Slots(), Icon(0)));
+        Inventory.AddItemInIndexByItemData(Prefab("Medkit"), 2);
+        Assert.Equal(("0 0 1 0 0", "Medkit"), (Slots(), Icon(2)));
+        Assert.Same(Inventory.ItemsInInventory.Single().Item, View.Find<GUIItemCollector>("Slot 2").Item);
     }
 
     [Fact]
@@ -162,10 +165,25 @@ public class ItemsTests : SceneTests
         Assert.True(dragged == null);
         Assert.Equal(("Rifle", "Pistol"), (Inventory.GetItemByShortCutIndex(1).name, Inventory.GetItemByShortCutIndex(2).name));
 
-        // A slot dropped on a cell of the large inventory takes the cell's item.
+        // A slot dropped on a cell of the large inventory takes the cell's item; an empty slot is ignored.
         var cell = Inventory.AddItemToRaw(Prefab("Medkit"));
         View.Drag(slot0, cell.gameObject);
         Assert.Equal(("Medkit", "Medkit"), (Inventory.ItemsInInventory[0].Item.name, Icon(0)));
+        Drop(3);
+        View.Drag(View.Find<Transform>("Slot 3").gameObject, cell.gameObject);
+        Assert.Equal(("Empty slot", 5), (Icon(3), Inventory.ItemsInInventory.Count));
+
+        // Dropped on the cell itself, the slot and the cell swap their items; the large inventory shown, a cell that
+        // updates itself shows its new item and its count.
+        var collector = cell.transform.parent.GetComponent<GUIItemCollector>();
+        (collector.Num, collector.UpdateEnabled) = (new GameObject("Num").AddComponent<Text>(), true);
+        Gm.LargeInventoryContent.parent.gameObject.SetActive(true);
+        EngineHost.Frame();
+        var (mine, its) = (slot0.GetComponent<GUIItemCollector>().Item, collector.Item);
+        View.Drag(slot0, collector.gameObject);
+        EngineHost.Frame();
+        Assert.Equal((its, mine), (slot0.GetComponent<GUIItemCollector>().Item, collector.Item));
+        Assert.Equal(("Pistol", true), (cell.sprite.name, collector.Num.enabled));
     }
 
     [Fact]
