@@ -221,7 +221,7 @@ public class Grenade : Photon.PunBehaviour{
 				if (GameData.Networked)
 				{
 					if (IsOfPlayer)
-						rb.gameObject.GetComponent<PUNHealth>().SendTakeDamageRPC(MaxDamage * distancePercentage, Vector3.zero, Vector3.zero, true);
+						rb.gameObject.GetComponent<PUNHealth>().SendTakeDamageRPC(MaxDamage * distancePercentage, Vector3.zero, Vector3.zero, true, PhotonNetwork.player.ID);
 					else
 						rb.gameObject.GetComponent<PUNHealth>().SendTakeDamageRPC(MaxDamage * distancePercentage, Vector3.zero, Vector3.zero, true);
 				}

@@ -549,9 +549,12 @@ public class OnlineTests : SceneTests
         EngineHost.Run(1.8f);
         var at = grenade.transform.position;     // a zombie beside it just before it goes off, the thrower clear of both
         var z = PhotonNetwork.InstantiateSceneObject("Zombie", new Vector3(at.x, 0, at.z) + Me.transform.forward, Quaternion.identity, 0, null);
+        EngineHost.Frame();
+        z.GetComponent<PUNHealth>().currentHealth = 1;
         EngineHost.Run(2);
         Assert.True(Sent("PUNExplote", n) && Sent("TakeDamage", n));
-        Assert.True(z.GetComponent<PUNHealth>().currentHealth < 100);
+        Assert.True(z.GetComponent<PUNHealth>().isDead);
+        Assert.Equal(1, Me.EnemiesKilled);                // the thrower's kill
         Assert.Empty(Me.PlayerGrenades);
         EngineHost.Run(6);
         Assert.False(grenade);
