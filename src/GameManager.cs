@@ -263,7 +263,7 @@ public class GameManager : Photon.PunBehaviour
 		{
 			if(carsDesactivated.Count > 0)
 			{
-				for(int i = 0; i < carsDesactivated.ToArray().Length; i++)
+				for(int i = 0; i < carsDesactivated.Count; i++)
 				{
 					GameObject car = carsDesactivated[i];
 
@@ -1057,7 +1057,7 @@ public class GameManager : Photon.PunBehaviour
 	{
 		indexOfPlayerSpecting++;
 
-		if(indexOfPlayerSpecting >= OtherPlayers.ToArray().Length)
+		if(indexOfPlayerSpecting >= OtherPlayers.Count)
 		{
 			indexOfPlayerSpecting = 0;
 		}
@@ -1080,9 +1080,9 @@ public class GameManager : Photon.PunBehaviour
 	{
 		indexOfPlayerSpecting--;
 
-		if(indexOfPlayerSpecting == -1 || indexOfPlayerSpecting >= OtherPlayers.ToArray().Length)
+		if(indexOfPlayerSpecting == -1 || indexOfPlayerSpecting >= OtherPlayers.Count)
 		{
-			indexOfPlayerSpecting = OtherPlayers.ToArray().Length - 1;
+			indexOfPlayerSpecting = OtherPlayers.Count - 1;
 		}
 
 		LocalPlayer.cameraScript.target = OtherPlayers[indexOfPlayerSpecting].PlayerInstance;
