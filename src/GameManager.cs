@@ -859,9 +859,9 @@ public class GameManager : Photon.PunBehaviour
 
 		PausePanel.DoFadeOut();
 
-		int i1 = UnityEngine.Random.Range(0, SpawnPoints.Length);
+		int spawnIndex = UnityEngine.Random.Range(0, SpawnPoints.Length);
 
-		PlayerData.PlayerAnimator.transform.position = SpawnPoints[i1].position;
+		PlayerData.PlayerAnimator.transform.position = SpawnPoints[spawnIndex].position;
 
 		for (int i = 0; i < PUNEnemySpawner.current.Enemies.Length; i++) 
 		{
