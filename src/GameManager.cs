@@ -355,8 +355,7 @@ public class GameManager : Photon.PunBehaviour
 		// Musics array leaves the source silent.
 		if(!MusicAudioSource.isPlaying && Musics.Length > 0)
 		{
-			int randomI = Random.Range(0, Musics.Length);
-			MusicAudioSource.clip = Musics[randomI];
+			MusicAudioSource.clip = Musics[Random.Range(0, Musics.Length)];
 			MusicAudioSource.Play();
 		}
 
@@ -1118,10 +1117,7 @@ public class GameManager : Photon.PunBehaviour
 
 		int i = UnityEngine.Random.Range(0, SpawnPoints.Length);
 
-		// This is the same list object as GameData.SelectedItems, so the speed entry is appended
-		// to the shared list itself.
-		var selectedItemsForSpawn = GameData.SelectedItems;
-		selectedItemsForSpawn.Add("PlayerSpeed" + PlayerData.PlayerSpeed);
+		GameData.SelectedItems.Add("PlayerSpeed" + PlayerData.PlayerSpeed);
 
 		PhotonNetwork.Instantiate(PlayerData.CharacterData.CharacterPrefab.name, Vector3.zero, Quaternion.identity, 0);
 
@@ -1296,8 +1292,7 @@ public class GameManager : Photon.PunBehaviour
 
 			int i = UnityEngine.Random.Range(0, SpawnPoints.Length);
 
-			var selectedItemsForSpawn = GameData.SelectedItems;
-			selectedItemsForSpawn.Add("PlayerSpeed" + PlayerData.PlayerSpeed);
+			GameData.SelectedItems.Add("PlayerSpeed" + PlayerData.PlayerSpeed);
 
 			PhotonNetwork.Instantiate(PlayerData.CharacterData.CharacterPrefab.name, Vector3.zero, Quaternion.identity, 0);
 
