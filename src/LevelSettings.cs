@@ -118,8 +118,7 @@ public class LevelSettings : MonoBehaviour {
 			if(UnlockProgresivelly)
 			{
 				// A level unlocks once the level with Index - 1 is in the completed list.
-				bool previousLevelCompleted = PreviousLevelCompleted();
-				if(previousLevelCompleted)
+				if(PreviousLevelCompleted())
 				{
 					UserData.LevelsBlocked.Remove(thisInBlockeds);
 					PlayerPrefs.DeleteKey(MapName + "Blocked");
