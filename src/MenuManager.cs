@@ -183,12 +183,12 @@ public class MenuManager : Photon.PunBehaviour {
 
 			float marginLeft = 0;
 			RectTransform rectCanvas = _GUICharacterPresetLoader.Canvas.gameObject.GetComponent<RectTransform>();
-			float totalWidth = (CharacterPresetPrefab.sizeDelta.x + 5) * characterIAPPurchased.ToArray().Length;
+			float totalWidth = (CharacterPresetPrefab.sizeDelta.x + 5) * characterIAPPurchased.Count;
 			if (totalWidth < _GUICharacterPresetLoader.View.rect.width) {
 				marginLeft = (_GUICharacterPresetLoader.View.rect.width - totalWidth) / 2;
 			}
 
-			for (int i = 0; i < characterIAPPurchased.ToArray().Length; i++) {
+			for (int i = 0; i < characterIAPPurchased.Count; i++) {
 				GameObject cc = (GameObject)Instantiate (CharacterPresetPrefab.gameObject, Vector3.zero, Quaternion.identity);
 				cc.transform.SetParent (_GUICharacterPresetLoader.Canvas);
 				GUICharacterPreset mc = cc.GetComponent<GUICharacterPreset> ();
@@ -209,10 +209,10 @@ public class MenuManager : Photon.PunBehaviour {
 				
 			// Content width is margin on both sides plus one 5-unit-gapped slot per card, so the
 			// scroll view spans the whole row.
-			rectCanvas.sizeDelta = new Vector2 (marginLeft + marginLeft + ((CharacterPresetPrefab.sizeDelta.x + 5) * characterIAPPurchased.ToArray().Length), rectCanvas.sizeDelta.y);
+			rectCanvas.sizeDelta = new Vector2 (marginLeft + marginLeft + ((CharacterPresetPrefab.sizeDelta.x + 5) * characterIAPPurchased.Count), rectCanvas.sizeDelta.y);
 			boughtCharactersSpawned = true;
 		} else {
-			for(int i = 0;i<ItemsIAPPurchased.ToArray().Length;i++){
+			for(int i = 0;i<ItemsIAPPurchased.Count;i++){
 				ItemsIAPPurchased [i].UpdateStatus ();
 			}
 		}
@@ -523,7 +523,7 @@ public class MenuManager : Photon.PunBehaviour {
     }
 
 	void DrawLoadedCharacters(){
-		for (int i = 0; i < CharactersCreated.ToArray().Length; i++) {
+		for (int i = 0; i < CharactersCreated.Count; i++) {
 			bool flagExisting = false;
 			// A live badge is matched by its visible name, so two created characters with equal
 			// names get only one badge; a deleted character's badge no longer counts.
@@ -558,7 +558,7 @@ public class MenuManager : Photon.PunBehaviour {
 					
 				// Content height is resized for the full list each time a badge is added, e.g. 4
 				// characters of height 80 give 340.
-				_CharacterLoader.Canvas.sizeDelta = new Vector2 (_CharacterLoader.Canvas.sizeDelta.x, (CharacterBadgePrefab.sizeDelta.y + 5) * CharactersCreated.ToArray().Length);
+				_CharacterLoader.Canvas.sizeDelta = new Vector2 (_CharacterLoader.Canvas.sizeDelta.x, (CharacterBadgePrefab.sizeDelta.y + 5) * CharactersCreated.Count);
 
 			}
 		}
