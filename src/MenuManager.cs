@@ -119,13 +119,13 @@ public class MenuManager : Photon.PunBehaviour {
 
     public void LoadCharacters()
     {
-		bool boughtClones = false;
+		bool anyCharacterBought = false;
 		for (int i = 0; i < ItemsIAP.Length; i++) {
 			if (ItemsIAP [i]. Type == Item.Types.Character) {
 				// A character counts as bought when PlayerPrefs has a key equal to its GameObject
 				// name; a character created on it is kept apart, under that name plus "Character".
 				if (PlayerPrefs.HasKey (ItemsIAP [i].gameObject.name)) {
-					boughtClones = true;
+					anyCharacterBought = true;
 				}
 				if (PlayerPrefs.HasKey (CharacterKey (ItemsIAP [i])) && !CharactersCreated.Exists (c => c.CharacterPrefab == ItemsIAP [i])) {
 					CharactersCreated.Add (new CharacterCreated { CharacterName = PlayerPrefs.GetString (CharacterKey (ItemsIAP [i])), CharacterPrefab = ItemsIAP [i] });
@@ -134,7 +134,7 @@ public class MenuManager : Photon.PunBehaviour {
 		}
 
 		// The button shows only while a bought character is found, so a purchase made since shows it.
-		BtSelectBoughtChars.SetActive (boughtClones);
+		BtSelectBoughtChars.SetActive (anyCharacterBought);
 			
 
         // Load chars created
