@@ -145,10 +145,10 @@ public class MenuManager : Photon.PunBehaviour {
             // earlier call, or created since) is not added again.
             if (PlayerPrefs.HasKey(CharacterPresets[i].gameObject.name) && !CharactersCreated.Exists(c => c.CharacterPrefab == CharacterPresets[i]))
             {
-                CharacterCreated cc1 = new CharacterCreated();
-				cc1.CharacterName = PlayerPrefs.GetString(CharacterPresets[i].gameObject.name);
-                cc1.CharacterPrefab = CharacterPresets[i];
-                CharactersCreated.Add(cc1);
+                CharacterCreated cc = new CharacterCreated();
+				cc.CharacterName = PlayerPrefs.GetString(CharacterPresets[i].gameObject.name);
+                cc.CharacterPrefab = CharacterPresets[i];
+                CharactersCreated.Add(cc);
             }
         }
 
