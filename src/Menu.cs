@@ -642,8 +642,8 @@ public class Menu : Photon.PunBehaviour
                 isJoiningBySelection = false;
                 // When joining a listed room, the map comes from the selected row's "Map Name"
                 // text, not from indexMap.
-                string name = roomSelected.transform.parent.FindChild("Map Name").GetComponent<Text>().text;
-                StartCoroutine(LoadNewScene(name));
+                string mapName = roomSelected.transform.parent.FindChild("Map Name").GetComponent<Text>().text;
+                StartCoroutine(LoadNewScene(mapName));
             }
             else
             {
