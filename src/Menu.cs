@@ -681,13 +681,13 @@ public class Menu : Photon.PunBehaviour
         {
 
             RoomOptions roomOptions = new RoomOptions();
-            string[] arr = { "m", "r" }; //La llave m = Map ;; La llave r = Round
+            string[] propsInLobby = { "m", "r" }; //La llave m = Map ;; La llave r = Round
             // "m" holds the map name and "r" holds the round, starting at 1. Both are exposed to
             // the lobby so the room list can show them.
             var initialProperties = new ExitGames.Client.Photon.Hashtable() { { "m", Maps[indexMap] }, { "r", 1 }};
             roomOptions.MaxPlayers = byte.Parse(NewRoomMaxPlayers.text.ToString());
             roomOptions.CustomRoomProperties = initialProperties;
-            roomOptions.CustomRoomPropertiesForLobby = arr;
+            roomOptions.CustomRoomPropertiesForLobby = propsInLobby;
             GameData.Networked = true;
             PhotonNetwork.CreateRoom(NewRoomName.text, roomOptions, TypedLobby.Default);
             StartLevel();
