@@ -685,7 +685,7 @@ public class Menu : Photon.PunBehaviour
             // "m" holds the map name and "r" holds the round, starting at 1. Both are exposed to
             // the lobby so the room list can show them.
             var initialProperties = new ExitGames.Client.Photon.Hashtable() { { "m", Maps[indexMap] }, { "r", 1 }};
-            roomOptions.MaxPlayers = byte.Parse(NewRoomMaxPlayers.text.ToString());
+            roomOptions.MaxPlayers = byte.Parse(NewRoomMaxPlayers.text);
             roomOptions.CustomRoomProperties = initialProperties;
             roomOptions.CustomRoomPropertiesForLobby = propsInLobby;
             GameData.Networked = true;
