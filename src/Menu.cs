@@ -642,8 +642,8 @@ public class Menu : Photon.PunBehaviour
                 isJoiningBySelection = false;
                 // When joining a listed room, the map comes from the selected row's "Map Name"
                 // text, not from indexMap.
-                string name = roomSelected.transform.parent.FindChild("Map Name").GetComponent<Text>().text;
-                StartCoroutine(LoadNewScene(name));
+                string mapName = roomSelected.transform.parent.FindChild("Map Name").GetComponent<Text>().text;
+                StartCoroutine(LoadNewScene(mapName));
             }
             else
             {
@@ -681,13 +681,13 @@ public class Menu : Photon.PunBehaviour
         {
 
             RoomOptions roomOptions = new RoomOptions();
-            string[] arr = { "m", "r" }; //La llave m = Map ;; La llave r = Round
+            string[] propsInLobby = { "m", "r" }; //La llave m = Map ;; La llave r = Round
             // "m" holds the map name and "r" holds the round, starting at 1. Both are exposed to
             // the lobby so the room list can show them.
             var initialProperties = new ExitGames.Client.Photon.Hashtable() { { "m", Maps[indexMap] }, { "r", 1 }};
-            roomOptions.MaxPlayers = byte.Parse(NewRoomMaxPlayers.text.ToString());
+            roomOptions.MaxPlayers = byte.Parse(NewRoomMaxPlayers.text);
             roomOptions.CustomRoomProperties = initialProperties;
-            roomOptions.CustomRoomPropertiesForLobby = arr;
+            roomOptions.CustomRoomPropertiesForLobby = propsInLobby;
             GameData.Networked = true;
             PhotonNetwork.CreateRoom(NewRoomName.text, roomOptions, TypedLobby.Default);
             StartLevel();

@@ -119,13 +119,13 @@ public class MenuManager : Photon.PunBehaviour {
 
     public void LoadCharacters()
     {
-		bool boughtClones = false;
+		bool anyCharacterBought = false;
 		for (int i = 0; i < ItemsIAP.Length; i++) {
 			if (ItemsIAP [i]. Type == Item.Types.Character) {
 				// A character counts as bought when PlayerPrefs has a key equal to its GameObject
 				// name; a character created on it is kept apart, under that name plus "Character".
 				if (PlayerPrefs.HasKey (ItemsIAP [i].gameObject.name)) {
-					boughtClones = true;
+					anyCharacterBought = true;
 				}
 				if (PlayerPrefs.HasKey (CharacterKey (ItemsIAP [i])) && !CharactersCreated.Exists (c => c.CharacterPrefab == ItemsIAP [i])) {
 					CharactersCreated.Add (new CharacterCreated { CharacterName = PlayerPrefs.GetString (CharacterKey (ItemsIAP [i])), CharacterPrefab = ItemsIAP [i] });
@@ -134,7 +134,7 @@ public class MenuManager : Photon.PunBehaviour {
 		}
 
 		// The button shows only while a bought character is found, so a purchase made since shows it.
-		BtSelectBoughtChars.SetActive (boughtClones);
+		BtSelectBoughtChars.SetActive (anyCharacterBought);
 			
 
         // Load chars created
@@ -145,10 +145,10 @@ public class MenuManager : Photon.PunBehaviour {
             // earlier call, or created since) is not added again.
             if (PlayerPrefs.HasKey(CharacterPresets[i].gameObject.name) && !CharactersCreated.Exists(c => c.CharacterPrefab == CharacterPresets[i]))
             {
-                CharacterCreated cc1 = new CharacterCreated();
-				cc1.CharacterName = PlayerPrefs.GetString(CharacterPresets[i].gameObject.name);
-                cc1.CharacterPrefab = CharacterPresets[i];
-                CharactersCreated.Add(cc1);
+                CharacterCreated cc = new CharacterCreated();
+				cc.CharacterName = PlayerPrefs.GetString(CharacterPresets[i].gameObject.name);
+                cc.CharacterPrefab = CharacterPresets[i];
+                CharactersCreated.Add(cc);
             }
         }
 
@@ -183,12 +183,12 @@ public class MenuManager : Photon.PunBehaviour {
 
 			float marginLeft = 0;
 			RectTransform rectCanvas = _GUICharacterPresetLoader.Canvas.gameObject.GetComponent<RectTransform>();
-			float totalWidth = (CharacterPresetPrefab.sizeDelta.x + 5) * characterIAPPurchased.ToArray().Length;
+			float totalWidth = (CharacterPresetPrefab.sizeDelta.x + 5) * characterIAPPurchased.Count;
 			if (totalWidth < _GUICharacterPresetLoader.View.rect.width) {
 				marginLeft = (_GUICharacterPresetLoader.View.rect.width - totalWidth) / 2;
 			}
 
-			for (int i = 0; i < characterIAPPurchased.ToArray().Length; i++) {
+			for (int i = 0; i < characterIAPPurchased.Count; i++) {
 				GameObject cc = (GameObject)Instantiate (CharacterPresetPrefab.gameObject, Vector3.zero, Quaternion.identity);
 				cc.transform.SetParent (_GUICharacterPresetLoader.Canvas);
 				GUICharacterPreset mc = cc.GetComponent<GUICharacterPreset> ();
@@ -209,10 +209,10 @@ public class MenuManager : Photon.PunBehaviour {
 				
 			// Content width is margin on both sides plus one 5-unit-gapped slot per card, so the
 			// scroll view spans the whole row.
-			rectCanvas.sizeDelta = new Vector2 (marginLeft + marginLeft + ((CharacterPresetPrefab.sizeDelta.x + 5) * characterIAPPurchased.ToArray().Length), rectCanvas.sizeDelta.y);
+			rectCanvas.sizeDelta = new Vector2 (marginLeft + marginLeft + ((CharacterPresetPrefab.sizeDelta.x + 5) * characterIAPPurchased.Count), rectCanvas.sizeDelta.y);
 			boughtCharactersSpawned = true;
 		} else {
-			for(int i = 0;i<ItemsIAPPurchased.ToArray().Length;i++){
+			for(int i = 0;i<ItemsIAPPurchased.Count;i++){
 				ItemsIAPPurchased [i].UpdateStatus ();
 			}
 		}
@@ -523,7 +523,7 @@ public class MenuManager : Photon.PunBehaviour {
     }
 
 	void DrawLoadedCharacters(){
-		for (int i = 0; i < CharactersCreated.ToArray().Length; i++) {
+		for (int i = 0; i < CharactersCreated.Count; i++) {
 			bool flagExisting = false;
 			// A live badge is matched by its visible name, so two created characters with equal
 			// names get only one badge; a deleted character's badge no longer counts.
@@ -558,7 +558,7 @@ public class MenuManager : Photon.PunBehaviour {
 					
 				// Content height is resized for the full list each time a badge is added, e.g. 4
 				// characters of height 80 give 340.
-				_CharacterLoader.Canvas.sizeDelta = new Vector2 (_CharacterLoader.Canvas.sizeDelta.x, (CharacterBadgePrefab.sizeDelta.y + 5) * CharactersCreated.ToArray().Length);
+				_CharacterLoader.Canvas.sizeDelta = new Vector2 (_CharacterLoader.Canvas.sizeDelta.x, (CharacterBadgePrefab.sizeDelta.y + 5) * CharactersCreated.Count);
 
 			}
 		}
