@@ -1,14 +1,5 @@
-using System;
-using ExitGames.Client.Photon;
 using Photon;
 using UnityEngine;
-
-[Serializable]
-public class CharacterCreated
-{
-    public Item CharacterPrefab;
-    public string CharacterName;
-}
 
 public class PUNAgent : PunBehaviour
 {
@@ -50,22 +41,4 @@ public class PUNAgent : PunBehaviour
             this.hasReceived = true;
         }
     }
-}
-
-public class PUNDestroy : PunBehaviour
-{
-	private float destroyTimer;
-
-	public float DestroyAfter = 2f;
-
-	private void Update()
-	{
-		this.destroyTimer += Time.deltaTime;
-		// Only the owner destroys, so PhotonNetwork.Destroy removes the object for every player
-		// once, after DestroyAfter seconds.
-		if (this.destroyTimer >= this.DestroyAfter && base.photonView.isMine)
-		{
-			PhotonNetwork.Destroy(base.gameObject);
-		}
-	}
 }

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class CharacterCreated
+{
+    public Item CharacterPrefab;
+    public string CharacterName;
+}
