@@ -73,8 +73,8 @@ public class PUNEnemySpawner : Photon.PunBehaviour {
 									}
 								}
 
-								if (spawnPointsCanReceiveEnemies.ToArray().Length > 0) {
-									int rangeSpawnPoint = UnityEngine.Random.Range(0, spawnPointsCanReceiveEnemies.ToArray().Length);
+								if (spawnPointsCanReceiveEnemies.Count > 0) {
+									int rangeSpawnPoint = UnityEngine.Random.Range(0, spawnPointsCanReceiveEnemies.Count);
 									int rangeEnemyIndex = UnityEngine.Random.Range(0, EnemyPrefabs.Length);
 
 									// instantiate an enemy on that spawn point randomly by the available array of spawnpoints
@@ -138,9 +138,9 @@ public class PUNEnemySpawner : Photon.PunBehaviour {
 								
 								
 								// if there's any spawn point possible to receive an enemy
-								if (spawnPointsCanReceiveEnemies.ToArray().Length > 0) {
+								if (spawnPointsCanReceiveEnemies.Count > 0) {
 									// get a random spawn point between 0 and defined amount of spawn points
-									int rangeSpawnPoint = UnityEngine.Random.Range(0, spawnPointsCanReceiveEnemies.ToArray().Length);
+									int rangeSpawnPoint = UnityEngine.Random.Range(0, spawnPointsCanReceiveEnemies.Count);
 								   
 									// set the current spawn point for the inactive enemy gameObject
 									_enemyToActivate.transform.position = spawnPointsCanReceiveEnemies[rangeSpawnPoint].transform.position;
@@ -170,7 +170,6 @@ public class PUNEnemySpawner : Photon.PunBehaviour {
 
 	GameObject ReturnRandomInactiveObject(GameObject[] _arrayOfGameObjects) {
 		// returns a randomgiven gameobject from an array
-		GameObject tSelection = (from i in _arrayOfGameObjects where !i.activeSelf orderby (UnityEngine.Random.value) select i).FirstOrDefault();
-		return tSelection;
+		return (from i in _arrayOfGameObjects where !i.activeSelf orderby (UnityEngine.Random.value) select i).FirstOrDefault();
 	}
 }
