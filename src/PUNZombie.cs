@@ -263,7 +263,7 @@ public class PUNZombie : Photon.PunBehaviour
             if (photonView.isMine && playerTarget == null)
             {
                 playerTarget = GetPlayerTarget();
-                if (playerTarget && (States)fsm.State == States.Pursue)
+                if (playerTarget && fsm.State == States.Pursue)
                 {
                     setDestination.fsm.ChangeState(SetDestination.States.goDestination, StateTransition.Overwrite);
                 }
@@ -279,7 +279,7 @@ public class PUNZombie : Photon.PunBehaviour
             {
                 playerTarget = GetPlayerTarget();
 
-                if (playerTarget && (States)fsm.State == States.Pursue)
+                if (playerTarget && fsm.State == States.Pursue)
                 {
                     setDestination.fsm.ChangeState(SetDestination.States.goDestination, StateTransition.Overwrite);
                 }
