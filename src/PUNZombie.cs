@@ -415,9 +415,9 @@ public class PUNZombie : Photon.PunBehaviour
             transform.rotation = lastRotation;
 
             Vector3 targetDirection = playerTarget.transform.position - transform.position;
-            float singleStep = Mathf.Abs(Vector3.Angle(targetDirection, transform.forward));
+            float angleToTarget = Mathf.Abs(Vector3.Angle(targetDirection, transform.forward));
             // Attack starts only once facing is within 0.2 degrees of the target.
-            if (Mathf.Abs(singleStep) <= 0.2f)
+            if (Mathf.Abs(angleToTarget) <= 0.2f)
             {
                 fsm.ChangeState(States.Attack);
             }
@@ -498,8 +498,8 @@ public class PUNZombie : Photon.PunBehaviour
             if (Physics.Raycast(ShootBase.position, ShootBase.forward, out hit, 100f, 1 << LayerMask.NameToLayer("Player"))
             && hit.transform.gameObject.activeInHierarchy)
             {
-                PUNHealth punHealth = hit.transform.GetComponent<PUNHealth>();
-                punHealth.SendTakeDamageRPC(Damage, hit.point, hit.normal, true, 0);
+                PUNHealth hitHealth = hit.transform.GetComponent<PUNHealth>();
+                hitHealth.SendTakeDamageRPC(Damage, hit.point, hit.normal, true, 0);
             }
             currentAmmoInCartridge--;
         }
@@ -527,8 +527,8 @@ public class PUNZombie : Photon.PunBehaviour
             if (Physics.Raycast(ShootBase.position, ShootBase.forward, out hit, 100f, 1 << LayerMask.NameToLayer("Player"))
             && hit.transform.gameObject.activeInHierarchy)
             {
-                PUNHealth punHealth = hit.transform.GetComponent<PUNHealth>();
-                punHealth.TakeDamage(Damage, hit.point, hit.normal, true, 0);
+                PUNHealth hitHealth = hit.transform.GetComponent<PUNHealth>();
+                hitHealth.TakeDamage(Damage, hit.point, hit.normal, true, 0);
             }
             currentAmmoInCartridge--;
             if (ShootAudioSource && ShootSound)
