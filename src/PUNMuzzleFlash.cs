@@ -4,7 +4,7 @@ using System.Collections;
 public class PUNMuzzleFlash : Photon.PunBehaviour {
 
 	public float TimeToDesactivate = 2f;
-	bool hasrecebeeninstantiated = true;
+	bool justInstantiated = true;
 
 	void Awake() {
 
@@ -12,21 +12,21 @@ public class PUNMuzzleFlash : Photon.PunBehaviour {
 
 	public override void OnPhotonInstantiate(PhotonMessageInfo info) {
 		base.OnPhotonInstantiate(info);
-		hasrecebeeninstantiated = true;
+		justInstantiated = true;
 		Debug.Log(" ON PHOTON INSTANTIANTE FLASH");
 		Debug.Log(GameManager.current.LocalPlayer.name);
 		photonView.RPC("Desactivate", PhotonTargets.All, 0f);
 	}
 
 	void OnEnable() {
-		if (!hasrecebeeninstantiated)
+		if (!justInstantiated)
 			StartCoroutine(Desactivate(TimeToDesactivate));
 	}
 
 	[PunRPC]
 	IEnumerator Desactivate(float _delay) {
 		yield return new WaitForSeconds(_delay);
-		hasrecebeeninstantiated = false;
+		justInstantiated = false;
 		gameObject.SetActive(false);
 	}
 }
