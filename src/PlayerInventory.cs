@@ -85,7 +85,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 
 		// Makes one copy per unit, and AddItem raises the slot count by one per copy.
 		for (int i = 0; i < amount; i++) {
-			GameObject GM = (GameObject) Instantiate(item.gameObject);
+			GameObject GM = Instantiate(item.gameObject);
 			// Instantiate appends "(Clone)". Stripping it lets the name match the prefab names
 			// used as PlayerPrefs keys and in CheckItem.
 			GM.name = GM.name.Remove(GM.name.IndexOf("(Clone)"));
@@ -104,7 +104,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 
 	//Agregar item en la shortcut, pero en un indice específico
 	public void AddItemInIndexByItemData(Item item, int index) {
-		GameObject GM = (GameObject) Instantiate(item.gameObject);
+		GameObject GM = Instantiate(item.gameObject);
 		GM.name = GM.name.Remove(GM.name.IndexOf("(Clone)"));
 		Item GMI = GM.GetComponent<Item>();
 		
@@ -265,7 +265,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 	}
 
 	public Image AddItemToRaw(Item item) {
-		GameObject gm = (GameObject) Instantiate(GameManager.current.ItemInLargeInventoryPrefab.gameObject, Vector3.zero, Quaternion.identity);
+		GameObject gm = Instantiate(GameManager.current.ItemInLargeInventoryPrefab.gameObject, Vector3.zero, Quaternion.identity);
 		
 		GUIItemCollector componentCollector = gm.GetComponent<GUIItemCollector>();
 		if(componentCollector) {
@@ -589,7 +589,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 			// Written only when at least one unit is restored. After that HasKey is true, so start
 			// items are skipped and the saved position is used instead.
 			PlayerPrefs.SetString(PlayerData.CharacterData.CharacterName + "GiveStartItems", "false");
-			GameObject GM = (GameObject) Instantiate(mItem.gameObject);
+			GameObject GM = Instantiate(mItem.gameObject);
 			GM.name = GM.name.Remove(GM.name.IndexOf("(Clone)"));
 			Item GMI = GM.GetComponent<Item>();
 			if(GMI.gameObject.GetComponentInChildren<ParticleSystem>()) {
@@ -617,7 +617,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 			}
 		}
 		foreach (Item mItem in UniqueItems) {
-			Item GM = (Item) Instantiate(mItem);
+			Item GM = Instantiate(mItem);
 			GM.name = GM.name.Remove(GM.name.IndexOf("(Clone)"));
 			Item GMI = GM.GetComponent<Item>();
 			// Needs at least as many icons as distinct start items.
