@@ -124,7 +124,7 @@ public class CarImpact : MonoBehaviour
             }   //To mantain all elements activated that touches the character
 
             // Zombies that left the radius go back to kinematic. Dead ones stay physical.
-            for (int j = 0; j < zombiesDesactivated.ToArray().Length; j++)
+            for (int j = 0; j < zombiesDesactivated.Count; j++)
             {
                 if (!touchedElements.Contains(zombiesDesactivated[j]))
                 {

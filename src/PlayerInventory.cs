@@ -138,7 +138,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 		}
 		usingItem = null;
 
-		for (int i = 0; i < GameManager.current.InventoryItemsImages.ToArray().Length; i++) {
+		for (int i = 0; i < GameManager.current.InventoryItemsImages.Count; i++) {
 			GameManager.current.InventoryItemsImages[i].sprite = GameManager.current.InventoryEmptySpaceIcon;
 			Text textComponentAmount = GetChildOfParent(GameManager.current.InventoryItemsImages[i].transform.parent, GameManager.current.InventoryItemsImages[i].transform.parent);
 			int mAmount = int.Parse(textComponentAmount.text);
