@@ -606,13 +606,13 @@ public class PlayerInventory : Photon.PunBehaviour {
 		// 0 Pistol "2" and icon 1 Grenade "1", with one instance each.
 		List<Item> UniqueItems = new List<Item>();
 		foreach (Item mitem in StartItems) {
-			bool exists = true;
+			bool isNew = true;
 			foreach (Item mitem2 in UniqueItems) {
 				if(mitem2.ItemName == mitem.ItemName) {
-					exists = false;
+					isNew = false;
 				}
 			}
-			if(exists) {
+			if(isNew) {
 				UniqueItems.Add (mitem);
 			}
 		}
