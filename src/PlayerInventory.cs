@@ -36,8 +36,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 		if(!PlayerPrefs.HasKey(PlayerData.CharacterData.CharacterName + "GiveStartItems"))
 		foreach(ItemInInventory mItem in ItemsInInventory) {
 			Text amountText = GetChildOfParent(mItem.Image.transform.parent, mItem.Image.transform.parent);
-			string amount_PlayerPref = amountText.text;
-			PlayerPrefs.SetInt(PlayerData.CharacterData.CharacterName + mItem.Item.name + "AMOUNT", int.Parse(amount_PlayerPref));
+			PlayerPrefs.SetInt(PlayerData.CharacterData.CharacterName + mItem.Item.name + "AMOUNT", int.Parse(amountText.text));
 			PlayerPrefs.SetString(PlayerData.CharacterData.CharacterName + mItem.Item.name, "true");
 		}
 	}
