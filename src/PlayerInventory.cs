@@ -575,10 +575,10 @@ public class PlayerInventory : Photon.PunBehaviour {
 	public void OnLevelFinishedLoading() {
 		//Items repetidos -----
 		List<Item> NewItems = new List<Item>();
-		foreach (Item usg in GameManager.current.Items) {
-			if(PlayerPrefs.GetString(PlayerData.CharacterData.CharacterName + usg.name) == "true" && PlayerPrefs.GetInt(PlayerData.CharacterData.CharacterName + usg.name + "AMOUNT") > 0) {
-				for (int i = 0; i < PlayerPrefs.GetInt(PlayerData.CharacterData.CharacterName + usg.name + "AMOUNT"); i++) {
-					NewItems.Add(usg);
+		foreach (Item knownItem in GameManager.current.Items) {
+			if(PlayerPrefs.GetString(PlayerData.CharacterData.CharacterName + knownItem.name) == "true" && PlayerPrefs.GetInt(PlayerData.CharacterData.CharacterName + knownItem.name + "AMOUNT") > 0) {
+				for (int i = 0; i < PlayerPrefs.GetInt(PlayerData.CharacterData.CharacterName + knownItem.name + "AMOUNT"); i++) {
+					NewItems.Add(knownItem);
 				}
 			}
 		}
