@@ -21,7 +21,7 @@ public class DropSwapItem : MonoBehaviour, IDropHandler, IPointerEnterHandler, I
         }
         if (GUIItem.currentInventory)
         {
-            GUIItemCollector dropped = GetDropSprite(data);
+            GUIItemCollector dropped = GetDroppedCollector(data);
             if(dropped != null && dropped.Item != null)
             {
                 var copy = new Item();
@@ -43,7 +43,7 @@ public class DropSwapItem : MonoBehaviour, IDropHandler, IPointerEnterHandler, I
     /// pointerDrag is the object the drag began on. This is null unless it carries a
     /// GUIItemCollector.
     /// </summary>
-    private GUIItemCollector GetDropSprite(PointerEventData data)
+    private GUIItemCollector GetDroppedCollector(PointerEventData data)
     {
         var originalObj = data.pointerDrag;
         if (originalObj == null)

@@ -11,11 +11,11 @@ public class DropSwapShortcut : MonoBehaviour, IDropHandler, IPointerEnterHandle
     }
     public void OnDrop(PointerEventData data)
     {
-        if (GetDropSprite(data) != null)
+        if (GetDroppedCollector(data) != null)
         {
             // This always swaps shortcuts in the local player's inventory, whichever inventory the
             // dragged slot belongs to.
-            GameManager.current.LocalPlayerInventory.SwarpShortcut(guiItem.Item, GetDropSprite(data).Item);
+            GameManager.current.LocalPlayerInventory.SwarpShortcut(guiItem.Item, GetDroppedCollector(data).Item);
         }
     }
     public void OnPointerEnter(PointerEventData data)
@@ -26,7 +26,7 @@ public class DropSwapShortcut : MonoBehaviour, IDropHandler, IPointerEnterHandle
     {
 
     }
-    private GUIItemCollector GetDropSprite(PointerEventData data)
+    private GUIItemCollector GetDroppedCollector(PointerEventData data)
     {
         var originalObj = data.pointerDrag;
         if (originalObj == null)
