@@ -36,8 +36,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 		if(!PlayerPrefs.HasKey(PlayerData.CharacterData.CharacterName + "GiveStartItems"))
 		foreach(ItemInInventory mItem in ItemsInInventory) {
 			Text amountText = GetChildOfParent(mItem.Image.transform.parent, mItem.Image.transform.parent);
-			string amount_PlayerPref = amountText.text;
-			PlayerPrefs.SetInt(PlayerData.CharacterData.CharacterName + mItem.Item.name + "AMOUNT", int.Parse(amount_PlayerPref));
+			PlayerPrefs.SetInt(PlayerData.CharacterData.CharacterName + mItem.Item.name + "AMOUNT", int.Parse(amountText.text));
 			PlayerPrefs.SetString(PlayerData.CharacterData.CharacterName + mItem.Item.name, "true");
 		}
 	}
@@ -85,7 +84,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 
 		// Makes one copy per unit, and AddItem raises the slot count by one per copy.
 		for (int i = 0; i < amount; i++) {
-			GameObject GM = (GameObject) Instantiate(item.gameObject);
+			GameObject GM = Instantiate(item.gameObject);
 			// Instantiate appends "(Clone)". Stripping it lets the name match the prefab names
 			// used as PlayerPrefs keys and in CheckItem.
 			GM.name = GM.name.Remove(GM.name.IndexOf("(Clone)"));
@@ -104,7 +103,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 
 	//Agregar item en la shortcut, pero en un indice específico
 	public void AddItemInIndexByItemData(Item item, int index) {
-		GameObject GM = (GameObject) Instantiate(item.gameObject);
+		GameObject GM = Instantiate(item.gameObject);
 		GM.name = GM.name.Remove(GM.name.IndexOf("(Clone)"));
 		Item GMI = GM.GetComponent<Item>();
 		
@@ -138,7 +137,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 		}
 		usingItem = null;
 
-		for (int i = 0; i < GameManager.current.InventoryItemsImages.ToArray().Length; i++) {
+		for (int i = 0; i < GameManager.current.InventoryItemsImages.Count; i++) {
 			GameManager.current.InventoryItemsImages[i].sprite = GameManager.current.InventoryEmptySpaceIcon;
 			Text textComponentAmount = GetChildOfParent(GameManager.current.InventoryItemsImages[i].transform.parent, GameManager.current.InventoryItemsImages[i].transform.parent);
 			int mAmount = int.Parse(textComponentAmount.text);
@@ -265,7 +264,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 	}
 
 	public Image AddItemToRaw(Item item) {
-		GameObject gm = (GameObject) Instantiate(GameManager.current.ItemInLargeInventoryPrefab.gameObject, Vector3.zero, Quaternion.identity);
+		GameObject gm = Instantiate(GameManager.current.ItemInLargeInventoryPrefab.gameObject, Vector3.zero, Quaternion.identity);
 		
 		GUIItemCollector componentCollector = gm.GetComponent<GUIItemCollector>();
 		if(componentCollector) {
@@ -576,10 +575,10 @@ public class PlayerInventory : Photon.PunBehaviour {
 	public void OnLevelFinishedLoading() {
 		//Items repetidos -----
 		List<Item> NewItems = new List<Item>();
-		foreach (Item usg in GameManager.current.Items) {
-			if(PlayerPrefs.GetString(PlayerData.CharacterData.CharacterName + usg.name) == "true" && PlayerPrefs.GetInt(PlayerData.CharacterData.CharacterName + usg.name + "AMOUNT") > 0) {
-				for (int i = 0; i < PlayerPrefs.GetInt(PlayerData.CharacterData.CharacterName + usg.name + "AMOUNT"); i++) {
-					NewItems.Add(usg);
+		foreach (Item knownItem in GameManager.current.Items) {
+			if(PlayerPrefs.GetString(PlayerData.CharacterData.CharacterName + knownItem.name) == "true" && PlayerPrefs.GetInt(PlayerData.CharacterData.CharacterName + knownItem.name + "AMOUNT") > 0) {
+				for (int i = 0; i < PlayerPrefs.GetInt(PlayerData.CharacterData.CharacterName + knownItem.name + "AMOUNT"); i++) {
+					NewItems.Add(knownItem);
 				}
 			}
 		}
@@ -589,7 +588,7 @@ public class PlayerInventory : Photon.PunBehaviour {
 			// Written only when at least one unit is restored. After that HasKey is true, so start
 			// items are skipped and the saved position is used instead.
 			PlayerPrefs.SetString(PlayerData.CharacterData.CharacterName + "GiveStartItems", "false");
-			GameObject GM = (GameObject) Instantiate(mItem.gameObject);
+			GameObject GM = Instantiate(mItem.gameObject);
 			GM.name = GM.name.Remove(GM.name.IndexOf("(Clone)"));
 			Item GMI = GM.GetComponent<Item>();
 			if(GMI.gameObject.GetComponentInChildren<ParticleSystem>()) {
@@ -606,18 +605,18 @@ public class PlayerInventory : Photon.PunBehaviour {
 		// 0 Pistol "2" and icon 1 Grenade "1", with one instance each.
 		List<Item> UniqueItems = new List<Item>();
 		foreach (Item mitem in StartItems) {
-			bool exists = true;
+			bool isNew = true;
 			foreach (Item mitem2 in UniqueItems) {
 				if(mitem2.ItemName == mitem.ItemName) {
-					exists = false;
+					isNew = false;
 				}
 			}
-			if(exists) {
+			if(isNew) {
 				UniqueItems.Add (mitem);
 			}
 		}
 		foreach (Item mItem in UniqueItems) {
-			Item GM = (Item) Instantiate(mItem);
+			Item GM = Instantiate(mItem);
 			GM.name = GM.name.Remove(GM.name.IndexOf("(Clone)"));
 			Item GMI = GM.GetComponent<Item>();
 			// Needs at least as many icons as distinct start items.
