@@ -27,7 +27,7 @@ public class ECL_DynamicObjectSpawnTest : MonoBehaviour
     {
         if (cullingSphere3D && cullingSphere3D.enabled)
         {
-            GameObject spawn = Instantiate(spawnedObject, Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject spawn = Instantiate(spawnedObject, Vector3.zero, Quaternion.identity);
             Renderer r = spawn.GetComponent<Renderer>();
 
             if (r)

@@ -28,7 +28,7 @@ public class ECL_DynamicObjectSpawnTest2D : MonoBehaviour
     {
         if (cullingSphere2D && cullingSphere2D.enabled)
         {
-            GameObject spawn = Instantiate(spawnedObject, Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject spawn = Instantiate(spawnedObject, Vector3.zero, Quaternion.identity);
             SpriteRenderer r = spawn.GetComponent<SpriteRenderer>();
 
             if (r)
