@@ -326,14 +326,14 @@ public class ZombieWarTrailer : MonoBehaviour
     GameObject GetClosestEnemy(List<GameObject> enemies)
     {
         GameObject bestTarget = null;
-        float closestDistanceSqr = Mathf.Infinity;
+        float closestDistance = Mathf.Infinity;
         Vector3 currentPosition = transform.position;
         foreach (GameObject potentialTarget in enemies)
         {
-            float dSqrToTarget = Vector3.Distance(potentialTarget.transform.position, currentPosition);
-            if (dSqrToTarget < closestDistanceSqr)
+            float distanceToTarget = Vector3.Distance(potentialTarget.transform.position, currentPosition);
+            if (distanceToTarget < closestDistance)
             {
-                closestDistanceSqr = dSqrToTarget;
+                closestDistance = distanceToTarget;
                 bestTarget = potentialTarget;
             }
         }
