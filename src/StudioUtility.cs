@@ -392,21 +392,21 @@ public class StudioUtility {
 		{
 			// Widens the shorter side so the pivot sits in the middle, clamped to the image.
 			// Example: pivotX 50, sttX 20 and endX 60 give 30 against 10, so endX becomes 80.
-			int diffX = pivotX - sttX;;
-			int diffY = endX - pivotX;
+			int diffStt = pivotX - sttX;;
+			int diffEnd = endX - pivotX;
 			
-			if(diffX > diffY) 
+			if(diffStt > diffEnd) 
 			{
-				endX = pivotX + diffX;
+				endX = pivotX + diffStt;
 				
 				if(endX >= maxWidth) 
 				{
 					endX = maxWidth - 1;
 				}
 			}
-			else if(diffY > diffX) 
+			else if(diffEnd > diffStt) 
 			{
-				sttX = pivotX - diffY;
+				sttX = pivotX - diffEnd;
 				
 				if(sttX < 0) 
 				{
@@ -417,21 +417,21 @@ public class StudioUtility {
 			// Vertical symmetry is applied only in top view; other views keep their own Y extent.
 			if(studio.viewType == SpriteBakingStudio.ViewType.Top) // only top view
 			{
-				diffX = pivotY - sttY;
-				diffY = endY - pivotY;
+				diffStt = pivotY - sttY;
+				diffEnd = endY - pivotY;
 				
-				if(diffX > diffY) 
+				if(diffStt > diffEnd) 
 				{
-					endY = pivotY + diffX;
+					endY = pivotY + diffStt;
 					
 					if(endY >= maxHeight) 
 					{
 						endY = maxHeight - 1;
 					}
 				}
-				else if(diffY > diffX) 
+				else if(diffEnd > diffStt) 
 				{
-					sttY = pivotY - diffY;
+					sttY = pivotY - diffEnd;
 					
 					if(sttY < 0) 
 					{
