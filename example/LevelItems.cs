@@ -1,4 +1,4 @@
-// The level's items as an editor would have set them (issue 6), called by LevelScene: a material that
+// The level's items as an editor would have set them, called by LevelScene: a material that
 // is only craftable, the shortcut numbers, drag and drop on the inventory bar and the large inventory's
 // cell, the crafting panel (recipes, their need rows) and pickups lying in the world.
 using System.Collections.Generic;

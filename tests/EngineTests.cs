@@ -1,4 +1,4 @@
-// Jobs resting on the engine stand-in's physics, cameras, renderers and navigation (issue 3): the
+// Jobs resting on the engine stand-in's physics, cameras, renderers and navigation: the
 // follow cameras (G14), 3D and 2D culling (K1, K2), the fader and mover (K3), DesactivateAtDistance
 // and EnemyDontSamePath (K6), each built as a scene and run through the engine's frames.
 using System.Collections.Generic;

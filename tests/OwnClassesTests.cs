@@ -1,4 +1,4 @@
-// Tests of the project's own classes (issue 4): the AI node graph (K4), the trailer actors (K5),
+// Tests of the project's own classes: the AI node graph (K4), the trailer actors (K5),
 // SetDestination and the crafting selection rule, each run through the engine stand-in's frames.
 using System.Collections.Generic;
 using System.IO;
