@@ -189,7 +189,7 @@ public class MenuManager : Photon.PunBehaviour {
 			}
 
 			for (int i = 0; i < characterIAPPurchased.Count; i++) {
-				GameObject cc = (GameObject)Instantiate (CharacterPresetPrefab.gameObject, Vector3.zero, Quaternion.identity);
+				GameObject cc = Instantiate (CharacterPresetPrefab.gameObject, Vector3.zero, Quaternion.identity);
 				cc.transform.SetParent (_GUICharacterPresetLoader.Canvas);
 				GUICharacterPreset mc = cc.GetComponent<GUICharacterPreset> ();
 				mc.GUIImage.texture = characterIAPPurchased [i].CharacterIcon;
@@ -239,7 +239,7 @@ public class MenuManager : Photon.PunBehaviour {
 				marginLeft = (_GUICharacterPresetLoader.View.rect.width - totalWidth) / 2;
 			}
 			for (int i = 0; i < CharacterPresets.Length; i++) {
-				GameObject cc = (GameObject)Instantiate (CharacterPresetPrefab.gameObject, Vector3.zero, Quaternion.identity);
+				GameObject cc = Instantiate (CharacterPresetPrefab.gameObject, Vector3.zero, Quaternion.identity);
 				cc.transform.SetParent (_GUICharacterPresetLoader.Canvas);
 				GUICharacterPreset mc = cc.GetComponent<GUICharacterPreset> ();
 				mc.GUIImage.texture = CharacterPresets [i].CharacterIcon;
@@ -371,7 +371,7 @@ public class MenuManager : Photon.PunBehaviour {
             // Instantiate a new GameRoomGUI if it doesn't exist yet
             if (!flagExist)
             {
-                GameObject go = (GameObject)Instantiate(GameRoomPrefab.gameObject, Vector3.zero, Quaternion.identity);
+                GameObject go = Instantiate(GameRoomPrefab.gameObject, Vector3.zero, Quaternion.identity);
 				go.transform.SetParent (_Network.Canvas.transform);
 
                 GUIGameRoom guiGameRoom = go.GetComponent<GUIGameRoom>();
@@ -489,7 +489,7 @@ public class MenuManager : Photon.PunBehaviour {
 			}
 
 			for (int i = 0; i < ItemsIAP.Length; i++) {
-				GameObject cc = (GameObject)Instantiate (IAPPresetPrefab.gameObject, Vector3.zero, Quaternion.identity);
+				GameObject cc = Instantiate (IAPPresetPrefab.gameObject, Vector3.zero, Quaternion.identity);
 				cc.transform.SetParent (_Shop.Canvas);
 				GUIItemPreset gip = cc.GetComponent<GUIItemPreset> ();
 
@@ -534,7 +534,7 @@ public class MenuManager : Photon.PunBehaviour {
 				}
 			}
 			if (!flagExisting) {
-				GameObject go = (GameObject)Instantiate (CharacterBadgePrefab.gameObject, Vector3.zero, Quaternion.identity);
+				GameObject go = Instantiate (CharacterBadgePrefab.gameObject, Vector3.zero, Quaternion.identity);
 				go.transform.SetParent (_CharacterLoader.Canvas.transform);
 
 				CharacterBadge cb = go.GetComponent<CharacterBadge>();
