@@ -392,7 +392,7 @@ public class StudioUtility {
 		{
 			// Widens the shorter side so the pivot sits in the middle, clamped to the image.
 			// Example: pivotX 50, sttX 20 and endX 60 give 30 against 10, so endX becomes 80.
-			int diffStt = pivotX - sttX;;
+			int diffStt = pivotX - sttX;
 			int diffEnd = endX - pivotX;
 			
 			if(diffStt > diffEnd) 
